@@ -1,0 +1,20 @@
+using System.Text.Json.Serialization;
+
+namespace Weldefen.Core.Api;
+
+/// <summary>
+/// Response data for the GetCompany operation — single company detail.
+/// </summary>
+public sealed record GetCompanyData : IOperationData
+{
+    /// <summary>
+    /// Wire-format operation name used in the `{ data }` envelope.
+    /// </summary>
+    public static string OperationName => "GetCompany";
+
+    /// <summary>
+    /// Required, so a reply that lacks "company" or sends null fails deserialization.
+    /// </summary>
+    [JsonPropertyName("company")]
+    public required FlowCompanyHero Company { get; init; }
+}

@@ -1,0 +1,266 @@
+using Weldefen.Controls;
+using Weldefen.Core;
+using Weldefen.Core.Api;
+using Weldefen.Core.Network;
+using Weldefen.Shell;
+using Microsoft.UI.Text;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Windows.UI;
+
+namespace Weldefen.Pages;
+
+/// <summary>Sectors — GICS sectors with their listed companies.</summary>
+public sealed class SectorsPage(AppServices services, NavigationModel nav, MainWindow window, string sector)
+    : MarketGroupPage(services, nav, window,
+        "Sectors", "GICS · ASX · 20 min delayed",
+        "sectors", "a sector", "\uEB05", sector)
+{
+    /// <summary>
+    /// Sectors report a daily change, so the base page may order them by it.
+    /// </summary>
+    protected override bool SortsByChange => true;
+
+    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    {
+        // Started before the sectors query so both requests run together; awaited later inside the
+        // try so a failed performance feed only drops the change figures.
+        var perf = GraphQL.Query<SectorPerformanceData>(null, Life);
+        var sectors = (await GraphQL.Query<CompanySectorsData>(new { region = "ASX" }, Life)).CompanySectors;
+        System.Collections.Generic.List<MarketIndexQuote> changes;
+        // A failed performance query leaves every sector's change null rather than failing the
+        // whole list; sector names are matched case-insensitively.
+        try { changes = (await perf).SectorPerformance; }
+        catch (System.Exception) { changes = []; }
+        return sectors.Select(s =>
+        {
+            var name = s.Name;
+            return new Item(name, name, $"{s.CompanyCount} listed companies",
+                changes.FirstOrDefault(c => string.Equals(c.Name, name, System.StringComparison.OrdinalIgnoreCase))?.ChangePercent,
+                new Route.Sector(name));
+        }).ToList();
+    }
+
+    protected override System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+        => Companies(GraphQL, item.Id);
+}
+
+/// <summary>Exchanges — the venues Weldefen covers.</summary>
+public sealed class ExchangesPage(AppServices services, NavigationModel nav, MainWindow window, Route.Exchange? exchange)
+    : MarketGroupPage(services, nav, window,
+        "Exchanges", "Venues Weldefen covers",
+        "exchanges", "an exchange", "\uE825", exchange?.Code)
+{
+    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    {
+        // Exchanges have no change figure, so every item's change is null and this page keeps the
+        // base ordering.
+        List<CompanyExchangesData.ExchangeSummary> exchanges = (await GraphQL.Query<CompanyExchangesData>(null, Life)).CompanyExchanges;
+        return exchanges.Select(e => new Item(e.Code, e.Name, $"{e.Code} · {e.CompanyCount} companies", null,
+            new Route.Exchange(e.Code, e.Name))).ToList();
+    }
+
+    protected override System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+        => Companies(GraphQL, exchange: item.Id);
+}
+
+/// <summary>Indices — the domestic ASX 200 set plus the GICS sector indices.</summary>
+public sealed class IndicesPage(AppServices services, NavigationModel nav, MainWindow window, Route.Index? index)
+    : MarketGroupPage(services, nav, window,
+        "Indices", "ASX indices · 20 min delayed",
+        "indices", "an index", "\uE8FD", index?.Symbol)
+{
+    protected override bool SortsByChange => true;
+
+    private static readonly (string Title, string Symbol)[] BrowseIndices =
+    [
+        ("S&P/ASX 200", "XJO"), ("S&P/ASX All Ordinaries", "XAO"), ("S&P/ASX 50", "XFL"),
+        ("S&P/ASX 200 Financials", "XFJ"), ("S&P/ASX 200 Resources", "XJR"),
+        ("Energy", "XEJ"), ("Materials", "XMJ"), ("Industrials", "XNJ"), ("Consumer Discretionary", "XDJ"),
+        ("Consumer Staples", "XSJ"), ("Health Care", "XHJ"), ("Information Technology", "XIJ"),
+        ("Communication Services", "XTJ"), ("Utilities", "XUJ"), ("Real Estate", "XPJ")
+    ];
+
+    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    {
+        // Counts are optional: started alongside the levels query and awaited in a try, so a
+        // failure leaves every index listed with no count.
+        var counts = GraphQL.Query<IndexConstituentCountsData>(null, Life);
+        var indices = (await GraphQL.Query<MarketIndicesData>(null, Life)).MarketIndices;
+        Dictionary<string, int> countMap;
+        // Grouping first keeps ToDictionary from throwing if a symbol comes back twice; the first
+        // count wins.
+        try { var c = await counts; countMap = c.IndexConstituentCounts.GroupBy(x => x.Symbol).ToDictionary(g => g.Key, g => g.First().ConstituentCount); }
+        catch (System.Exception) { countMap = []; }
+        // Grouped by symbol so a symbol the feed returns twice doesn't throw on a bare Dictionary.
+        Dictionary<string, MarketIndexQuote> levels = indices.GroupBy(i => i.Symbol).ToDictionary(g => g.Key, g => g.First());
+        // An index is hidden only when its count is known and zero; a missing count keeps it in
+        // the list.
+        return BrowseIndices
+            .Where(i => !countMap.TryGetValue(i.Symbol, out var n) || n != 0)
+            .Select(i =>
+            {
+                countMap.TryGetValue(i.Symbol, out var n);
+                levels.TryGetValue(i.Symbol, out var q);
+                // Joins only the parts that exist, for example "7,812.3 · 200 companies", or just
+                // the level when the count is missing.
+                var sub = string.Join(" · ", new[] { q is not null ? Formatters.Level(q.Level) : null, n > 0 ? $"{n} companies" : null }
+                    .Where(x => x is not null));
+                // With neither level nor count the subtitle falls back to the symbol, so it is
+                // never empty.
+                return new Item(i.Symbol, i.Title, sub.Length > 0 ? sub : i.Symbol, q?.ChangePercent, new Route.Index(i.Symbol, i.Title));
+            })
+            .ToList();
+    }
+
+    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+    {
+        List<FlowCompanyRow> rows = (await GraphQL.Query<IndexConstituentsData>(new { index = item.Id }, Life)).IndexConstituents;
+        return rows;
+    }
+
+    /// <summary>
+    /// Index constituents come straight from the feed, so no ordering note is shown.
+    /// </summary>
+    protected override string OrderNote => "";
+    protected override string EmptyMessage(Item item) =>
+        $"Weldefen doesn't have the companies in {item.Title} yet. Its level and move are shown above.";
+}
+
+/// <summary>
+/// A members-only page with a companies list and a company-preview pane; guests are asked to sign in.
+/// </summary>
+public abstract class MemberPage : WeldefenPage
+{
+    private const double DetailWidth = 440;
+    private CancellationTokenSource? _companyPreviewLoad;
+
+    protected MemberPage(AppServices services, NavigationModel nav, MainWindow window) : base(services, nav, window) { }
+
+    protected abstract string Title { get; }
+    protected abstract string Glyph { get; }
+    protected abstract string GuestMessage { get; }
+    protected abstract Task LoadMember();
+
+    public sealed override Task Load()
+    {
+        // Members load straight away; guests see a skeleton while the session is still refreshing,
+        // so the sign-in prompt does not flash before membership is known.
+        if (Session.IsMember) return LoadMember();
+        if (Session.Phase == RefreshPhase.Loading)
+        {
+            Content = Scroll(Ui.Skeleton(double.NaN, 200));
+            return Task.CompletedTask;
+        }
+        Content = Scroll(Ui.V(0, Header(Title), Ui.Empty(Glyph, "Sign in to see your " + Title.ToLowerInvariant(),
+            GuestMessage, "Sign in", () => Member(Nav.Refresh))));
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Left list + a pinned company-preview pane.</summary>
+    protected static Grid Split(UIElement left, UIElement right, double leftWidth = 340)
+    {
+        var g = new Grid { ColumnSpacing = 0 };
+        // Star sizing lets the list shrink with the window, between 240 and the requested width.
+        g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(leftWidth, GridUnitType.Star), MinWidth = 240, MaxWidth = leftWidth });
+        g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(DetailWidth, GridUnitType.Star) });
+        g.Children.Add(new Border { Child = left, BorderBrush = Ui.Divider, BorderThickness = new Thickness(0, 0, 1, 0) });
+        Grid.SetColumn((FrameworkElement)right, 1);
+        g.Children.Add(right);
+        return g;
+    }
+
+    /// <summary>
+    /// Loads the company model for <paramref name="id"/> and renders the logo/name + price,
+    /// the meta line and the company overview into <paramref name="pane"/>.
+    /// </summary>
+    protected async Task ShowCompanyPreview(ContentControl pane, string id)
+    {
+        // Only the latest preview may render: cancelling the previous source marks its load stale
+        // once its await returns.
+        _companyPreviewLoad?.Cancel();
+        var cts = _companyPreviewLoad = new CancellationTokenSource();
+        pane.Content = new Border { Padding = new Thickness(24, 0, 32, 0), Child = Ui.V(10, Ui.Skeleton(320, 28), Ui.Skeleton(double.NaN, 260)) };
+        var model = new Company.CompanyModel(GraphQL, id);
+        await model.Load();
+        // A newer preview or the page's end cancels this one; bail out so a stale company never
+        // overwrites the pane or renders after the page is gone.
+        if (cts.IsCancellationRequested || Life.IsCancellationRequested) return;
+
+        var price = model.Price;
+        // A missing price counts as 0%, which shows "0.00%" in the secondary colour with no sign.
+        var pct = price?.DeltaPercent ?? 0;
+
+        var priceBlock = Ui.V(2,
+            Ui.Figure(price?.Value ?? "-", 26, null, FontWeights.SemiBold),
+            Ui.Figure($"{(pct > 0 ? "+" : pct < 0 ? "−" : "")}{Math.Abs(pct):0.00}% today · {Formatters.DelayLabel(price?.DelaySeconds)}",
+                12,
+                pct > 0 ? Ui.Up : pct < 0 ? Ui.Down : Ui.TextSecondary));
+        var identity = Ui.Row("Auto,*", 12,
+            Ui.Logo(model.Hero?.LogoUri, model.Name, 44),
+            Ui.V(0, Ui.SerifTitle(model.Name, 24),
+                Ui.Caption(Formatters.Listing(model.Exchange, model.Ticker ?? "") + (model.Hero?.Industry is { } ind ? " · " + ind : ""))));
+        // Moves the price block between row 0, column 1 (beside the identity) and row 1, column 0
+        // (under it), and aligns its children to match.
+        void LayoutPriceBlock(double width)
+        {
+            // One column once the pane gets tighter: the price settles under the name + meta
+            // line, left-aligned, instead of squeezing in beside them.
+            var narrow = width < 520;
+            Grid.SetRow(priceBlock, narrow ? 1 : 0);
+            Grid.SetColumn(priceBlock, narrow ? 0 : 1);
+            var align = narrow ? HorizontalAlignment.Left : HorizontalAlignment.Right;
+            priceBlock.HorizontalAlignment = align;
+            foreach (var child in priceBlock.Children.OfType<FrameworkElement>()) child.HorizontalAlignment = align;
+        }
+
+        var prices = new Grid { ColumnSpacing = 16, RowSpacing = 6 };
+        prices.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        prices.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        prices.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        prices.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        prices.Children.Add(identity);
+        prices.Children.Add(priceBlock);
+        // Starts in the wide layout; SizeChanged then switches to one column when the grid
+        // measures under 520.
+        LayoutPriceBlock(double.PositiveInfinity);
+        prices.SizeChanged += (_, e) => LayoutPriceBlock(e.NewSize.Width);
+
+        var open = Ui.Link("Open company", () => Nav.OpenCompany(id, CompanyTab.Overview));
+        var body = Company.OverviewTab.Build(new Company.CompanyTabContext(Services, Nav, Window, model, Life,
+            OpenReader: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: false),
+            OpenFilingPdf: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: true)));
+        var content = new Grid
+        {
+            Padding = new Thickness(24, 0, 32, 0),
+            RowSpacing = 4,
+            RowDefinitions =
+            {
+                new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = GridLength.Auto },
+                new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
+            },
+        };
+        content.Children.Add(prices);
+        Grid.SetRow(open, 1);
+        content.Children.Add(open);
+        // The overview takes the star row, so it fills the height left after the price header and
+        // the link.
+        Grid.SetRow((FrameworkElement)body, 2);
+        content.Children.Add(body);
+        pane.Content = content;
+    }
+
+    protected static Grid HeaderAndBody(UIElement header, UIElement body)
+    {
+        var g = new Grid();
+        g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        g.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+        // Only a FrameworkElement carries a margin; other headers are added as they are.
+        if (header is FrameworkElement header1) header1.Margin = new Thickness(32, 20, 32, 12);
+        Grid.SetRow((FrameworkElement)body, 1);
+        g.Children.Add(header);
+        g.Children.Add(body);
+        return g;
+    }
+}
