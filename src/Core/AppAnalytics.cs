@@ -38,12 +38,12 @@ public sealed class AppAnalytics
     /// </summary>
     public AppAnalytics(
         Store store,
-        DateTimeOffset? processStart,
+        DateTimeOffset? launchTime,
         Func<DateTimeOffset> now,
         Func<IReadOnlyList<Event>, Task<SendResult>> send)
     {
         _store = store;
-        _processStart = processStart;
+        _processStart = launchTime;
         _now = now;
         _send = send;
     }

@@ -48,7 +48,7 @@ public sealed class GraphQLClient
             // Not awaited: a slow or failing disk write never delays or fails the answer, and IO
             // errors are swallowed inside.
             _ = WriteCache(key, data);
-            return new GraphQLResult(data, CameFromCache: false, CachedAt: null);
+            return new GraphQLResult(data, FromCache: false, CachedAt: null);
         }
         catch (Exception e) when (e.IsOffline())
         {
@@ -70,7 +70,7 @@ public sealed class GraphQLClient
 
             // The file's last write time is when that answer arrived, which lets the screen say
             // how old it is.
-            return new GraphQLResult(cached, CameFromCache: true,
+            return new GraphQLResult(cached, FromCache: true,
                                      CachedAt: new DateTimeOffset(File.GetLastWriteTimeUtc(path)));
         }
     }
@@ -82,11 +82,11 @@ public sealed class GraphQLClient
         return result.Data;
     }
 
-    public async Task<GraphQLResult<T>> QueryResult<T>(object? variables = null, CancellationToken ct = default)
+    public async Task<GraphQLResult<T>> QueryResult<T>(object? variables = null, CancellationToken cancellationToken = default)
         where T : IOperationData
     {
-        var result = await QueryResult(Operations.Name(typeof(T)), variables, ct);
-        return new GraphQLResult<T>(Read<T>(result.Data), result.CameFromCache, result.CachedAt);
+        var result = await QueryResult(Operations.Name(typeof(T)), variables, cancellationToken);
+        return new GraphQLResult<T>(Read<T>(result.Data), result.FromCache, result.CachedAt);
     }
 
     /// <summary>

@@ -107,7 +107,7 @@ public sealed partial class Realtime : ObservableObject
             Auth = new Dictionary<string, string> { ["token"] = token },
             Transport = TransportProtocol.WebSocket,
             Reconnection = false,       // we run our own backoff (below)
-            EIO = global::SocketIO.Core.EngineIO.V4
+            EIO = 4
         });
         _socket = s;
 

@@ -1,4 +1,3 @@
-using Weldefen.Core.Api.CustomScalars;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 

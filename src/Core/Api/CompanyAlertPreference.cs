@@ -26,6 +26,10 @@ public record CompanyAlertPreference
     [JsonPropertyName("weeklyDigest")]
     public bool? WeeklyDigest { get; init; }
 
+    /// <summary>Whether this company's alerts reach the member in the app.</summary>
+    [JsonPropertyName("appEnabled")]
+    public bool AppEnabled { get; init; }
+
     [JsonPropertyName("channel")]
     public string? Channel { get; init; }
 

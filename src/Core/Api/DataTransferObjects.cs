@@ -56,6 +56,30 @@ public record NotificationSettings
 }
 
 /// <summary>
+/// Which notifications also go out by email; the push side of each sits on NotificationSettings.
+/// </summary>
+public record NotificationEmailSettings
+{
+    [JsonPropertyName("newAnnouncements")]
+    public bool NewAnnouncements { get; init; }
+
+    [JsonPropertyName("companyReplies")]
+    public bool CompanyReplies { get; init; }
+
+    [JsonPropertyName("capitalRaise")]
+    public bool CapitalRaise { get; init; }
+
+    [JsonPropertyName("agmReminders")]
+    public bool AgmReminders { get; init; }
+
+    [JsonPropertyName("calendarReminders")]
+    public bool CalendarReminders { get; init; }
+
+    [JsonPropertyName("forumReplies")]
+    public bool ForumReplies { get; init; }
+}
+
+/// <summary>
 /// Quiet hours configuration.
 /// </summary>
 public record QuietHours

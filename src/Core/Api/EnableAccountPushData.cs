@@ -10,7 +10,7 @@ namespace Weldefen.Core.Api;
 /// Result of the EnableAccountPush mutation; the server's updated user comes back under
 /// "updateNotificationSettings".
 /// </summary>
-public sealed record EnableAccountPushData : global::Weldefen.Core.Api.IOperationData
+public sealed record EnableAccountPushData : IOperationData
 {
     public record User
 {

@@ -9,7 +9,7 @@ namespace Weldefen.Core.Api;
 /// <summary>
 /// Result of the FilingNoteMatch query: a single note paired with its mention.
 /// </summary>
-public sealed record FilingNoteMatchData : global::Weldefen.Core.Api.IOperationData
+public sealed record FilingNoteMatchData : IOperationData
 {
     public record NoteMatch
 {

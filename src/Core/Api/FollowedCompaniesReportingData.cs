@@ -7,7 +7,7 @@ namespace Weldefen.Core.Api;
 
 #nullable enable
 
-public sealed record FollowedCompaniesReportingData : global::Weldefen.Core.Api.IOperationData
+public sealed record FollowedCompaniesReportingData : IOperationData
 {
     /// <summary>
     /// One entry of the reporting calendar for a followed company, with the filing it came from.

@@ -6,7 +6,7 @@ namespace Weldefen.Core.Api;
 
 #nullable enable
 
-public sealed record FollowedQuestionData : global::Weldefen.Core.Api.IOperationData
+public sealed record FollowedQuestionData : IOperationData
 {
     /// <summary>
     /// Static name used to identify this operation; the shape of the result is

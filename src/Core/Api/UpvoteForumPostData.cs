@@ -6,7 +6,7 @@ using System.Text.Json.Serialization;
 /// Reply to an upvote on a forum post; the payload sits under "upvoteForumPost" and is null when
 /// the reply omits it.
 /// </summary>
-public sealed record UpvoteForumPostData : Weldefen.Core.Api.IOperationData
+public sealed record UpvoteForumPostData : IOperationData
 {
     public static string OperationName => "UpvoteForumPost";
 

@@ -6,7 +6,7 @@ using System.Text.Json.Serialization;
 /// Reply to an upvote on a forum thread, same shape as the post reply but keyed
 /// "upvoteForumThread".
 /// </summary>
-public sealed record UpvoteForumThreadData : Weldefen.Core.Api.IOperationData
+public sealed record UpvoteForumThreadData : IOperationData
 {
     public static string OperationName => "UpvoteForumThread";
 
