@@ -1,0 +1,141 @@
+using uniffi.investor_core;
+using Xunit;
+
+namespace Weldefen.Tests;
+
+/// <summary>
+/// The ten rules of the native core, each called the way the app calls it: through the uniffi
+/// bindings into the library the build puts beside the tests.
+/// </summary>
+public class NativeCoreTests
+{
+    const long Expiry = 1_800_000_000_000;
+
+    [Theory]
+    [InlineData(-120_000, false)]
+    [InlineData(-60_001, false)]
+    [InlineData(-60_000, true)]
+    [InlineData(5_000, true)]
+    public void Access_token_is_refreshed_from_a_minute_before_it_expires(long nowFromExpiry, bool expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.NeedsRefresh(Expiry, Expiry + nowFromExpiry));
+
+    [Theory]
+    [InlineData(401, null, true)]
+    [InlineData(401, "NO_SESSION", true)]
+    [InlineData(400, "invalid_grant", true)]
+    [InlineData(400, "VALIDATION_FAILED", false)]
+    [InlineData(403, null, false)]
+    [InlineData(429, null, false)]
+    [InlineData(503, "invalid_grant", false)]
+    public void Only_a_refused_refresh_token_ends_the_session(int status, string? code, bool expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.EndsSession(status, code));
+
+    [Theory]
+    [InlineData("stored", "rotated", "rotated")]
+    [InlineData("stored", null, "stored")]
+    [InlineData("stored", " ", "stored")]
+    public void Refresh_keeps_the_rotated_token_when_one_is_sent(string stored, string? response, string expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.RotatedRefreshToken(stored, response));
+
+    [Theory]
+    [InlineData("""{"type":"text-delta","text":"Caf\u00e9 ✓"}""", "TextDelta { Text = Café ✓ }")]
+    [InlineData("""{"type":"low-confidence","reason":"thin"}""", "LowConfidence { Reason = thin }")]
+    [InlineData("""{"type":"low-confidence"}""", "LowConfidence { Reason =  }")]
+    [InlineData("""{"type":"conversation","id":"c-1"}""", "Conversation { Id = c-1 }")]
+    [InlineData("""{"type":"finish"}""", "Finish { }")]
+    [InlineData("""{"type":"failure","message":null}""", "Failure { Message =  }")]
+    [InlineData("   ", "nothing")]
+    [InlineData("""{"type":"ping"}""", "nothing")]
+    [InlineData("[DONE]", "Unreadable { }")]
+    [InlineData("""{"text":"no type"}""", "Unreadable { }")]
+    [InlineData("""{"type":"text-delta","text":7}""", "Unreadable { }")]
+    public void Ask_data_becomes_its_event(string data, string expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.ParseAskData(data)?.ToString() ?? "nothing");
+
+    [Fact]
+    public void Ask_sources_keep_their_order_and_missing_fields()
+    {
+        var sources = Assert.IsType<AskEvent.Sources>(InvestorCoreMethods.ParseAskData(
+            """{"type":"sources","sources":[{"title":"Annual report","sourceUrl":"https://x.example/a.pdf","internalDocId":"d1"},{"sourceUrl":null}]}"""));
+
+        Assert.Equal(new[] { new AskSource("Annual report", "https://x.example/a.pdf", "d1"), new AskSource("", null, null) }, sources.SourcesValue);
+    }
+
+    [Theory]
+    [InlineData("event: message\nid: 4\ndata: {\"type\":\"conversation\",\n: comment\ndata:ignored\ndata: \"id\":\"c-9\"}\n", "Conversation { Id = c-9 }")]
+    [InlineData("event: ping\n: keep-alive\n", "nothing")]
+    public void Ask_frame_is_read_from_its_data_lines(string frame, string expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.ParseAskFrame(frame)?.ToString() ?? "nothing");
+
+    [Theory]
+    [InlineData("Revenue rose 4% [1][2] on **strong** sales [3, 12] [market: BHP] and [market]",
+        "Revenue rose 4% |cite 1,2| on **strong** sales |cite 3,12| |market BHP| and |market ")]
+    [InlineData("[see note] and [1 stay prose", "[see note] and [1 stay prose")]
+    [InlineData("", "")]
+    public void Answer_line_splits_into_prose_citations_and_market_data(string line, string expected)
+    {
+        var parts = InvestorCoreMethods.AnswerParts(line).Select(part => part switch
+        {
+            AnswerPart.Text t => t.TextValue,
+            AnswerPart.Cite c => "cite " + string.Join(",", c.Refs),
+            AnswerPart.Market m => "market " + m.Subject,
+            _ => throw new InvalidOperationException(),
+        });
+
+        Assert.Equal(expected, string.Join("|", parts));
+    }
+
+    [Theory]
+    [InlineData("03001", "Periodic report")]
+    [InlineData("02002, 02003,06001", "Security holder details, Rights & options")]
+    [InlineData("99001,abc", null)]
+    [InlineData(null, null)]
+    public void Category_label_names_each_code_group(string? raw, string? expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.CategoryLabel(raw));
+
+    [Theory]
+    [InlineData("Annual Report 2024", null, "03001", true)]
+    [InlineData("Half year accounts", null, "03002", true)]
+    [InlineData("Investor briefing", "Quarterly Report", "14001", true)]
+    [InlineData("Dividend details", null, "10001", false)]
+    [InlineData("Change of Director's Interest Notice", null, "02007", false)]
+    [InlineData("Appendix 3B quarterly report", null, null, false)]
+    public void Report_filing_is_decided_by_title_type_and_category(string title, string? kind, string? category, bool expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.IsReportFiling(title, kind, category));
+
+    const string Status = """{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"1.2","notes":"Faster alerts"},"macos":null}""";
+
+    [Theory]
+    [InlineData(Status, "1.10.0", "none")]
+    [InlineData(Status, "1.9.3", "1.10.0 https://investors.example/get False Faster alerts")]
+    [InlineData(Status, "1.1.9", "1.10.0 https://investors.example/get True Faster alerts")]
+    [InlineData(Status, "0", "1.10.0 https://investors.example/get True Faster alerts")]
+    [InlineData("""{"linux":{"version":"9.0","url":"https://x.example"}}""", "1.0.0", "none")]
+    public void Update_offer_is_read_from_the_status_for_this_platform(string status, string current, string expected)
+    {
+        var offer = InvestorCoreMethods.UpdateOffer(status, "windows", current);
+
+        Assert.Equal(expected, offer is null ? "none" : $"{offer.Version} {offer.Url} {offer.Required} {offer.Notes}");
+    }
+
+    [Theory]
+    [InlineData("{\"windows\":")]
+    [InlineData("""{"windows":{"url":"https://x.example"}}""")]
+    [InlineData("""{"windows":{"version":"two","url":"https://x.example"}}""")]
+    public void Malformed_status_fails_through_the_call_status(string status)
+    {
+        var failure = Assert.Throws<PanicException>(() => InvestorCoreMethods.UpdateOffer(status, "windows", "1.0.0"));
+
+        Assert.NotEmpty(failure.Message);
+    }
+
+    [Theory]
+    [InlineData("ASX", "BHP", "https://announcements.asx.com.au/asxpdf/20240213/pdf/064dlc6bfm.pdf?v=2", "https://links.example/asx/bhp/064dlc6bfm")]
+    [InlineData("ASX", "A&B", "https://x.example/docs/q 1.pdf", "https://links.example/asx/a%26b/q%201")]
+    [InlineData(null, "BHP", "https://x.example/docs/1.pdf", null)]
+    [InlineData("ASX", " ", "https://x.example/docs/1.pdf", null)]
+    [InlineData("ASX", "BHP", "https://x.example", null)]
+    [InlineData("ASX", "BHP", "ftp://x.example/docs/1.pdf", null)]
+    public void Announcement_short_link_is_made_only_from_all_three_parts(string? exchange, string? ticker, string? documentUrl, string? expected) =>
+        Assert.Equal(expected, InvestorCoreMethods.AnnouncementShortLink(exchange, ticker, documentUrl));
+}
