@@ -34,7 +34,7 @@ public static class CompanyAnswersCard
     {
         try
         {
-            var data = await services.GraphQL.Query<CompanyAnswersData>(new CompanyAnswersQuery<string>(companyId));
+            var data = await services.GraphQL.Query<CompanyAnswersData>(new { companyId });
             var answers = data.CompanyAnswers;
             // With no answers, the host stays collapsed.
             if (answers.Count == 0) return;

@@ -86,7 +86,7 @@ public sealed class PriceAlertEditor : UserControl
         {
             await _services.GraphQL.Mutate<SetCompanyAlertPreferenceData>(new
             {
-                input = new { companyId = _companyId, above, below },
+                input = new { companyId = _companyId, priceAbove = above, priceBelow = below },
             });
             // Remove passes a null move, so it clears only the company limits and never touches
             // the portfolio alert. The second mutation is skipped when the value is unchanged,

@@ -369,7 +369,7 @@ public static class WatchNoteCard {
                 save.IsEnabled = false;
                 try {
                     await services.GraphQL.Mutate<SetCompanyAlertPreferenceData>(
-                        new MutationVariables<PairArgs<string, string>>(new PairArgs<string, string>(companyId, box.Text.Trim())));
+                        new { input = new { companyId, watchNote = box.Text.Trim() } });
                     // Refresh first, because RenderContent reads the note back from the session.
                     await services.Session.RefreshUser();
                     RenderContent();

@@ -24,5 +24,5 @@ public static class CompanyRows
     /// </summary>
     public static async Task<List<FlowCompanyRow>> Search(GraphQLClient graphQL, string text, int limit) =>
         (await graphQL.Query<GetCompaniesData>(
-            new { text, limit })).Companies.Companies;
+            new { search = text, limit })).Companies.Companies;
 }

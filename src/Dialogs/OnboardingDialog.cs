@@ -179,7 +179,7 @@ public static class OnboardingDialog
                 switch (step)
                 {
                     case 2:
-                        await graphQL.Mutate<UpdateUserData>(new { input = new { name = name.Text.Trim() } });
+                        await graphQL.Mutate<UpdateUserData>(new { input = new { displayName = name.Text.Trim() } });
                         // The editor's picks load here so step 3 opens with a list.
                         await LoadCandidates("");
                         break;

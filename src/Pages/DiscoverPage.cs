@@ -158,7 +158,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         var learn = Try(GraphQL.QueryResult<EducationArticlesData>(cancellationToken: Life));
         var why = Try(GraphQL.QueryResult<MoverExplanationsData>(cancellationToken: Life));
         var listings = Try(GraphQL.QueryResult<NewListingsData>(cancellationToken: Life));
-        var sectorList = Try(GraphQL.QueryResult<CompanySectorsData>(new { filter = (string?)null }, Life));
+        var sectorList = Try(GraphQL.QueryResult<CompanySectorsData>(new { region = (string?)null }, Life));
         var exchanges = Try(GraphQL.QueryResult<CompanyExchangesData>(cancellationToken: Life));
         var mentions = Try(GraphQL.QueryResult<GetTrendingMentionsData>(new { limit = 8 }, Life));
         // Visitors get a completed empty result, so the WhenAll and the tuple unpacking below stay

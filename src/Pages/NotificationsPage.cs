@@ -73,7 +73,7 @@ public sealed class NotificationsPage : MemberPage
         {
             await Guard(async () =>
             {
-                var notifications = (await GraphQL.Query<GetMyNotificationsData>(new { take = 100 }, Life))?.MyNotifications;
+                var notifications = (await GraphQL.Query<GetMyNotificationsData>(new { limit = 100 }, Life))?.MyNotifications;
 
                 // The body and the card map are cleared together, because Highlight walks _cards
                 // and a stale entry would point at a card no longer on screen.
@@ -102,10 +102,10 @@ public sealed class NotificationsPage : MemberPage
                 {
                     try
                     {
-                        // The company id is passed as the company code. A lookup that fails or
+                        // A lookup that fails or
                         // returns nothing leaves that id out of the map, and the card falls back
                         // to the title text.
-                        var company = (await GraphQL.Query<GetCompanyData>(new { code = companyId }, Life))?.Company;
+                        var company = (await GraphQL.Query<GetCompanyData>(new { id = companyId }, Life))?.Company;
                         if (company != null) companies[companyId] = company;
                     }
                     catch (Exception) { }

@@ -27,7 +27,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
 
         // One request per group, started together so the page is as slow as its slowest query, not the
         // sum of them. The screener's companies are merged into the companies group.
-        var companies = Run(GraphQL.Query<GetCompaniesData>(new { search = text, first = 20 }, Life));
+        var companies = Run(GraphQL.Query<GetCompaniesData>(new { search = text, limit = 20 }, Life));
         var announcements = Run(GraphQL.Query<SearchAnnouncementsData>(new { query = text, first = 20 }, Life));
         var people = Run(GraphQL.Query<SearchPeopleData>(new { query = text, first = 10 }, Life));
         var events = Run(GraphQL.Query<SearchEventsData>(new { query = text, days = 90 }, Life));

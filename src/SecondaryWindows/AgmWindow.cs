@@ -127,7 +127,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
     {
         // If the company lookup fails, the title simply stays "AGM" and session polling still goes
         // ahead.
-        try { _company = (await _services.GraphQL.Query(new GetCompanyQuery(_companyId)))?.Company; }
+        try { _company = (await _services.GraphQL.Query<GetCompanyData>(new { id = _companyId }))?.Company; }
         catch (Exception) { }
         Bar.Title = _company?.Name is { } n ? n + " AGM" : "AGM";
 
@@ -145,7 +145,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
     {
         try
         {
-            _session = (await _services.GraphQL.Query(new AgmSessionQuery(_companyId)))?.AgmSession;
+            _session = (await _services.GraphQL.Query<AgmSessionData>(new { id = _companyId }))?.AgmSession;
             // With no session there are no votes or questions to render, so the refresh stops
             // after setting the note.
             if (_session is null) { _streamNote.Text = "There's no AGM session for this company."; return; }
@@ -189,7 +189,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
 
             if (_session?.Id is { } id)
             {
-                var questions = (await _services.GraphQL.Query(new AgmQuestionsQuery(id)))?.AgmQuestions;
+                var questions = (await _services.GraphQL.Query<AgmQuestionsData>(new { sessionId = id }))?.AgmQuestions;
                 RenderQuestions(questions);
             }
         }
@@ -242,7 +242,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
                 if (vote == r?.MyVote) return;   // the combo just shows the current vote when the list is re-rendered
                 try
                 {
-                    await _services.GraphQL.Mutate(new SubmitAgmVoteMutation(vote, _companyId, resolutionId, _session?.Id));
+                    await _services.GraphQL.Mutate<SubmitAgmVoteData>(new { vote, companyId = _companyId, resolutionId, sessionId = _session?.Id });
                     // A refresh after voting pulls the new tallies and rebuilds this list.
                     await Refresh();
                 }
@@ -270,7 +270,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
             AutomationProperties.SetName(up, $"Upvote, {q?.UpvoteCount ?? 0} votes");
             up.Click += async (_, _) =>
             {
-                try { await _services.GraphQL.Mutate(new UpvoteAgmQuestionMutation(q?.Id, _companyId)); await Refresh(); }
+                try { await _services.GraphQL.Mutate<UpvoteAgmQuestionData>(new { questionId = q?.Id, companyId = _companyId }); await Refresh(); }
                 catch (Exception ex) { Bar.Subtitle = ErrorText.UserMessage(ex); }
             };
             var by = q?.AuthorUserId == _services.Session.UserId ? "You" : q?.AuthorDisplayName;
@@ -290,7 +290,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
 
         try
         {
-            await _services.GraphQL.Mutate(new SubmitAgmQuestionMutation(body, _companyId, id));
+            await _services.GraphQL.Mutate<SubmitAgmQuestionData>(new { body, companyId = _companyId, sessionId = id });
             // The text is cleared only after the server accepts the question, so a failed submit
             // keeps what was typed.
             _question.Text = "";

@@ -29,7 +29,7 @@ public static class MarketDataTab
             tiles.Content = c.Ws.IsAsxCompany ? Ui.AsxMarketTiles(md.TopHolders, md.CapPosition, md.VwapPosition, md.Index) : Ui.ReportedMarketTiles(md.TopHolders, md.CapPosition, md.Index);
             // Dates that Formatters.Date cannot parse are dropped, and the points are sorted
             // ascending so that grouping and change rely on order.
-            year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { c.ExchangeCode, c.TickerCode, Period = new[] { "P1Y" } }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
+            year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
             RenderHistory();
         }
         void RenderHistory()
