@@ -446,7 +446,7 @@ public sealed class MainWindow : Window
         // This chord does nothing unless the user is a member and question counts are enabled.
         Add(VirtualKey.I, VirtualKeyModifiers.Control | VirtualKeyModifiers.Menu, () => { if (_services.Session.IsMember && _services.Session.Features.QuestionCounts) { Nav.InboxQuestions = true; Nav.Select(Surface.Inbox); } });
         Add(VirtualKey.N, VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, () => Nav.Select(Surface.Notifications));
-        Add(VirtualKey.J, VirtualKeyModifiers.Control, () => Nav.Ask());
+        Add(VirtualKey.J, VirtualKeyModifiers.Control, () => Nav.Ask(null));
         Add(VirtualKey.O, VirtualKeyModifiers.Control, () => OpenCompanyDialog.Present(this));
         // Ctrl+F and Ctrl+Shift+F are separate accelerators because the modifiers must match
         // exactly.

@@ -16,7 +16,7 @@ public static class Program
         {
             // Awaits in the pages resume on the UI thread through this context.
             SynchronizationContext.SetSynchronizationContext(new DispatcherQueueSynchronizationContext(DispatcherQueue.GetForCurrentThread()));
-            _ = new App();
+            new App();
         });
     }
 }

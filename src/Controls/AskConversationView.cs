@@ -1,6 +1,6 @@
 using Weldefen.Core;
 using Weldefen.Core.Api;
-using Weldefen.Core.AskStream;
+using static Weldefen.Core.AskStream;
 using Weldefen.Shell;
 using Microsoft.UI;
 using Microsoft.UI.Input;
@@ -247,7 +247,7 @@ public sealed class AskConversationView : UserControl
 		};
 		var company = CompanyName ?? "The company";
 		if (match.Answer is { } answer)
-			_othersSlot.Content = QuestionViews.AnswerCard(answer, companyId, company, company + " has already answered this", action: card);
+			_othersSlot.Content = QuestionViews.AnswerCard(answer, companyId, company, company + " has already answered this", footer: card);
 		else _othersSlot.Content = card;
 		_othersSlot.Visibility = Visibility.Visible;
 	}
@@ -432,8 +432,8 @@ public sealed class AskConversationView : UserControl
 		// existing sign-in rather than losing the question.
 		if (!_services.Session.IsMember)
 		{
-			_nav.RequireMember(signInFirst: false,
-				then: () => _ = Ask(question));
+			_nav.RequireMember(false,
+				() => _ = Ask(question));
 			return;
 		}
 		_input.Text = "";
@@ -524,7 +524,7 @@ public sealed class AskConversationView : UserControl
 		var view = turn.View;
 		view.Children.Clear();
 		view.Spacing = 14;
-		var bubble = ChatParts.Bubble(Ui.Body(turn.Question, new SolidColorBrush(Colors.White)), sent: true, run: BubbleRun.Only);
+		var bubble = ChatParts.Bubble(Ui.Body(turn.Question, new SolidColorBrush(Colors.White)), mine: true, run: BubbleRun.Only);
 		bubble.Margin = new(80, 0, 0, 0);
 		view.Children.Add(bubble);
 

@@ -130,8 +130,8 @@ public static class ChatParts
     {
         // Only the outer end of a run is fully round. For example, my First bubble gives (18, 18,
         // 5, 18), flattening just the bottom-right corner on the sender's side.
-        double top = run is BubbleRun.Single or BubbleRun.First ? 18 : 5;
-        double bottom = run is BubbleRun.Single or BubbleRun.Last ? 18 : 5;
+        double top = run is BubbleRun.Only or BubbleRun.First ? 18 : 5;
+        double bottom = run is BubbleRun.Only or BubbleRun.Last ? 18 : 5;
         return mine
             ? new CornerRadius(18, top, bottom, 18)
             : new CornerRadius(top, 18, 18, bottom);

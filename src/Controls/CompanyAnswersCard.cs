@@ -46,7 +46,7 @@ public static class CompanyAnswersCard
                 body.IsTextSelectionEnabled = true;
                 // These values are copied into per-answer locals so each link opens its own
                 // document.
-                int documentId = answer.Citation.DocumentId;
+                string documentId = answer.Citation.DocumentId;
                 string url = answer.Citation.Url;
                 var source = Ui.Link("Cites " + answer.Citation.Title,
                     () => SecondaryWindows.ReaderWindow.Open(companyId, documentId, false, url));

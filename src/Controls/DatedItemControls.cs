@@ -130,7 +130,7 @@ public static class DatedItemControls
         if (id is null) return null;
         // The id is captured in the lambda after the null check, so the click handler always opens
         // with a non-null source id.
-        Button button = Ui.Button("Source", () => SecondaryWindows.ReaderWindow.Open(item.CompanyId, id), symbol: "\uE8A5");
+        Button button = Ui.Button("Source", () => SecondaryWindows.ReaderWindow.Open(item.CompanyId, id), glyph: "\uE8A5");
         ToolTipService.SetToolTip(button, item.SourceTitle);
         AutomationProperties.SetName(button, "Source: " + item.SourceTitle);
         button.VerticalAlignment = VerticalAlignment.Center;

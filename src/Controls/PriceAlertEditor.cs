@@ -35,6 +35,44 @@ public sealed class PriceAlertEditor : UserControl
     public event Action? Done;
 
     /// <summary>
+    /// Opens on what is saved for the company and the portfolio, so saving unchanged fields
+    /// changes nothing; the last price is the hint for where the limits sit.
+    /// </summary>
+    public PriceAlertEditor(string companyId, string label, double? lastPrice)
+    {
+        _services = AppServices.Shared!;
+        _companyId = companyId;
+        var user = _services.Session.User;
+        var saved = user?.CompanyAlertPreferences?.FirstOrDefault(p => p.CompanyId == companyId);
+        var hint = lastPrice is { } last ? "Last " + Formatters.PlainPrice(last) : "None";
+        // Written in invariant culture, the form Parse reads back.
+        string Field(double? value) => value?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "";
+        _above = new TextBox { Header = "Alert above", PlaceholderText = hint, Text = Field(saved?.PriceAbove) };
+        _below = new TextBox { Header = "Alert below", PlaceholderText = hint, Text = Field(saved?.PriceBelow) };
+        _move = new ComboBox { Header = "When my portfolio moves in a day", HorizontalAlignment = HorizontalAlignment.Stretch };
+        foreach (var move in Moves) _move.Items.Add(move == 0 ? "Don't alert" : $"{move}% or more");
+        _move.SelectedIndex = Math.Max(0, Array.IndexOf(Moves, user?.PortfolioAlertConfig?.DailyMovePct ?? 0));
+        _save = Ui.Button("Save", SaveClicked, accent: true);
+        _remove = Ui.Button("Remove", RemoveClicked);
+        _note = Ui.Caption("Leave a price empty for no limit.");
+
+        _above.TextChanged += AboveChanged;
+        _below.TextChanged += BelowChanged;
+        _above.KeyDown += InputKeyDown;
+        _below.KeyDown += InputKeyDown;
+        Loaded += EditorLoaded;
+
+        Width = 320;
+        Content = Ui.V(12,
+            Ui.Strong(label, 16),
+            Ui.Row("*,*", 8, _above, _below),
+            _move,
+            _note,
+            Ui.Row("*,Auto,Auto", 8, null, _remove, _save));
+        Validate();
+    }
+
+    /// <summary>
     /// True when the text is a positive price, and blank and "none" both mean
     /// no limit. Accepts the "A$"/"$" prefix a copied quote carries.
     /// </summary>

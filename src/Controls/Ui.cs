@@ -62,7 +62,8 @@ public static class Ui
         double size = 14,
         FontWeight? weight = null,
         Brush? brush = null,
-        bool wrap = true)
+        bool wrap = true,
+        bool selectable = false)
     {
         // With wrapping on there is no trimming, and with wrapping off the text ends in an
         // ellipsis. The two settings are always paired.
@@ -73,7 +74,7 @@ public static class Ui
             FontWeight = weight ?? FontWeights.Normal,
             TextWrapping = wrap ? TextWrapping.WrapWholeWords : TextWrapping.NoWrap,
             TextTrimming = wrap ? TextTrimming.None : TextTrimming.CharacterEllipsis,
-            IsTextSelectionEnabled = false,
+            IsTextSelectionEnabled = selectable,
         };
 
         if (brush is not null) block.Foreground = brush;
@@ -81,14 +82,18 @@ public static class Ui
         return block;
     }
 
-    public static TextBlock Caption(string? text, Brush? brush = null, bool wrap = true) =>
-        Text(text, 12, brush: brush ?? TextSecondary, wrap: wrap);
+    public static TextBlock Caption(string? text, Brush? brush = null, bool wrap = true, bool bold = false) =>
+        Text(text, 12, bold ? FontWeights.SemiBold : null, brush ?? TextSecondary, wrap);
 
-    public static TextBlock Body(string? text, Brush? brush = null, bool wrap = true) =>
-        Text(text, 14, brush: brush, wrap: wrap);
+    public static TextBlock Body(string? text, Brush? brush = null, bool wrap = true, bool selectable = false) =>
+        Text(text, 14, brush: brush, wrap: wrap, selectable: selectable);
 
-    public static TextBlock Strong(string? text, double size = 14, bool wrap = true) =>
-        Text(text, size, FontWeights.SemiBold, null, wrap);
+    /// <summary>Semibold already; bold takes it one step heavier, for a heading inside a card.</summary>
+    public static TextBlock Strong(string? text, double size = 14, bool wrap = true, bool bold = false) =>
+        Text(text, size, bold ? FontWeights.Bold : FontWeights.SemiBold, null, wrap);
+
+    /// <summary>A quiet line in place of a section's content, such as why it couldn't load.</summary>
+    public static TextBlock Message(string? text) => Body(text, TextSecondary);
 
     public static TextBlock Subtitle(string? text) => Text(text, 20, FontWeights.SemiBold);
 
@@ -314,8 +319,15 @@ public static class Ui
 
     // MARK: - Controls
 
-    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null)
+    /// <summary>
+    /// A text button, with a glyph before the label when one is given. Callers name the accent
+    /// style prominent, primary, filled or app, and the glyph icon; each means the same.
+    /// </summary>
+    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null,
+        bool prominent = false, bool primary = false, bool filled = false, bool app = false, string? icon = null)
     {
+        accent |= prominent || primary || filled || app;
+        glyph ??= icon;
         var button = new Button
         {
             Content = glyph is null
@@ -365,10 +377,14 @@ public static class Ui
     }
 
     /// <summary>A grey placeholder block shown while content loads.</summary>
-    public static Rectangle Skeleton(double width, double height) => new()
+    /// <summary>
+    /// Without a width it fills its slot (up to maxWidth); without a height it is one line of text.
+    /// </summary>
+    public static Rectangle Skeleton(double width = double.NaN, double height = 16, double maxWidth = double.PositiveInfinity) => new()
     {
         Width = width,
         Height = height,
+        MaxWidth = maxWidth,
         RadiusX = 4,
         RadiusY = 4,
         Fill = Brush("SkeletonBrush"),
@@ -377,7 +393,7 @@ public static class Ui
     /// <summary>
     /// An in-page status message that stays open, with an optional retry action.
     /// </summary>
-    public static InfoBar Banner(string title, string? message, InfoBarSeverity severity, Action? retry = null)
+    public static InfoBar Banner(string title, string? message, InfoBarSeverity severity = InfoBarSeverity.Error, Action? retry = null)
     {
         var bar = new InfoBar
         {
@@ -396,12 +412,12 @@ public static class Ui
     }
 
     /// <summary>The welcoming empty state: what is missing and what to do next.</summary>
-    public static FrameworkElement Empty(string glyph, string title, string message, string? actionLabel = null, Action? action = null)
+    public static FrameworkElement Empty(string? glyph, string? title, string message, string? actionLabel = null, Action? action = null)
     {
         var panel = V(
             8,
-            Icon(glyph, 32, TextTertiary),
-            Strong(title, 16),
+            glyph is null ? null : Icon(glyph, 32, TextTertiary),
+            title is null ? null : Strong(title, 16),
             Body(message, TextSecondary),
             actionLabel is null ? null : Button(actionLabel, action!, accent: true));
 
@@ -418,6 +434,31 @@ public static class Ui
 
         return panel;
     }
+
+    /// <summary>The empty state as a single line, for a section inside a page.</summary>
+    public static FrameworkElement Empty(string message) => Empty(null, null, message);
+
+    /// <summary>A panel in place of content only members see: a lock and what it takes to open it.</summary>
+    public static Border Locked(string message) => Card(Row("Auto,*", 12, Icon("\uE72E", 20, TextSecondary), Body(message, TextSecondary)));
+
+    // MARK: - Market data
+
+    /// <summary>An ASX listing has a delayed trading feed, so its day's figures lead the reported ones.</summary>
+    public static UIElement AsxMarketTiles(Core.Api.GetCompanyMarketDataData.CompanyData? company) => V(10,
+        Pages.Company.TabKit.Tiles(
+            ("Last price", company?.Price?.Value ?? ""),
+            ("Today", company?.Price?.DeltaLabel ?? ""),
+            ("Volume", Formatters.Compact(company?.Stats?.Volume)),
+            ("52-week range", company?.Stats?.PriceRange52w ?? "")),
+        ReportedMarketTiles(company));
+
+    /// <summary>The figures a company reports, which every listing has.</summary>
+    public static UIElement ReportedMarketTiles(Core.Api.GetCompanyMarketDataData.CompanyData? company) => Pages.Company.TabKit.Tiles(
+        ("Market cap", company?.Stats?.MarketCap ?? ""),
+        ("Shares on issue", Formatters.Compact(company?.Stats?.SharesOutstanding)),
+        ("P/E ratio", company?.Stats?.PeRatio ?? ""),
+        ("EPS", company?.Stats?.Eps is { } eps ? Formatters.Price(eps) : ""),
+        ("Dividend yield", string.Join(" ", new[] { company?.Stats?.DividendYield, company?.Stats?.DividendYieldPeriod }.Where(s => !string.IsNullOrEmpty(s)))));
 
     // MARK: - Structure
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Weldefen.Controls;
 using Weldefen.Core;
 using Weldefen.Core.Api;
 using Microsoft.UI.Xaml;

@@ -57,7 +57,7 @@ public static partial class VerifyHoldingDialog
 
         string? filePath = null;
         var fileLabel = Ui.Caption("A PDF or photo of a recent holding statement from your broker or custodian, up to 10 MB.");
-        var chooseFile = Ui.Button("Choose file…", glyph: "\uE8E5", action: () => { });
+        var chooseFile = Ui.Button("Choose file…", glyph: "\uE8E5", onClick: () => { });
         var fileFields = Ui.V(8, chooseFile, fileLabel);
         fileFields.Visibility = Visibility.Collapsed;
 

@@ -50,7 +50,7 @@ public sealed class CalendarPage : MemberPage
         };
         Content = HeaderAndBody(heading,
             Split(new ScrollViewer { Content = body, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled },
-                preview, width: 420));
+                preview, 420));
         // A placeholder until the load finishes; both the success and error paths clear it before
         // adding content.
         body.Children.Add(Ui.Skeleton(double.NaN, 200));

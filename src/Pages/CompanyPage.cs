@@ -2,7 +2,6 @@ using Weldefen.Controls;
 using Weldefen.Core;
 using Weldefen.Core.Api;
 using Weldefen.Dialogs;
-using Weldefen.Models;
 using Weldefen.Pages.Company;
 using Weldefen.SecondaryWindows;
 using Weldefen.Shell;
@@ -298,7 +297,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
 
     private async Task ShowAskDialog()
     {
-        var panel = new AskConversationView(Services, Nav, Window, _model.Id) { Height = 560 };
+        var panel = new AskConversationView(Services, Nav, Window, _model.Id, null, null) { Height = 560 };
         await new ContentDialog
         {
             XamlRoot = Window.Content.XamlRoot,

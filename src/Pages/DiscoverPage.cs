@@ -314,12 +314,12 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         };
         foreach (var element in ((StackPanel)badge.Child).Children.OfType<FrameworkElement>())
             element.VerticalAlignment = VerticalAlignment.Center;
-        var timestamp = Ui.Text(Refresher.UpdatedText, 11, Brush: muted);
+        var timestamp = Ui.Text(Refresher.UpdatedText, 11, brush: muted);
         timestamp.VerticalAlignment = VerticalAlignment.Center;
         var header = Ui.Row("Auto,*", 8, badge, timestamp);
         var level = Ui.Figure(Formatters.Level(lead.Level), 40, ink, FontWeights.Medium);
         var lead1 = Ui.H(18, [
-            Ui.V(4, [Ui.Text(lead.Name, 12, Brush: muted, wrap: true), level]),
+            Ui.V(4, [Ui.Text(lead.Name, 12, brush: muted, wrap: true), level]),
             Change(lead.ChangePercent, MoveCardGap)
         ]);
         ((FrameworkElement)lead1.Children[1]).VerticalAlignment = VerticalAlignment.Bottom;
@@ -341,7 +341,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             {
                 BorderBrush = hairline, BorderThickness = new Thickness(i % columns == 0 ? 0 : 1, 0, 0, 0),
                 Padding = new Thickness(i % columns == 0 ? 0 : 14, 0, 12, 0),
-                Child = Ui.V(3, [Ui.Text(index.Name, 11, Brush: muted), Ui.Figure(Formatters.Level(index.Level), 15, ink, FontWeights.Medium), Change(index.ChangePercent, 11)])
+                Child = Ui.V(3, [Ui.Text(index.Name, 11, brush: muted), Ui.Figure(Formatters.Level(index.Level), 15, ink, FontWeights.Medium), Change(index.ChangePercent, 11)])
             };
             AutomationProperties.SetName(tile, $"{index.Name}, {Formatters.Level(index.Level)}, {Formatters.SpokenChange(index.ChangePercent)}");
             Grid.SetRow(tile, i / columns);
@@ -790,7 +790,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
     }
 
     /// <summary>The ✦ mark for a topic that is new in the trending list.</summary>
-    private static TextBlock ListingMark() => Ui.Text("✦", 13, Brush: Ui.AccentInk);
+    private static TextBlock ListingMark() => Ui.Text("✦", 13, brush: Ui.AccentInk);
 
     private static Border Tile(FrameworkElement icon)
     {
@@ -812,7 +812,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // An empty or missing excerpt adds no line, so rows without one stay compact.
         if (!string.IsNullOrEmpty(excerpt))
         {
-            var line = Ui.Text(excerpt, 12, Brush: Ui.TextSecondary, wrap: true);
+            var line = Ui.Text(excerpt, 12, brush: Ui.TextSecondary, wrap: true);
             line.Margin = new Thickness(0, 2, 0, 0);
             line.MaxLines = 2;
             line.TextTrimming = TextTrimming.CharacterEllipsis;

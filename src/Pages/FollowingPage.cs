@@ -148,7 +148,7 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
 
             Content = HeaderAndBody(
                 WeldefenPage.Header("Following", countText, _search, Refresher.Element),
-                Split(column, _preview, detailMin: 380));
+                Split(column, _preview, 380));
             // Runs after Content is set so the list fills the controls already in the page.
             RenderList();
             Services.Analytics.ContentShown("following");

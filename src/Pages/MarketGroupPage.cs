@@ -246,7 +246,7 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
         return button;
     }
 
-    protected async Task<List<FlowCompanyRow>> Companies(GraphQLClient graphQL, string industry, string exchange)
+    protected async Task<List<FlowCompanyRow>> Companies(GraphQLClient graphQL, string? industry = null, string? exchange = null)
     {
         // At most 100 companies come back; `Total` can exceed that, which the detail line reports
         // as "Largest 100 of N".

@@ -1,7 +1,6 @@
 using Weldefen.Controls;
 using Weldefen.Core;
 using Weldefen.Core.Api;
-using Weldefen.Core.Network;
 using Weldefen.Shell;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
@@ -147,7 +146,7 @@ public abstract class MemberPage : WeldefenPage
         // Members load straight away; guests see a skeleton while the session is still refreshing,
         // so the sign-in prompt does not flash before membership is known.
         if (Session.IsMember) return LoadMember();
-        if (Session.Phase == RefreshPhase.Loading)
+        if (Session.Phase == SessionPhase.Restoring)
         {
             Content = Scroll(Ui.Skeleton(double.NaN, 200));
             return Task.CompletedTask;
@@ -228,8 +227,8 @@ public abstract class MemberPage : WeldefenPage
 
         var open = Ui.Link("Open company", () => Nav.OpenCompany(id, CompanyTab.Overview));
         var body = Company.OverviewTab.Build(new Company.CompanyTabContext(Services, Nav, Window, model, Life,
-            OpenReader: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: false),
-            OpenFilingPdf: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: true)));
+            OpenFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: false),
+            AskAboutFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: true)));
         var content = new Grid
         {
             Padding = new Thickness(24, 0, 32, 0),

@@ -15,7 +15,7 @@ using WinUi = Weldefen.Controls.Ui;
 
 namespace Weldefen.Pages;
 
-public sealed class SettingsPage(AppServices services, NavigationModel nav, Shell.MainWindow window, string section) : WeldefenPage(services, nav, window) {
+public sealed class SettingsPage(AppServices services, NavigationModel nav, MainWindow window, string section) : WeldefenPage(services, nav, window) {
 	// Notification settings live on the user's account and reach every surface through it.
 	NotificationSettings? Settings => Session.User?.NotificationSettings;
 
@@ -55,7 +55,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Shel
 		if (tag is not ("general" or "accessibility") && !Session.IsMember) {
 			_body.Content = WinUi.Empty("\uE77B", "Sign in to change these settings",
 				"Notifications, your account and privacy are kept with your Weldefen account.",
-				actionLabel: "Sign in", onAction: () => Member(Render));
+				actionLabel: "Sign in", action: () => Member(Render));
 			return;
 		}
 		_body.Content = tag switch {

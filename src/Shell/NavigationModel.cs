@@ -1,6 +1,6 @@
 namespace Weldefen.Shell;
 
-using Core.AskStream;
+using static Core.AskStream;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 

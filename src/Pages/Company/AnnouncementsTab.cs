@@ -77,7 +77,7 @@ public static class AnnouncementsTab
                         Ui.Figure(d is { } v ? Formatters.FullDate(v) : "-"),
                         title,
                         f?.IsPriceSensitive == true ? Ui.PriceSensitive() : null,
-                        Ui.Figure(f?.FileSize ?? "", color: Ui.TextSecondary));
+                        Ui.Figure(f?.FileSize ?? "", brush: Ui.TextSecondary));
                     // The row opens the filing - and is a button, not a <see cref="Border"/>
                     // with a tap handler, so screen readers can name and activate it.
                     var button = Ui.RowButton(bar, () => c.OpenFiling(f.Id),

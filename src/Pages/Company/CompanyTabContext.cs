@@ -1,4 +1,5 @@
 using System.Threading;
+using Weldefen.Core;
 using Weldefen.Shell;
 
 namespace Weldefen.Pages.Company;
@@ -11,4 +12,8 @@ public sealed record CompanyTabContext(AppServices Services, NavigationModel Nav
 {
     /// <summary>Run a member-only action.</summary>
     public void Member(Action action) => Nav.RequireMember(Services.Session.IsMember, action);
+
+    public GraphQLClient GraphQL => Services.GraphQL;
+    public string? ExchangeCode => Model.Exchange;
+    public string? TickerCode => Model.Ticker;
 }

@@ -24,12 +24,12 @@ public static class MarketDataTab
         async Task Load()
         {
             // Unauthenticated users get a locked panel in both slots, and nothing is queried.
-            if (!Auth.IsAuthenticated) { tiles.Content = history.Content = Ui.Locked(Copy.MarketDataLocked); return; }
+            if (!c.Services.Session.IsMember) { foreach (var slot in new[] { tiles, history }) slot.Content = Ui.Locked("Market data is for members. Sign in to see it."); return; }
             var md = await c.GraphQL.Query<GetCompanyMarketDataData>(new { c.ExchangeCode, c.TickerCode }, CancellationToken.None);
-            tiles.Content = c.Ws.IsAsxCompany ? Ui.AsxMarketTiles(md.TopHolders, md.CapPosition, md.VwapPosition, md.Index) : Ui.ReportedMarketTiles(md.TopHolders, md.CapPosition, md.Index);
+            tiles.Content = c.ExchangeCode == "ASX" ? Ui.AsxMarketTiles(md.Company) : Ui.ReportedMarketTiles(md.Company);
             // Dates that Formatters.Date cannot parse are dropped, and the points are sorted
             // ascending so that grouping and change rely on order.
-            year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { c.ExchangeCode, c.TickerCode, Period = new[] { "P1Y" } }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
+            year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
             RenderHistory();
         }
         void RenderHistory()

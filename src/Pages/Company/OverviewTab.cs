@@ -83,8 +83,8 @@ public static class OverviewTab
         var ranges = new SelectorBar();
         for (var i = 0; i < CompanyModel.Ranges.Length; i++)
         {
-            var item = Ui.Selector(CompanyModel.Ranges[i].label, i);
-            AutomationProperties.SetName(item, CompanyModel.Ranges[i].accessible);
+            var item = Ui.Selector(CompanyModel.Ranges[i].Label, i);
+            AutomationProperties.SetName(item, CompanyModel.Ranges[i].Word);
             ranges.Items.Add(item);
             // Preselects the model's stored range so the bar matches the chart the page was opened
             // with.

@@ -9,6 +9,9 @@ namespace Weldefen.Pages.Company;
 /// <summary>Small presenters shared across the company tabs.</summary>
 internal static class TabKit
 {
+    /// <summary>Whether the page the tab belongs to is still showing, so late results may be written.</summary>
+    public static bool Current(CompanyTabContext c) => !c.Life.IsCancellationRequested;
+
     public static ScrollViewer Scroll(UIElement content) => new()
     {
         Content = new Border { Padding = new Thickness(0, 16, 0, 32), Child = content },
