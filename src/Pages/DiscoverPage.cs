@@ -423,7 +423,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         {
             // Keep a banner if the failure put one here; otherwise an empty state.
             if (_moves.Content is not InfoBar)
-                _moves.Content = Ui.Empty("Prices appear here once the market opens.", "No moves yet",
+                _moves.Content = Ui.Empty("\uE8CB", "No moves yet",
                     "Prices appear here once the market opens.");
             return;
         }
