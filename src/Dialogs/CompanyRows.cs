@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Weldefen.Controls;
 using Weldefen.Core;
 using Weldefen.Core.Api;
 using Microsoft.UI.Xaml;
@@ -24,5 +25,5 @@ public static class CompanyRows
     /// </summary>
     public static async Task<List<FlowCompanyRow>> Search(GraphQLClient graphQL, string text, int limit) =>
         (await graphQL.Query<GetCompaniesData>(
-            new { text, limit })).Companies.Companies;
+            new { search = text, limit })).Companies.Companies;
 }
