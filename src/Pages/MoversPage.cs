@@ -29,10 +29,11 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
     public MoversPage(AppServices services, NavigationModel nav, MainWindow window) : base(services, nav, window)
     {
         // The same steps as the first load, minus the skeletons: the chosen list stays chosen and
-        // redraws with the new figures.
+        // redraws with the new figures, and a list that failed to load comes back.
         Refresher = new PageRefresher(async () =>
         {
             await Fetch();
+            _listHost.Content = _list;
             Render();
         });
     }
