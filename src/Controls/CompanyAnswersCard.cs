@@ -34,7 +34,7 @@ public static class CompanyAnswersCard
     {
         try
         {
-            var data = await services.GraphQL.Query<CompanyAnswersData>(new CompanyAnswersQuery<string>(companyId));
+            var data = await services.GraphQL.Query<CompanyAnswersData>(new { companyId });
             var answers = data.CompanyAnswers;
             // With no answers, the host stays collapsed.
             if (answers.Count == 0) return;
@@ -46,7 +46,7 @@ public static class CompanyAnswersCard
                 body.IsTextSelectionEnabled = true;
                 // These values are copied into per-answer locals so each link opens its own
                 // document.
-                int documentId = answer.Citation.DocumentId;
+                string documentId = answer.Citation.DocumentId;
                 string url = answer.Citation.Url;
                 var source = Ui.Link("Cites " + answer.Citation.Title,
                     () => SecondaryWindows.ReaderWindow.Open(companyId, documentId, false, url));
