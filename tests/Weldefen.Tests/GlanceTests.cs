@@ -1,9 +1,11 @@
+using System.Net;
 using Weldefen.Core;
 using Weldefen.Core.Api;
 using Xunit;
 
 namespace Weldefen.Tests;
 
+[Collection(nameof(TestData))]
 public class GlanceTests
 {
     [Fact]
@@ -45,5 +47,37 @@ public class GlanceTests
         Assert.Equal("CBA \u22123.40% · BHP A$45.10 +1.20%",
             glance.Label([new(GlancePiece.Kinds.UnreadReplies), new(GlancePiece.Kinds.TopMover), new(GlancePiece.Kinds.Company, "c-bhp", "BHP")], 0, now));
         Assert.Null(glance.Label([new(GlancePiece.Kinds.UnreadReplies)], 0, now));
+    }
+
+    [Fact]
+    public async Task Refresh_loads_what_is_followed_keeps_the_last_glance_on_failure_and_empties_signed_out()
+    {
+        var status = HttpStatusCode.OK;
+        var http = new FakeHttp((_, body) => status != HttpStatusCode.OK ? new HttpResponseMessage(status)
+            : FakeHttp.Json(body!.Contains("FollowedCompaniesReporting")
+                ? """{"data":{"followedCompaniesReporting":[{"companyId":"c-bhp","name":"BHP Group","eventType":"agm","date":"2026-05-14","itemKey":"k1"}]}}"""
+                : """{"data":{"favouritedCompanies":[{"id":"c-bhp","name":"BHP Group","tickerCode":"BHP"}],"unresolvedFollowCount":0}}"""));
+        var graphQL = new GraphQLClient(http.Client(), new TokenManager(new MemoryCredentialStore(), new AuthApi(http.Client())));
+        var glance = new GlanceModel();
+        var changes = 0;
+        glance.Changed += () => changes++;
+        List<string> priced = [];
+        Task<Dictionary<string, FlowCompanyQuote.CompanyPrice>> Quotes(GraphQLClient _, IEnumerable<string> ids)
+        {
+            priced.AddRange(ids);
+            return Task.FromResult(new Dictionary<string, FlowCompanyQuote.CompanyPrice> { ["c-bhp"] = new() { Value = "A$45.10" } });
+        }
+
+        await glance.Refresh(graphQL, true, Quotes, default);
+        Assert.Equal(["c-bhp"], priced);
+        Assert.Equal(("BHP", "A$45.10", "k1"), (glance.Companies.Single().TickerCode, glance.Prices["c-bhp"].Value, glance.Dates.Single().ItemKey));
+
+        // The tray's loop awaits Refresh, so a failure must neither throw nor wipe what is shown.
+        status = HttpStatusCode.BadGateway;
+        await glance.Refresh(graphQL, true, Quotes, default);
+        Assert.Equal((1, 1), (glance.Companies.Count, changes));
+
+        await glance.Refresh(graphQL, false, Quotes, default);
+        Assert.Equal((0, 0, 0, 2), (glance.Companies.Count, glance.Prices.Count, glance.Dates.Count, changes));
     }
 }
