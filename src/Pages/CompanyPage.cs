@@ -150,14 +150,14 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         else right = V(2, Right(Figure("-", 36, TextSecondary)), Right(Caption("Price unavailable", null, true)));
 
         UpdateFollow();
-        var voice = new Button { Content = H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
+        var voice = new Button { Content = Weldefen.Controls.Ui.H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
         voice.Click += (_, _) => MessageIR();
         ToolTipService.SetToolTip(voice, "Message the IR team (Ctrl+Shift+M)");
         AutomationProperties.SetAutomationId(voice, "CompanyAskIR");
         AutomationProperties.SetName(voice, "Message " + _model.Name);
         var overflow = IconButton("\uE712", "More company commands", "CompanyMore", () => { });
         overflow.Flyout = Overflow();
-        var actions = H(4, _follow, _alert, voice, _share, overflow);
+        var actions = Weldefen.Controls.Ui.H(4, _follow, _alert, voice, _share, overflow);
         if (Session.IsMember)
         {
             var voiceButton = IconButton("\uE720", "Ask about " + _model.Name + " by voice", "CompanyVoice", () => VoiceWindow.Open(_model.Id, _model.Name));
@@ -188,7 +188,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
     private void UpdateFollow()
     {
         bool following = Session.IsFollowing(_model.Id);
-        _follow.Content = H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Weldefen.Controls.Ui.Text(following ? "Following" : "Follow"));
+        _follow.Content = Weldefen.Controls.Ui.H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Weldefen.Controls.Ui.Text(following ? "Following" : "Follow"));
         _follow.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
         _follow.BorderThickness = new Thickness(0);
         _follow.IsEnabled = !Services.IsFollowPending(_model.Id);
@@ -373,7 +373,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             var card = Card(Row("Auto,*", 12, Logo(_model.Hero?.LogoUri, _model.Name, 36), V(2, SerifTitle(_model.Name, 16), Caption(metadata, null, true))), 12);
             flyout.Content = V(10, card,
                 Caption("Opens in the Weldefen app on iPhone, and on the web everywhere else.", null, true),
-                H(8, Weldefen.Controls.Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Weldefen.Controls.Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
+                Weldefen.Controls.Ui.H(8, Weldefen.Controls.Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Weldefen.Controls.Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
             ((FrameworkElement)flyout.Content).Width = 320;
         };
         return flyout;
