@@ -53,7 +53,7 @@ public sealed partial class VoiceWindow : WeldefenSecondaryWindow
     private static readonly Color Ink = Color.FromArgb(0xFF, 0xF4, 0xF7, 0xFF);
     private static readonly Color Soft = Color.FromArgb(0xB4, 0xD6, 0xE0, 0xFF);
 
-    public static void Open(string? companyId, string? companyName)
+    public static void Open(string? companyId = null, string? companyName = null)
     {
         // A second request while the window is open only brings it forward; a different company
         // passed in is ignored.
@@ -69,6 +69,39 @@ public sealed partial class VoiceWindow : WeldefenSecondaryWindow
             VoiceSession.Shared.Stop();
         };
         window.Activate();
+    }
+
+    /// <summary>
+    /// The window starts the conversation as it opens; the orb, the words and the controls are
+    /// then redrawn from the shared session each time it changes.
+    /// </summary>
+    private VoiceWindow(string? companyId, string? companyName) : base("Ask Aloud", 420, 620)
+    {
+        _companyId = companyId;
+        _companyName = companyName;
+        if (companyName is not null) Bar.Subtitle = companyName;
+
+        _orb = new VoiceOrb(220) { Level = Level, HorizontalAlignment = HorizontalAlignment.Center };
+        _word = new TextBlock { FontSize = 24, FontWeight = Microsoft.UI.Text.FontWeights.SemiBold, Foreground = new SolidColorBrush(Ink), HorizontalAlignment = HorizontalAlignment.Center };
+        _sub = new TextBlock { FontSize = 14, Foreground = new SolidColorBrush(Soft), TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, MaxWidth = 320 };
+        // The status words change without focus moving, so a screen reader is told of them as
+        // they change.
+        AutomationProperties.SetLiveSetting(_word, AutomationLiveSetting.Polite);
+        _controls = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 32, HorizontalAlignment = HorizontalAlignment.Center };
+        // The orb and its pale ink are drawn for a dark stage whatever the app's theme.
+        Body.Content = new Grid
+        {
+            Background = new SolidColorBrush(Color.FromArgb(0xFF, 0x0A, 0x17, 0x33)),
+            RequestedTheme = ElementTheme.Dark,
+            Children = { new StackPanel { Spacing = 16, Padding = new Thickness(24), VerticalAlignment = VerticalAlignment.Center, Children = { _orb, _word, _sub, _controls } } },
+        };
+
+        _exampleTimer = DispatcherQueue.CreateTimer();
+        _exampleTimer.Interval = TimeSpan.FromSeconds(3);
+        _exampleTimer.Tick += OnExampleTick;
+        Closed += OnClosed;
+        _session.Changed += Render;
+        Begin();
     }
 
     private void Begin()
