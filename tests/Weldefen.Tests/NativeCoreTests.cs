@@ -1,12 +1,15 @@
+using Weldefen.Core;
 using uniffi.investor_core;
 using Xunit;
 
 namespace Weldefen.Tests;
 
 /// <summary>
-/// The ten rules of the native core, each called the way the app calls it: through the uniffi
-/// bindings into the library the build puts beside the tests.
+/// The ten rules of the native core, each called the way the app calls it: through its Core
+/// caller where there is one, else the uniffi bindings, into the library the build puts beside
+/// the tests.
 /// </summary>
+[Collection(nameof(TestData))]
 public class NativeCoreTests
 {
     const long Expiry = 1_800_000_000_000;
@@ -17,7 +20,8 @@ public class NativeCoreTests
     [InlineData(-60_000, true)]
     [InlineData(5_000, true)]
     public void Access_token_is_refreshed_from_a_minute_before_it_expires(long nowFromExpiry, bool expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.NeedsRefresh(Expiry, Expiry + nowFromExpiry));
+        Assert.Equal(expected, new Credentials("access", "refresh", "Bearer", DateTimeOffset.FromUnixTimeMilliseconds(Expiry))
+            .NeedsRefresh(DateTimeOffset.FromUnixTimeMilliseconds(Expiry + nowFromExpiry)));
 
     [Theory]
     [InlineData(401, null, true)]
@@ -28,7 +32,7 @@ public class NativeCoreTests
     [InlineData(429, null, false)]
     [InlineData(503, "invalid_grant", false)]
     public void Only_a_refused_refresh_token_ends_the_session(int status, string? code, bool expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.EndsSession(status, code));
+        Assert.Equal(expected, new ApiException(status, code, "Refused.").EndsSession);
 
     [Theory]
     [InlineData("stored", "rotated", "rotated")]
@@ -43,29 +47,29 @@ public class NativeCoreTests
     [InlineData("""{"type":"low-confidence"}""", "LowConfidence { Reason =  }")]
     [InlineData("""{"type":"conversation","id":"c-1"}""", "Conversation { Id = c-1 }")]
     [InlineData("""{"type":"finish"}""", "Finish { }")]
-    [InlineData("""{"type":"failure","message":null}""", "Failure { Message =  }")]
+    [InlineData("""{"type":"failure","message":null}""", "Failure { Message = Couldn't answer just now., Unreadable = False }")]
     [InlineData("   ", "nothing")]
     [InlineData("""{"type":"ping"}""", "nothing")]
-    [InlineData("[DONE]", "Unreadable { }")]
-    [InlineData("""{"text":"no type"}""", "Unreadable { }")]
-    [InlineData("""{"type":"text-delta","text":7}""", "Unreadable { }")]
+    [InlineData("[DONE]", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
+    [InlineData("""{"text":"no type"}""", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
+    [InlineData("""{"type":"text-delta","text":7}""", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
     public void Ask_data_becomes_its_event(string data, string expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.ParseAskData(data)?.ToString() ?? "nothing");
+        Assert.Equal(expected, AskStream.Parse(data)?.ToString() ?? "nothing");
 
     [Fact]
     public void Ask_sources_keep_their_order_and_missing_fields()
     {
-        var sources = Assert.IsType<AskEvent.Sources>(InvestorCoreMethods.ParseAskData(
+        var sources = Assert.IsType<Core.AskEvent.Sources>(AskStream.Parse(
             """{"type":"sources","sources":[{"title":"Annual report","sourceUrl":"https://x.example/a.pdf","internalDocId":"d1"},{"sourceUrl":null}]}"""));
 
-        Assert.Equal(new[] { new AskSource("Annual report", "https://x.example/a.pdf", "d1"), new AskSource("", null, null) }, sources.SourcesValue);
+        Assert.Equal(new[] { new Core.AskSource("Annual report", "https://x.example/a.pdf", "d1"), new Core.AskSource("", null, null) }, sources.List);
     }
 
     [Theory]
     [InlineData("event: message\nid: 4\ndata: {\"type\":\"conversation\",\n: comment\ndata:ignored\ndata: \"id\":\"c-9\"}\n", "Conversation { Id = c-9 }")]
     [InlineData("event: ping\n: keep-alive\n", "nothing")]
     public void Ask_frame_is_read_from_its_data_lines(string frame, string expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.ParseAskFrame(frame)?.ToString() ?? "nothing");
+        Assert.Equal(expected, AskStream.ParseFrame(frame)?.ToString() ?? "nothing");
 
     [Theory]
     [InlineData("Revenue rose 4% [1][2] on **strong** sales [3, 12] [market: BHP] and [market]",
@@ -91,7 +95,7 @@ public class NativeCoreTests
     [InlineData("99001,abc", null)]
     [InlineData(null, null)]
     public void Category_label_names_each_code_group(string? raw, string? expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.CategoryLabel(raw));
+        Assert.Equal(expected, FilingCategory.Label(raw!));
 
     [Theory]
     [InlineData("Annual Report 2024", null, "03001", true)]
@@ -101,20 +105,20 @@ public class NativeCoreTests
     [InlineData("Change of Director's Interest Notice", null, "02007", false)]
     [InlineData("Appendix 3B quarterly report", null, null, false)]
     public void Report_filing_is_decided_by_title_type_and_category(string title, string? kind, string? category, bool expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.IsReportFiling(title, kind, category));
+        Assert.Equal(expected, FilingCategory.IsReport(title, kind!, category!));
 
-    const string Status = """{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"1.2","notes":"Faster alerts"},"macos":null}""";
-
+    /// <summary>The app's own version here is 1.0.0, from the build.</summary>
     [Theory]
-    [InlineData(Status, "1.10.0", "none")]
-    [InlineData(Status, "1.9.3", "1.10.0 https://investors.example/get False Faster alerts")]
-    [InlineData(Status, "1.1.9", "1.10.0 https://investors.example/get True Faster alerts")]
-    [InlineData(Status, "0", "1.10.0 https://investors.example/get True Faster alerts")]
-    [InlineData("""{"linux":{"version":"9.0","url":"https://x.example"}}""", "1.0.0", "none")]
-    public void Update_offer_is_read_from_the_status_for_this_platform(string status, string current, string expected)
+    [InlineData("""{"windows":{"version":"1.0.0","url":"https://investors.example/get"}}""", "none")]
+    [InlineData("""{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"0.9","notes":"Faster alerts"},"macos":null}""", "1.10.0 https://investors.example/get False Faster alerts")]
+    [InlineData("""{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"1.2"}}""", "1.10.0 https://investors.example/get True ")]
+    [InlineData("""{"linux":{"version":"9.0","url":"https://x.example"}}""", "none")]
+    public async Task Update_offer_is_read_from_the_status_for_this_platform(string status, string expected)
     {
-        var offer = InvestorCoreMethods.UpdateOffer(status, "windows", current);
+        var updates = new UpdateCheck(new FakeHttp((_, _) => FakeHttp.Json(status)).Client());
+        await updates.Check();
 
+        var offer = updates.Offer;
         Assert.Equal(expected, offer is null ? "none" : $"{offer.Version} {offer.Url} {offer.Required} {offer.Notes}");
     }
 
@@ -122,10 +126,11 @@ public class NativeCoreTests
     [InlineData("{\"windows\":")]
     [InlineData("""{"windows":{"url":"https://x.example"}}""")]
     [InlineData("""{"windows":{"version":"two","url":"https://x.example"}}""")]
-    public void Malformed_status_fails_through_the_call_status(string status)
+    public async Task Malformed_status_fails_through_the_call_status(string status)
     {
-        var failure = Assert.Throws<PanicException>(() => InvestorCoreMethods.UpdateOffer(status, "windows", "1.0.0"));
+        var updates = new UpdateCheck(new FakeHttp((_, _) => FakeHttp.Json(status)).Client());
 
+        var failure = await Assert.ThrowsAsync<PanicException>(() => updates.Check());
         Assert.NotEmpty(failure.Message);
     }
 
@@ -137,5 +142,5 @@ public class NativeCoreTests
     [InlineData("ASX", "BHP", "https://x.example", null)]
     [InlineData("ASX", "BHP", "ftp://x.example/docs/1.pdf", null)]
     public void Announcement_short_link_is_made_only_from_all_three_parts(string? exchange, string? ticker, string? documentUrl, string? expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.AnnouncementShortLink(exchange, ticker, documentUrl));
+        Assert.Equal(expected, ShareLinks.AnnouncementShortLink(exchange!, ticker!, documentUrl!)?.AbsoluteUri);
 }
