@@ -1,7 +1,9 @@
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using GraphQLParser;
 using GraphQLParser.AST;
+using Weldefen.Controls;
 using Weldefen.Core;
 using Xunit;
 
@@ -12,6 +14,7 @@ namespace Weldefen.Tests;
 /// record and select exactly the JSON that record reads: a field left out comes back null, and one
 /// no record maps is fetched for nothing.
 /// </summary>
+[Collection(nameof(TestData))]
 public class OperationDocumentTests
 {
     private static readonly Assembly App = typeof(IOperationData).Assembly;
@@ -35,6 +38,21 @@ public class OperationDocumentTests
     public void An_operation_without_a_document_throws()
     {
         Assert.Throws<KeyNotFoundException>(() => Operations.Document("NoSuchOperation"));
+    }
+
+    /// <summary>
+    /// Callers pass C# names (Quotes sends <c>Ids</c>); the client's web naming must turn them into
+    /// the document's declared variables, or the server refuses the request.
+    /// </summary>
+    [Fact]
+    public async Task Variables_arrive_under_the_names_the_document_declares()
+    {
+        var http = new FakeHttp((_, _) => FakeHttp.Json("""{"data":{"companyQuotes":[]}}"""));
+        await Quotes.Load(new GraphQLClient(http.Client(), new TokenManager(new MemoryCredentialStore(), new AuthApi(http.Client()))), Enumerable.Range(0, 51).Select(i => $"c{i}"));
+        var declared = Parser.Parse(Operations.Document("GetCompanyQuotes")).Definitions.OfType<GraphQLOperationDefinition>().Single().Variables!.Items.Select(v => v.Variable.Name.StringValue);
+        var sent = http.Sent.Select(s => JsonNode.Parse(s.Body!)!["variables"]!.AsObject()).ToList();
+        Assert.All(sent, v => Assert.Equal(declared, v.Select(p => p.Key)));
+        Assert.Equal([50, 1], sent.Select(v => v["ids"]!.AsArray().Count).Order().Reverse());
     }
 
     /// <summary>The JSON paths a record deserializes, down through lists into the app's own records.</summary>
