@@ -50,6 +50,9 @@ public sealed class InboxPage : MemberPage
     // conversation's last message; what arrives or is sent after that is kept here.
     readonly Dictionary<string, List<Line>> _threads = [];
     string? _open;
+    // The conversation to open when the list arrives: the one the page was sent to, then the one
+    // last read here.
+    string? _selection;
     FollowedQuestionFields? _question;
     bool _sending;
 
@@ -74,8 +77,11 @@ public sealed class InboxPage : MemberPage
         _view.Items.Add(Ui.Selector("Messages", "messages"));
         _view.Items.Add(Ui.Selector("Questions", "questions"));
         // A conversation to open (a toast, a message just sent) wins over the questions view shown
-        // last time.
-        _view.SelectedItem = _view.Items[questions && Nav.InboxQuestions && Nav.InboxSelection is null ? 1 : 0];
+        // last time. It is taken once, as Ask takes what it is handed, or a conversation read here
+        // would keep Ctrl+Alt+I from ever reaching the questions.
+        _selection = Nav.InboxSelection;
+        Nav.InboxSelection = null;
+        _view.SelectedItem = _view.Items[questions && Nav.InboxQuestions && _selection is null ? 1 : 0];
         _view.SelectionChanged += (_, _) =>
         {
             Nav.InboxQuestions = IsQuestions;
@@ -132,7 +138,7 @@ public sealed class InboxPage : MemberPage
             _conversations = conversations;
             RenderConversations();
             // Arriving for one conversation opens it; otherwise the newest is shown.
-            var start = _conversations.FirstOrDefault(c => c.Id == Nav.InboxSelection) ?? _conversations.FirstOrDefault();
+            var start = _conversations.FirstOrDefault(c => c.Id == _selection) ?? _conversations.FirstOrDefault();
             _list.SelectedItem = _list.Items.OfType<FrameworkElement>().FirstOrDefault(e => e.Tag is string id && id == start?.Id);
         }, error =>
         {
@@ -193,8 +199,8 @@ public sealed class InboxPage : MemberPage
         var c = _conversations.FirstOrDefault(x => x.Id == id);
         if (c is null) return;
         _open = id;
-        // Remembered, so a refresh or a return to the Inbox comes back to this conversation.
-        Nav.InboxSelection = id;
+        // Remembered, so coming back from the questions view returns to this conversation.
+        _selection = id;
         Services.Realtime.Join(id);
         if (!_threads.TryGetValue(id, out var thread)) _threads[id] = thread = [];
         if (c.LastMessage is { } last)
