@@ -101,7 +101,7 @@ public sealed class TrayFlyout : Window {
 		panel.Children.Add(Ui.SectionHeader("Your companies"));
 		// Biggest moves first, either way, as the Following page's Movers order has them; an
 		// unpriced company sorts last.
-		foreach (var company in glance.Companies.OrderByDescending(c => Math.Abs(glance.Prices.GetValueOrDefault(c.Id)?.DeltaPercent ?? -1)).Take(CompaniesShown)) {
+		foreach (var company in glance.Companies.OrderByDescending(c => glance.Prices.GetValueOrDefault(c.Id) is { } p ? Math.Abs(p.DeltaPercent) : -1).Take(CompaniesShown)) {
 			var price = glance.Prices.GetValueOrDefault(company.Id);
 			panel.Children.Add(Ui.RowButton(
 				Ui.Row("Auto,*,Auto,Auto", 8, Ui.Logo(company.LogoUri, company.Name, 24), Ui.Body(company.TickerCode ?? company.Name, wrap: false),
