@@ -41,10 +41,10 @@ public sealed class VoiceOrb : Grid
     private readonly VoiceOrbRenderer _renderer;
     private readonly WriteableBitmap _bitmap;
     /// <summary>
-    /// Never assigned here, so it stays false and every still-only branch below is inactive unless
-    /// it is set elsewhere.
+    /// Windows' "Animation effects" off is the desktop's prefers-reduced-motion: the orb then rests
+    /// un-animated, as the summary above says.
     /// </summary>
-    private readonly bool _still;
+    private readonly bool _still = !new Windows.UI.ViewManagement.UISettings().AnimationsEnabled;
     private readonly DateTime _start = DateTime.UtcNow;
 
     private VoiceStatus _status;
