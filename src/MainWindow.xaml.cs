@@ -189,7 +189,7 @@ public sealed class MainWindow : Window
         // A required update cannot be closed. Closing an optional one dismisses it through the
         // Closed handler.
         _updateBar.IsClosable = !offer.Required;
-        _updateBar.ActionButton = Ui.Button("Get update", _services.Updates.Open, app: true);
+        _updateBar.ActionButton = Ui.Button("Get update", _services.Updates.Open, accent: true);
         _updateBar.IsOpen = true;
     }
 
@@ -323,7 +323,7 @@ public sealed class MainWindow : Window
         }
         else
         {
-            var button = Ui.Button("Sign in", () => SignInDialog.Present(this), app: true);
+            var button = Ui.Button("Sign in", () => SignInDialog.Present(this), accent: true);
             button.HorizontalAlignment = HorizontalAlignment.Stretch;
             _accountItem.Icon = null;
             _accountItem.Content = Ui.V(8, Ui.Caption("Sign in to follow companies, message IR teams and get alerts.", wrap: true), button);

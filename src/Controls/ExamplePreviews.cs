@@ -48,7 +48,7 @@ public static class ExamplePreviews
             Ui.Strong("No conversations yet", 16, true),
             Ui.Body("Ask a company's investor relations team a question and their replies land here.", Ui.TextSecondary),
             Ui.H(8,
-                Ui.Button("New message…", newMessage, primary: true),
+                Ui.Button("New message…", newMessage, accent: true),
                 Ui.Button("Browse Discover", () => nav.Select(Surface.Discover))),
             Ui.Hairline(),
             Dim(Ui.Card(Ui.Row("Auto,*,Auto", 10, Logo(), Ui.V(2,
@@ -114,7 +114,7 @@ public static class ExamplePreviews
             Ui.Strong("Nothing yet", 16, true),
             Ui.Body("Alerts from companies you follow land here - announcements, replies from IR teams, price alerts and reminders. This is what they'll look like:", Ui.TextSecondary),
             Dim(Ui.Card(rows, 0), "Four example notifications from Example Minerals. Not real notifications."),
-            Ui.Button("Follow companies…", () => nav.Select(Surface.Discover), primary: true));
+            Ui.Button("Follow companies…", () => nav.Select(Surface.Discover), accent: true));
     }
 
     /// <summary>The faked content, at reduced opacity and excluded from hit-testing, so it reads as

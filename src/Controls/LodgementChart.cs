@@ -212,7 +212,7 @@ public sealed class LodgementChart : UserControl
             panel.Children.Add(Ui.Caption($"and {dot.Filings.Count - 3} more", bold: true));
         var first = dot.Filings[0];
         panel.Children.Add(Ui.H(8, [
-            Ui.Button("Open", () => _open(first), prominent: true),
+            Ui.Button("Open", () => _open(first), accent: true),
             Ui.Button("Ask about this", () => _ask(first)),
         ]));
         _peek.Child = panel;

@@ -320,14 +320,12 @@ public static class Ui
     // MARK: - Controls
 
     /// <summary>
-    /// A text button, with a glyph before the label when one is given. Callers name the accent
-    /// style prominent, primary, filled or app, and the glyph icon; each means the same.
+    /// A text button, with a glyph before the label when one is given. The AGM and webcast windows
+    /// name the accent style prominent; it means the same.
     /// </summary>
-    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null,
-        bool prominent = false, bool primary = false, bool filled = false, bool app = false, string? icon = null)
+    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null, bool prominent = false)
     {
-        accent |= prominent || primary || filled || app;
-        glyph ??= icon;
+        accent |= prominent;
         var button = new Button
         {
             Content = glyph is null

@@ -32,7 +32,7 @@ public sealed class CalendarPage : MemberPage
     protected override async Task LoadMember()
     {
         var body = new StackPanel { Spacing = 16 };
-        var subscribe = Ui.Button("Subscribe in calendar…", () => _ = Subscribe(), icon: "\uE787");
+        var subscribe = Ui.Button("Subscribe in calendar…", () => _ = Subscribe(), glyph: "\uE787");
         ToolTipService.SetToolTip(subscribe, "Your calendar keeps every date of the companies you follow, and adds new ones as they're announced.");
         var reset = Ui.Button("Reset calendar link…", () => _ = ResetLink());
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, VerticalAlignment = VerticalAlignment.Center };

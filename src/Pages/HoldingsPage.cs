@@ -28,7 +28,7 @@ public sealed class HoldingsPage : MemberPage
 
     protected override async Task LoadMember()
     {
-        var verify = Controls.Ui.Button("Verify a holding…", () => Present(), filled: true, glyph: "\uE710");
+        var verify = Controls.Ui.Button("Verify a holding…", () => Present(), accent: true, glyph: "\uE710");
         verify.Visibility = Session.Features.VerifyHolding ? Visibility.Visible : Visibility.Collapsed;
 
         var body = new StackPanel { Spacing = 12 };
@@ -133,7 +133,7 @@ public sealed class HoldingsPage : MemberPage
                 body.Children.Add(Controls.Ui.Card(Controls.Ui.V(6,
                     Controls.Ui.Strong("Verify a holding to post and vote", 14),
                     Controls.Ui.Body("Use the HIN on your CHESS statement, or upload a holding statement from your broker or custodian.", Controls.Ui.TextSecondary),
-                    Session.Features.VerifyHolding ? Controls.Ui.Button("Verify a holding…", () => Present(), filled: true) : null)));
+                    Session.Features.VerifyHolding ? Controls.Ui.Button("Verify a holding…", () => Present(), accent: true) : null)));
                 return;
             }
 

@@ -17,7 +17,7 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
 
     protected override async Task LoadMember()
     {
-        var add = Ui.Button("Add alert…", () => NewPriceAlertDialog.Present(Window, () => Load()), icon: "\uE710");
+        var add = Ui.Button("Add alert…", () => NewPriceAlertDialog.Present(Window, () => Load()), glyph: "\uE710");
         ToolTipService.SetToolTip(add, "Choose a company and set the prices to alert you at");
         var body = new StackPanel { Spacing = 12 };
         var intro = Ui.Body("Weldefen tells you when a company's price crosses a level you set, or when a company you follow moves sharply in a day or reaches a new 52-week high or low.", Ui.TextSecondary, true);
