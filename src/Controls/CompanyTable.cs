@@ -9,7 +9,7 @@ public static class CompanyTable
     public static UIElement Build(List<CompanyQuoteRow> rows, Action<string> open, string? emptyText, Func<CompanyQuoteRow, UIElement>? trailing)
     {
         // With no rows the table gives way to the caller's line, which may be empty.
-        if (rows.Count == 0) return Ui.Body(emptyText, Ui.TextSecondary);
+        if (rows.Count == 0) return Ui.Message(emptyText);
         var list = Ui.V(0);
         foreach (var row in rows)
         {

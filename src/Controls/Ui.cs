@@ -375,9 +375,9 @@ public static class Ui
     }
 
     /// <summary>A grey placeholder block shown while content loads.</summary>
-    /// <summary>
+    /// <remarks>
     /// Without a width it fills its slot (up to maxWidth); without a height it is one line of text.
-    /// </summary>
+    /// </remarks>
     public static Rectangle Skeleton(double width = double.NaN, double height = 16, double maxWidth = double.PositiveInfinity) => new()
     {
         Width = width,
@@ -437,7 +437,7 @@ public static class Ui
     public static FrameworkElement Empty(string message) => Empty(null, null, message);
 
     /// <summary>A panel in place of content only members see: a lock and what it takes to open it.</summary>
-    public static Border Locked(string message) => Card(Row("Auto,*", 12, Icon("\uE72E", 20, TextSecondary), Body(message, TextSecondary)));
+    public static Border Locked(string message) => Card(Row("Auto,*", 12, Icon("\uE72E", 20, TextSecondary), Message(message)));
 
     // MARK: - Market data
 
