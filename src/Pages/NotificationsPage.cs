@@ -102,9 +102,8 @@ public sealed class NotificationsPage : MemberPage
                 {
                     try
                     {
-                        // A lookup that fails or
-                        // returns nothing leaves that id out of the map, and the card falls back
-                        // to the title text.
+                        // A lookup that fails or returns nothing leaves that id out of the map,
+                        // and the card falls back to the title text.
                         var company = (await GraphQL.Query<GetCompanyData>(new { id = companyId }, Life))?.Company;
                         if (company != null) companies[companyId] = company;
                     }
