@@ -30,12 +30,7 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
     {
         // The same steps as the first load, minus the skeletons: the chosen list stays chosen and
         // redraws with the new figures, and a list that failed to load comes back.
-        Refresher = new PageRefresher(async () =>
-        {
-            await Fetch();
-            _listHost.Content = _list;
-            Render();
-        });
+        Refresher = new PageRefresher(Fetch);
     }
 
     public override async Task Load()
@@ -73,12 +68,7 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
     {
         _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 3).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 36))]);
         _detail.Content = Ui.V(6, [.. Enumerable.Range(0, 6).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 30))]);
-        await Guard(async () =>
-        {
-            await Fetch();
-            _listHost.Content = _list;
-            Render();
-        }, error =>
+        await Guard(Fetch, error =>
         {
             // The retry runs the whole Reload again, skeletons included.
             _listHost.Content = Ui.Empty("\uE783", "Couldn't load movers", ErrorText.UserMessage(error),
@@ -104,6 +94,8 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
         catch (Exception) { _why = []; }
         Refresher.MarkLoaded();
         UpdateHeader();
+        _listHost.Content = _list;
+        Render();
     }
 
     /// <summary>The three lists, up, down and busiest, each under its key, title and rows.</summary>
