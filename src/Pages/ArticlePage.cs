@@ -46,8 +46,6 @@ public sealed class ArticlePage : WeldefenPage
             var title = Ui.SerifTitle(article.Title, 28);
             title.IsTextSelectionEnabled = true;
             AutomationProperties.SetHeadingLevel(title, AutomationHeadingLevel.Level1);
-            var text = Ui.Body(article.Body);
-            text.IsTextSelectionEnabled = true;
             // Up to three related articles, one equal column each, as Discover's Learn row.
             var related = article.Related.Take(3).Select(ArticleTile).ToArray();
             var relatedRow = related.Length == 0 ? null : Ui.Row(string.Join(",", related.Select(_ => "*")), 10, related);
@@ -60,7 +58,7 @@ public sealed class ArticlePage : WeldefenPage
                 title,
                 Ui.Body(article.ShortDefinition, Ui.TextSecondary),
                 Holdings(article.HoldingsContext),
-                text,
+                Ui.Body(article.Body, selectable: true),
                 Ui.Caption(article.Disclaimer),
                 Ui.Caption(article.ContentSource),
                 relatedRow is null ? null : Ui.V(8, Ui.SectionHeader("Related"), relatedRow)));

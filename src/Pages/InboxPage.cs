@@ -109,7 +109,7 @@ public sealed class InboxPage : MemberPage
         // The questions view is offered only where the service counts followed questions.
         UIElement[] commands = questions ? [_view, newMessage] : [newMessage];
         _split = Split(_listHost, _detail, 340);
-        Content = HeaderAndBody(WeldefenPage.Header("Inbox", null, commands), _body);
+        Content = HeaderAndBody(Header("Inbox", null, commands), _body);
         await LoadView();
     }
 
@@ -294,8 +294,7 @@ public sealed class InboxPage : MemberPage
             var line = thread[i];
             if (i == 0 || keys[i].Item2 != keys[i - 1].Item2)
                 _lines.Children.Add(ChatParts.DayDivider(DayLabel(keys[i].Item2, DateTime.Today)));
-            var text = Ui.Body(line.Text, line.Mine ? Ui.Brush("TextOnAccentFillColorPrimaryBrush") : null);
-            text.IsTextSelectionEnabled = true;
+            var text = Ui.Body(line.Text, line.Mine ? Ui.Brush("TextOnAccentFillColorPrimaryBrush") : null, selectable: true);
             _lines.Children.Add(ChatParts.Bubble(text, line.Mine, runs[i]));
             // Who replied and when close each run rather than every bubble.
             if (runs[i] is BubbleRun.Only or BubbleRun.Last)

@@ -18,7 +18,7 @@ public sealed class LearnPage : WeldefenPage
     public override async Task Load()
     {
         var body = new StackPanel { Spacing = 24 };
-        Content = Scroll(Ui.V(0, Header("Learn"), body), 1200);
+        Content = Scroll(Ui.V(0, Header("Learn"), body));
         body.Children.Add(Ui.Skeleton(double.NaN, 200));
 
         await Guard(async () =>
