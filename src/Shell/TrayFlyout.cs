@@ -23,14 +23,12 @@ public sealed class TrayFlyout : Window {
 
 	readonly TrayController _tray;
 	readonly AppServices _services;
-	readonly MainWindow _window;
 	readonly ContentControl _body = new() { HorizontalContentAlignment = HorizontalAlignment.Stretch };
 	bool _closed;
 
 	public TrayFlyout(TrayController tray, AppServices services, MainWindow window) {
 		_tray     = tray;
 		_services = services;
-		_window   = window;
 		Title = "Weldefen";
 		SystemBackdrop = new DesktopAcrylicBackdrop();
 		if (AppWindow.Presenter is OverlappedPresenter presenter) {
@@ -44,7 +42,7 @@ public sealed class TrayFlyout : Window {
 		var root = new Grid { Padding = new Thickness(16) };
 		root.Children.Add(new ScrollViewer { Content = _body });
 		// The theme chosen in Settings is applied to the main window's content; the flyout follows it.
-		if (_window.Content is FrameworkElement main) root.RequestedTheme = main.RequestedTheme;
+		if (window.Content is FrameworkElement main) root.RequestedTheme = main.RequestedTheme;
 		Content = root;
 
 		// Closing is queued, because a Close already under way deactivates the window too; by the
