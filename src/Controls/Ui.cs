@@ -319,13 +319,8 @@ public static class Ui
 
     // MARK: - Controls
 
-    /// <summary>
-    /// A text button, with a glyph before the label when one is given. The AGM and webcast windows
-    /// name the accent style prominent; it means the same.
-    /// </summary>
-    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null, bool prominent = false)
+    public static Button Button(string label, Action onClick, bool accent = false, string? glyph = null)
     {
-        accent |= prominent;
         var button = new Button
         {
             Content = glyph is null

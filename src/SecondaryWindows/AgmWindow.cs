@@ -86,7 +86,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
         _streamNote.HorizontalAlignment = HorizontalAlignment.Center;
         _streamNote.VerticalAlignment = VerticalAlignment.Center;
         stage.Children.Add(_streamNote);
-        _openStream = Ui.Button("Join the webcast", () => { if (_webStream is { } w) _ = Launcher.LaunchUriAsync(w); }, prominent: true, glyph: "\uE8A7");
+        _openStream = Ui.Button("Join the webcast", () => { if (_webStream is { } w) _ = Launcher.LaunchUriAsync(w); }, accent: true, glyph: "\uE8A7");
         _openStream.HorizontalAlignment = HorizontalAlignment.Center;
         _openStream.VerticalAlignment = VerticalAlignment.Center;
         // The 72-pixel top margin puts the button below the centred note, not on top of it.
@@ -94,7 +94,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
         _openStream.Visibility = Visibility.Collapsed;
         stage.Children.Add(_openStream);
 
-        var ask = Ui.Button("Submit question", () => _ = SubmitQuestion(), prominent: true);
+        var ask = Ui.Button("Submit question", () => _ = SubmitQuestion(), accent: true);
         var side = new ScrollViewer {
             Content = Ui.V(16,
                 Ui.Strong("Your votes", 14, bold: true),
@@ -264,7 +264,7 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
         {
             // The click action is empty here because the async handler is attached below, where it
             // can await the mutation and the refresh.
-            var up = Ui.Button($"▲ {q?.UpvoteCount ?? 0}", () => { }, prominent: false);
+            var up = Ui.Button($"▲ {q?.UpvoteCount ?? 0}", () => { }, accent: false);
             // The screen-reader name gives the count in words, since the visible label is only an
             // arrow and a number.
             AutomationProperties.SetName(up, $"Upvote, {q?.UpvoteCount ?? 0} votes");

@@ -50,7 +50,7 @@ public sealed class WebcastWindow : WeldefenSecondaryWindow
         }
 
         // The publisher's own site - it can't be embedded, so Weldefen doesn't pretend to play it; it says so and hands over.
-        var hand = Ui.Button("Open on " + url.Host, () => _ = Windows.System.Launcher.LaunchUriAsync(url), prominent: true, glyph: "\uE8A7");
+        var hand = Ui.Button("Open on " + url.Host, () => _ = Windows.System.Launcher.LaunchUriAsync(url), accent: true, glyph: "\uE8A7");
         var note = Ui.V(12, Ui.Icon("\uE714", 32, Ui.TextSecondary), Ui.Strong("This video plays on the publisher's site.", 14, bold: true),
             Ui.Body("It opens in your browser at " + url.Host + ".", Ui.TextSecondary, wrap: true), hand);
         note.HorizontalAlignment = HorizontalAlignment.Center;
