@@ -13,7 +13,7 @@ public class AskStreamTests
         {
             Content = new StreamContent(new MemoryStream(Encoding.UTF8.GetBytes(sse))) { Headers = { { "Content-Type", "text/event-stream" } } },
         });
-        var ask = new AskStream(http.Client(), new TokenManager(store ?? MemoryCredentialStore.SignedIn(), new AuthApi(http.Client())));
+        var ask = new AskStream(http.Client(), http.Tokens(store ?? MemoryCredentialStore.SignedIn()));
         var events = new List<AskEvent>();
         await foreach (var e in ask.Stream(new AskStream.Request(null!, "c1", "Why did it fall?", null))) events.Add(e);
         return (events, http);

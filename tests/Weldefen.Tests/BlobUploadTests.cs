@@ -12,7 +12,7 @@ public class BlobUploadTests
         string file = Path.Combine(TestData.Root, "my statement.pdf");
         await File.WriteAllBytesAsync(file, [1, 2, 3]);
         var http = new FakeHttp((request, _) => answer(request));
-        var upload = new BlobUpload(http.Client(), new TokenManager(MemoryCredentialStore.SignedIn(), new AuthApi(http.Client())));
+        var upload = new BlobUpload(http.Client(), http.Tokens(MemoryCredentialStore.SignedIn()));
         return (upload.Upload(file, "verification-statements"), http);
     }
 

@@ -18,7 +18,7 @@ public class DatedItemTests
         var rows = string.Join(",", Row("soon", Day(3)), Row("later", Day(20)), Row("done", Day(1), done: true),
                                     Row("unsourced", Day(2), source: false), Row("past", Day(-3)), Row("first", Day(1)));
         var http = new FakeHttp((_, _) => FakeHttp.Json("""{"data":{"followedCompaniesReporting":[""" + rows + "]}}"));
-        var graphQL = new GraphQLClient(http.Client(), new TokenManager(new MemoryCredentialStore(), new AuthApi(http.Client())));
+        var graphQL = http.GraphQL();
 
         var items = await DatedItems.Load(graphQL, default);
         Assert.Equal(90, (int?)JsonNode.Parse(http.Sent[0].Body!)!["variables"]!["days"]);

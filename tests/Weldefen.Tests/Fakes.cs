@@ -14,6 +14,12 @@ internal sealed class FakeHttp(Func<HttpRequestMessage, string?, HttpResponseMes
 
     public HttpClient Client() => new(this);
 
+    /// <summary>The app's token manager over this handler, holding the given sign-in (none by default).</summary>
+    public TokenManager Tokens(ICredentialStore? store = null) => new(store ?? new MemoryCredentialStore(), new AuthApi(Client()));
+
+    /// <summary>The app's GraphQL client over this handler, signed in as the store says.</summary>
+    public GraphQLClient GraphQL(ICredentialStore? store = null) => new(Client(), Tokens(store));
+
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
     {
         string? body = request.Content is null ? null : await request.Content.ReadAsStringAsync(ct);

@@ -11,14 +11,11 @@ public class GraphQLClientTests
 {
     internal const string Features = """{"data":{"appFeatures":{"agm":true,"forum":false,"verifyHolding":false,"holdings":false,"realtime":true,"questionCounts":false,"noteMatches":false,"companyAnswers":false,"appAnalytics":true,"recordAnswers":false,"messageTopics":false}}}""";
 
-    static GraphQLClient Client(FakeHttp http, ICredentialStore? store = null) =>
-        new(http.Client(), new TokenManager(store ?? new MemoryCredentialStore(), new AuthApi(http.Client())));
-
     [Fact]
     public async Task Signed_out_requests_carry_the_document_and_version_but_no_token()
     {
         var http = new FakeHttp((_, _) => FakeHttp.Json(Features));
-        var features = await Client(http).Query<AppFeaturesData>(new { probe = 1 });
+        var features = await http.GraphQL().Query<AppFeaturesData>(new { probe = 1 });
 
         Assert.True(features.AppFeatures.Realtime);
         var (request, body) = http.Sent.Single();
@@ -36,10 +33,10 @@ public class GraphQLClientTests
     {
         var answer = """{"data":{"logout":true},"errors":[{"message":"slow"}]}""";
         var http = new FakeHttp((_, _) => FakeHttp.Json(answer));
-        Assert.True((await Client(http).Mutate<LogoutData>()).Logout);
+        Assert.True((await http.GraphQL().Mutate<LogoutData>()).Logout);
 
         answer = """{"data":null,"errors":[{"message":"No","extensions":{"code":"FORBIDDEN"}},{"message":"Again"}]}""";
-        var error = await Assert.ThrowsAsync<GraphQLException>(() => Client(http).Mutate<LogoutData>());
+        var error = await Assert.ThrowsAsync<GraphQLException>(() => http.GraphQL().Mutate<LogoutData>());
         Assert.Equal(["No", "Again"], error.Messages);
         Assert.Equal(("FORBIDDEN", false), (error.Code, error.IsAuthentication));
     }
@@ -49,11 +46,11 @@ public class GraphQLClientTests
     {
         var status = HttpStatusCode.Unauthorized;
         var http = new FakeHttp((_, _) => new HttpResponseMessage(status) { Content = new StringContent("<html>") });
-        var refused = await Assert.ThrowsAsync<GraphQLException>(() => Client(http).Mutate<LogoutData>());
+        var refused = await Assert.ThrowsAsync<GraphQLException>(() => http.GraphQL().Mutate<LogoutData>());
         Assert.True(refused.IsAuthentication);
 
         status = HttpStatusCode.BadGateway;
-        var failed = await Assert.ThrowsAsync<HttpRequestException>(() => Client(http).Mutate<LogoutData>());
+        var failed = await Assert.ThrowsAsync<HttpRequestException>(() => http.GraphQL().Mutate<LogoutData>());
         Assert.Equal("The server answered 502.", failed.Message);
         Assert.Equal(2, http.Sent.Count);
     }
@@ -63,7 +60,7 @@ public class GraphQLClientTests
     {
         bool online = true;
         var http = new FakeHttp((_, _) => online ? FakeHttp.Json("""{"data":{"followedCompaniesReporting":[]}}""") : FakeHttp.Offline());
-        var client = Client(http);
+        var client = http.GraphQL();
         Assert.False((await client.QueryResult<FollowedCompaniesReportingData>(new { days = 1 })).FromCache);
         // The answer is filed without being awaited.
         string cache = Path.Combine(AppConfig.DataDirectory, "cache");
@@ -76,7 +73,7 @@ public class GraphQLClientTests
         Assert.Empty(cached.Data.FollowedCompaniesReporting);
         await Assert.ThrowsAsync<HttpRequestException>(() => client.QueryResult<FollowedCompaniesReportingData>(new { days = 2 }));
         await Assert.ThrowsAsync<HttpRequestException>(() => client.Mutate<FollowedCompaniesReportingData>(new { days = 1 }));
-        var member = Client(http, MemoryCredentialStore.SignedIn());
+        var member = http.GraphQL(MemoryCredentialStore.SignedIn());
         await Assert.ThrowsAsync<HttpRequestException>(() => member.QueryResult<FollowedCompaniesReportingData>(new { days = 1 }));
 
         client.ClearCache();
@@ -91,7 +88,7 @@ public class GraphQLClientTests
         var http = new FakeHttp((request, _) => request.RequestUri == AppConfig.GraphQLUrl
             ? FakeHttp.Json(++graphQL == succeedOn ? Features : Refused)
             : FakeHttp.Json("""{"accessToken":"ey.access-2","refreshToken":"refresh-2","expiresIn":3600,"tokenType":"Bearer"}"""));
-        var client = Client(http, MemoryCredentialStore.SignedIn());
+        var client = http.GraphQL(MemoryCredentialStore.SignedIn());
 
         Assert.True((await client.Query<AppFeaturesData>()).AppFeatures.Agm);
         Assert.Equal(["Bearer ey.access-1", null, "Bearer ey.access-2"],

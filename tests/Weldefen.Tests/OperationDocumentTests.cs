@@ -48,7 +48,7 @@ public class OperationDocumentTests
     public async Task Variables_arrive_under_the_names_the_document_declares()
     {
         var http = new FakeHttp((_, _) => FakeHttp.Json("""{"data":{"companyQuotes":[]}}"""));
-        await Quotes.Load(new GraphQLClient(http.Client(), new TokenManager(new MemoryCredentialStore(), new AuthApi(http.Client()))), Enumerable.Range(0, 51).Select(i => $"c{i}"));
+        await Quotes.Load(http.GraphQL(), Enumerable.Range(0, 51).Select(i => $"c{i}"));
         var declared = Parser.Parse(Operations.Document("GetCompanyQuotes")).Definitions.OfType<GraphQLOperationDefinition>().Single().Variables!.Items.Select(v => v.Variable.Name.StringValue);
         var sent = http.Sent.Select(s => JsonNode.Parse(s.Body!)!["variables"]!.AsObject()).ToList();
         Assert.All(sent, v => Assert.Equal(declared, v.Select(p => p.Key)));

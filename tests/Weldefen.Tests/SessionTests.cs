@@ -12,7 +12,7 @@ public class SessionTests
     const string User = """{"data":{"currentUser":{"id":"u1","favouriteCompanyIds":["c1"],"verifiedHoldings":[],"companyAlertPreferences":[]}}}""";
 
     /// <summary>The auth endpoints, then each GraphQL operation by name.</summary>
-    internal static FakeHttp Server(string? logout = """{"data":{"logout":true}}""") => new((request, body) => request.RequestUri!.AbsolutePath switch
+    static FakeHttp Server(string? logout = """{"data":{"logout":true}}""") => new((request, body) => request.RequestUri!.AbsolutePath switch
     {
         "/api/auth/passwordless/start" => new HttpResponseMessage(HttpStatusCode.OK),
         "/api/auth/passwordless/verify" => FakeHttp.Json("""{"accessToken":"ey.access-2","refreshToken":"refresh-2","expiresIn":3600,"tokenType":"Bearer"}"""),

@@ -12,7 +12,7 @@ public class TokenManagerTests
         string answer = """{"accessToken":"ey.access-2","refreshToken":"refresh-2","expiresIn":3600,"tokenType":"Bearer"}""";
         var http = new FakeHttp((_, _) => FakeHttp.Json(answer));
         var store = MemoryCredentialStore.SignedIn(TimeSpan.FromSeconds(30));
-        var tokens = new TokenManager(store, new AuthApi(http.Client()));
+        var tokens = http.Tokens(store);
 
         Assert.Equal("ey.access-2", await tokens.ValidAccessToken());
         Assert.Equal(AppConfig.AuthUrl("refresh-token"), http.Sent.Single().Request.RequestUri);
@@ -33,7 +33,7 @@ public class TokenManagerTests
     public async Task A_refusal_ends_the_session_and_a_server_failure_leaves_it_standing(HttpStatusCode status, string body, bool ends)
     {
         var store = MemoryCredentialStore.SignedIn(TimeSpan.Zero);
-        var tokens = new TokenManager(store, new AuthApi(new FakeHttp((_, _) => FakeHttp.Json(body, status)).Client()));
+        var tokens = new FakeHttp((_, _) => FakeHttp.Json(body, status)).Tokens(store);
         int ended = 0;
         tokens.SessionEnded = () => { ended++; return Task.CompletedTask; };
 
