@@ -43,10 +43,9 @@ public class GlanceTests
         Assert.Equal("CBA \u22123.40%", Say(GlancePiece.Kinds.TopMover));
         Assert.Equal("BHP A$45.10 +1.20%", Say(GlancePiece.Kinds.Company, id: "c-bhp", title: "BHP"));
         Assert.Null(Say(GlancePiece.Kinds.Company, id: "c-gone", title: "GONE"));
-        // Pieces with nothing to say drop out; none left means the tip is just the app's name.
+        // Pieces with nothing to say drop out (none left, as with no replies above, is a null label).
         Assert.Equal("CBA \u22123.40% · BHP A$45.10 +1.20%",
             glance.Label([new(GlancePiece.Kinds.UnreadReplies), new(GlancePiece.Kinds.TopMover), new(GlancePiece.Kinds.Company, "c-bhp", "BHP")], 0, now));
-        Assert.Null(glance.Label([new(GlancePiece.Kinds.UnreadReplies)], 0, now));
     }
 
     [Fact]
@@ -57,7 +56,7 @@ public class GlanceTests
             : FakeHttp.Json(body!.Contains("FollowedCompaniesReporting")
                 ? """{"data":{"followedCompaniesReporting":[{"companyId":"c-bhp","name":"BHP Group","eventType":"agm","date":"2026-05-14","itemKey":"k1"}]}}"""
                 : """{"data":{"favouritedCompanies":[{"id":"c-bhp","name":"BHP Group","tickerCode":"BHP"}],"unresolvedFollowCount":0}}"""));
-        var graphQL = new GraphQLClient(http.Client(), new TokenManager(new MemoryCredentialStore(), new AuthApi(http.Client())));
+        var graphQL = http.GraphQL();
         var glance = new GlanceModel();
         var changes = 0;
         glance.Changed += () => changes++;

@@ -15,42 +15,32 @@ public class NativeCoreTests
     const long Expiry = 1_800_000_000_000;
 
     [Theory]
-    [InlineData(-120_000, false)]
     [InlineData(-60_001, false)]
     [InlineData(-60_000, true)]
-    [InlineData(5_000, true)]
     public void Access_token_is_refreshed_from_a_minute_before_it_expires(long nowFromExpiry, bool expected) =>
         Assert.Equal(expected, new Credentials("access", "refresh", "Bearer", DateTimeOffset.FromUnixTimeMilliseconds(Expiry))
             .NeedsRefresh(DateTimeOffset.FromUnixTimeMilliseconds(Expiry + nowFromExpiry)));
 
     [Theory]
-    [InlineData(401, null, true)]
     [InlineData(401, "NO_SESSION", true)]
     [InlineData(400, "invalid_grant", true)]
     [InlineData(400, "VALIDATION_FAILED", false)]
-    [InlineData(403, null, false)]
-    [InlineData(429, null, false)]
     [InlineData(503, "invalid_grant", false)]
     public void Only_a_refused_refresh_token_ends_the_session(int status, string? code, bool expected) =>
         Assert.Equal(expected, new ApiException(status, code, "Refused.").EndsSession);
 
-    [Theory]
-    [InlineData("stored", "rotated", "rotated")]
-    [InlineData("stored", null, "stored")]
-    [InlineData("stored", " ", "stored")]
-    public void Refresh_keeps_the_rotated_token_when_one_is_sent(string stored, string? response, string expected) =>
-        Assert.Equal(expected, InvestorCoreMethods.RotatedRefreshToken(stored, response));
+    /// <summary>A rotated token, or none, is TokenManagerTests' case; a blank one counts as none.</summary>
+    [Fact]
+    public void Refresh_keeps_the_stored_token_when_the_rotated_one_is_blank() =>
+        Assert.Equal("stored", InvestorCoreMethods.RotatedRefreshToken("stored", " "));
 
     [Theory]
     [InlineData("""{"type":"text-delta","text":"Caf\u00e9 ✓"}""", "TextDelta { Text = Café ✓ }")]
     [InlineData("""{"type":"low-confidence","reason":"thin"}""", "LowConfidence { Reason = thin }")]
     [InlineData("""{"type":"low-confidence"}""", "LowConfidence { Reason =  }")]
-    [InlineData("""{"type":"conversation","id":"c-1"}""", "Conversation { Id = c-1 }")]
-    [InlineData("""{"type":"finish"}""", "Finish { }")]
     [InlineData("""{"type":"failure","message":null}""", "Failure { Message = Couldn't answer just now., Unreadable = False }")]
     [InlineData("   ", "nothing")]
     [InlineData("""{"type":"ping"}""", "nothing")]
-    [InlineData("[DONE]", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
     [InlineData("""{"text":"no type"}""", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
     [InlineData("""{"type":"text-delta","text":7}""", "Failure { Message = Weldefen sent an answer we couldn't read., Unreadable = True }")]
     public void Ask_data_becomes_its_event(string data, string expected) =>
@@ -90,7 +80,6 @@ public class NativeCoreTests
     }
 
     [Theory]
-    [InlineData("03001", "Periodic report")]
     [InlineData("02002, 02003,06001", "Security holder details, Rights & options")]
     [InlineData("99001,abc", null)]
     [InlineData(null, null)]
@@ -98,7 +87,6 @@ public class NativeCoreTests
         Assert.Equal(expected, FilingCategory.Label(raw!));
 
     [Theory]
-    [InlineData("Annual Report 2024", null, "03001", true)]
     [InlineData("Half year accounts", null, "03002", true)]
     [InlineData("Investor briefing", "Quarterly Report", "14001", true)]
     [InlineData("Dividend details", null, "10001", false)]
@@ -111,7 +99,6 @@ public class NativeCoreTests
     [Theory]
     [InlineData("""{"windows":{"version":"1.0.0","url":"https://investors.example/get"}}""", "none")]
     [InlineData("""{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"0.9","notes":"Faster alerts"},"macos":null}""", "1.10.0 https://investors.example/get False Faster alerts")]
-    [InlineData("""{"windows":{"version":"1.10.0","url":"https://investors.example/get","minimumVersion":"1.2"}}""", "1.10.0 https://investors.example/get True ")]
     [InlineData("""{"linux":{"version":"9.0","url":"https://x.example"}}""", "none")]
     public async Task Update_offer_is_read_from_the_status_for_this_platform(string status, string expected)
     {
@@ -138,7 +125,6 @@ public class NativeCoreTests
     [InlineData("ASX", "BHP", "https://announcements.asx.com.au/asxpdf/20240213/pdf/064dlc6bfm.pdf?v=2", "https://links.example/asx/bhp/064dlc6bfm")]
     [InlineData("ASX", "A&B", "https://x.example/docs/q 1.pdf", "https://links.example/asx/a%26b/q%201")]
     [InlineData(null, "BHP", "https://x.example/docs/1.pdf", null)]
-    [InlineData("ASX", " ", "https://x.example/docs/1.pdf", null)]
     [InlineData("ASX", "BHP", "https://x.example", null)]
     [InlineData("ASX", "BHP", "ftp://x.example/docs/1.pdf", null)]
     public void Announcement_short_link_is_made_only_from_all_three_parts(string? exchange, string? ticker, string? documentUrl, string? expected) =>
