@@ -125,14 +125,19 @@ impl Writer {
         self.0.extend_from_slice(value.as_bytes());
     }
 
-    fn optional_string(&mut self, value: &Option<String>) {
+    /// A marker byte (0 is none), then the value as `write` puts it.
+    fn option<T>(&mut self, value: Option<T>, write: impl FnOnce(&mut Self, T)) {
         match value {
             None => self.0.push(0),
             Some(value) => {
                 self.0.push(1);
-                self.string(value);
+                write(self, value);
             }
         }
+    }
+
+    fn optional_string(&mut self, value: &Option<String>) {
+        self.option(value.as_deref(), Writer::string);
     }
 
     fn done(self) -> RustBuffer {
@@ -148,15 +153,7 @@ fn optional_string_buffer(value: Option<String>) -> RustBuffer {
 
 fn ask_event_buffer(event: Option<AskEvent>) -> RustBuffer {
     let mut out = Writer(Vec::new());
-    let event = match event {
-        None => {
-            out.0.push(0);
-            return out.done();
-        }
-        Some(event) => event,
-    };
-    out.0.push(1);
-    match event {
+    out.option(event, |out, event| match event {
         AskEvent::TextDelta(text) => {
             out.int(1);
             out.string(&text);
@@ -184,7 +181,7 @@ fn ask_event_buffer(event: Option<AskEvent>) -> RustBuffer {
             out.optional_string(&message);
         }
         AskEvent::Unreadable => out.int(7),
-    }
+    });
     out.done()
 }
 
@@ -215,16 +212,12 @@ fn answer_parts_buffer(parts: Vec<AnswerPart>) -> RustBuffer {
 
 fn update_offer_buffer(offer: Option<UpdateOffer>) -> RustBuffer {
     let mut out = Writer(Vec::new());
-    match offer {
-        None => out.0.push(0),
-        Some(offer) => {
-            out.0.push(1);
-            out.string(&offer.version);
-            out.string(&offer.url);
-            out.0.push(offer.required as u8);
-            out.optional_string(&offer.notes);
-        }
-    }
+    out.option(offer, |out, offer| {
+        out.string(&offer.version);
+        out.string(&offer.url);
+        out.0.push(offer.required as u8);
+        out.optional_string(&offer.notes);
+    });
     out.done()
 }
 
