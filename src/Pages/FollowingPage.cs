@@ -128,7 +128,7 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
             _companies = await Quotes.Rows(GraphQL, companies);
             // The same controls are reused across loads, so they are taken out of the previous
             // layout first; an element can only have one parent.
-            WeldefenPage.Detach(_order, _filter, _comingUp, _list, _preview, _search);
+            WeldefenPage.Detach(_order, _filter, _comingUp, _list, _preview, _search, Refresher.Element);
             // Marked loaded before the layout is built, so a later refresh runs in place instead
             // of showing the skeleton again.
             Refresher.MarkLoaded();
