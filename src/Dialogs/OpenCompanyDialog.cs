@@ -24,6 +24,7 @@ public static class OpenCompanyDialog
         var status = Ui.Caption("");
         var results = new List<FlowCompanyRow>();                   // the latest search's matches
         FlowCompanyRow? chosen = null;                              // a dropdown pick, else the best match
+        bool entered = false;                                       // Enter hid the dialog with a company chosen
         CancellationTokenSource? pending = null;
 
         var dialog = new ContentDialog
@@ -73,7 +74,7 @@ public static class OpenCompanyDialog
         {
             var c = (e.ChosenSuggestion as Suggestion)?.Company ?? chosen ?? results.FirstOrDefault();
             chosen = c;
-            if (c is not null) dialog.Hide();
+            if (c is not null) { entered = true; dialog.Hide(); }
         };
         // Clicking Open without picking anything opens the top match of the latest search.
         dialog.PrimaryButtonClick += (a, b) => chosen ??= results.FirstOrDefault();
@@ -81,9 +82,9 @@ public static class OpenCompanyDialog
 
         var result = await dialog.ShowAsync();
         var id = chosen?.Id;
-        // Enter hides the dialog from code, which returns None, so None counts as an open here
-        // while Cancel never sets a usable result path.
-        if (id is not null && result is ContentDialogResult.Primary or ContentDialogResult.None)    // None = Return chose a suggestion
+        // Enter hides the dialog from code, which returns None just as Cancel and Esc do, so only
+        // Enter's own flag makes None an open.
+        if (id is not null && (result is ContentDialogResult.Primary || entered))
             window.Nav.OpenCompany(id, CompanyTab.Overview);
     }
 
