@@ -422,7 +422,7 @@ public sealed class MainWindow : Window
         var (kind, _, value) = route.Partition(':');
         switch (kind)
         {
-            case "inbox": Nav.InboxSelection = value; Nav.Select(Surface.Inbox); break;
+            case "inbox": Nav.Inbox(value); break;
             case "company": Nav.OpenCompany(value, CompanyTab.Announcements); break;
             default: Nav.Select(Surface.Notifications); break;
         }
@@ -442,9 +442,9 @@ public sealed class MainWindow : Window
         }
         Add(VirtualKey.Number1, VirtualKeyModifiers.Control, () => Nav.Select(Surface.Discover));
         Add(VirtualKey.F, VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, () => Nav.Select(Surface.Following));
-        Add(VirtualKey.I, VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, () => { Nav.InboxQuestions = false; Nav.Select(Surface.Inbox); });
+        Add(VirtualKey.I, VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, () => Nav.Inbox());
         // This chord does nothing unless the user is a member and question counts are enabled.
-        Add(VirtualKey.I, VirtualKeyModifiers.Control | VirtualKeyModifiers.Menu, () => { if (_services.Session.IsMember && _services.Session.Features.QuestionCounts) { Nav.InboxQuestions = true; Nav.Select(Surface.Inbox); } });
+        Add(VirtualKey.I, VirtualKeyModifiers.Control | VirtualKeyModifiers.Menu, () => { if (_services.Session.IsMember && _services.Session.Features.QuestionCounts) Nav.Inbox(questions: true); });
         Add(VirtualKey.N, VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, () => Nav.Select(Surface.Notifications));
         Add(VirtualKey.J, VirtualKeyModifiers.Control, () => Nav.Ask(null));
         Add(VirtualKey.O, VirtualKeyModifiers.Control, () => OpenCompanyDialog.Present(this));

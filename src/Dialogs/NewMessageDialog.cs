@@ -532,8 +532,7 @@ public static class NewMessageDialog
         await dialog.ShowAsync();
         // A conversation id is set only after a successful send, so Cancel leaves the Inbox alone.
         if (conversationId != null) {
-            window.Nav.InboxSelection = conversationId;
-            window.Nav.Select(Surface.Inbox);
+            window.Nav.Inbox(conversationId);
             await services.RefreshBadges();
         }
         return conversationId;

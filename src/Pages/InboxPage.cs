@@ -104,12 +104,9 @@ public sealed class InboxPage : MemberPage
         Services.Realtime.ConversationUpdated += OnUpdated;
         Services.Realtime.Typing += OnTyping;
 
-        var newMessage = Ui.Button("New message…", () => _ = NewMessage(null), false, "\uE70F");
-        ToolTipService.SetToolTip(newMessage, "New message (Ctrl+N)");
-        // The questions view is offered only where the service counts followed questions.
-        UIElement[] commands = questions ? [_view, newMessage] : [newMessage];
         _split = Split(_listHost, _detail, 340);
-        Content = HeaderAndBody(Header("Inbox", null, commands), _body);
+        // The questions view is offered only where the service counts followed questions.
+        Content = HeaderAndBody(questions ? Header("Inbox", null, _view) : Header("Inbox"), _body);
         await LoadView();
     }
 
@@ -152,7 +149,7 @@ public sealed class InboxPage : MemberPage
         // With no conversation yet, the example of one fills the page in place of an empty list.
         if (_conversations.Count == 0)
         {
-            _body.Content = Scroll(ExamplePreviews.Inbox(Nav, () => _ = NewMessage(null)));
+            _body.Content = Scroll(ExamplePreviews.Inbox(Nav, () => _ = NewMessageDialog.Present(Window, null)));
             return;
         }
         _body.Content = _split;
@@ -229,11 +226,10 @@ public sealed class InboxPage : MemberPage
     void ShowThread(Conversation c)
     {
         var name = c.Company?.Name ?? "The company";
-        var head = Ui.Row("Auto,*,Auto", 12,
+        var head = Ui.Row("Auto,*", 12,
             Ui.Logo(c.Company?.LogoUri, name, 40),
             Ui.V(1, Ui.Strong(name, 16, true),
-                Ui.Caption(string.Join(" · ", new[] { "Investor relations", ReplyTime(c.TypicalReplyTimeMinutes) }.OfType<string>()))),
-            c.Company?.Id is { } companyId ? Ui.Link("Company page", () => Nav.OpenCompany(companyId)) : null);
+                Ui.Caption(string.Join(" · ", new[] { "Investor relations", ReplyTime(c.TypicalReplyTimeMinutes) }.OfType<string>()))));
         head.Margin = new Thickness(24, 0, 24, 8);
 
         _lines = new StackPanel { Spacing = 2 };
@@ -490,7 +486,7 @@ public sealed class InboxPage : MemberPage
     }
 
     void ShowQuestionDetail(FollowedQuestionFields q, bool following) =>
-        _detail.Content = QuestionViews.Detail(q, following, follow => _ = Follow(q, follow), () => _ = NewMessage(q.CompanyId));
+        _detail.Content = QuestionViews.Detail(q, following, follow => _ = Follow(q, follow), () => _ = NewMessageDialog.Present(Window, q.CompanyId));
 
     async Task Follow(FollowedQuestionFields q, bool follow)
     {
@@ -508,17 +504,6 @@ public sealed class InboxPage : MemberPage
         {
             Window.ShowConfirmation("Couldn't change this question. " + ErrorText.UserMessage(error));
         }
-    }
-
-    /// <summary>
-    /// NewMessageDialog opens the Inbox on the conversation it sent to. Already here, that move
-    /// goes nowhere, so the page reloads itself onto it.
-    /// </summary>
-    async Task NewMessage(string? companyId)
-    {
-        if (await NewMessageDialog.Present(Window, companyId) is null) return;
-        Nav.InboxQuestions = false;
-        Nav.Refresh();
     }
 
     // MARK: - Rules

@@ -84,6 +84,15 @@ public sealed partial class NavigationModel : ObservableObject {
 		Select(Surface.Ask);
 	}
 
+	/// <summary>Open the Inbox on a conversation, or on its questions view. The page reads these
+	/// only as it loads, so, as for Ask, already there it is built again.</summary>
+	public void Inbox(string conversationId = null, bool questions = false) {
+		InboxSelection = conversationId;
+		InboxQuestions = questions;
+		if (Current is Route.SurfaceRoute { Surface: Surface.Inbox }) { Refresh(); return; }
+		Select(Surface.Inbox);
+	}
+
 	/// <summary>
 	/// Every move funnels through here, so the pane, the company and the back/forward flags can
 	/// never disagree with Current.
