@@ -429,11 +429,12 @@ public sealed class AskConversationView : UserControl
 		// and Try again can't start overlapping streams.
 		if (question.Length == 0 || IsStreaming) return;
 		// The premium ask is members-only. Handle it in-app with the
-		// existing sign-in rather than losing the question.
+		// existing sign-in rather than losing the question. Signing in rebuilds the page, so the
+		// question, its scope and document go to the Ask page that shows after it.
 		if (!_services.Session.IsMember)
 		{
 			_nav.RequireMember(false,
-				() => _ = Ask(question));
+				() => _nav.Ask(CompanyId, question, Document));
 			return;
 		}
 		_input.Text = "";
