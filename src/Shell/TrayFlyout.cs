@@ -82,13 +82,13 @@ public sealed class TrayFlyout : Window {
 
 		// The same words as the tip, so the two never read differently.
 		if (glance.Label([new GlancePiece(GlancePiece.Kinds.UnreadReplies)], _services.InboxBadge, DateTime.Now) is { } replies)
-			panel.Children.Add(Ui.Link(replies, () => Open(n => n.Select(Surface.Inbox))));
+			panel.Children.Add(Ui.Link(replies, () => Open(n => n.Inbox())));
 
 		var dates = DatedItems.ComingUp(glance.Dates, DateTimeOffset.Now);
 		if (dates.Count > 0) panel.Children.Add(Ui.SectionHeader("Coming up"));
 		foreach (var item in dates) {
 			var detail = string.Join(" · ", new[] { item.Label, Formatters.Date(item.Date) is { } d ? Formatters.ShortDate(d) : null }.Where(s => !string.IsNullOrEmpty(s)));
-			panel.Children.Add(Ui.RowButton(Ui.V(1, Ui.Strong(item.Name), Ui.Caption(detail)),
+			panel.Children.Add(Ui.RowButton(Ui.V(1, DatedItemControls.Name(item), Ui.Caption(detail)),
 				() => Open(n => n.OpenCompany(item.CompanyId)), item.Name + ", " + detail));
 		}
 

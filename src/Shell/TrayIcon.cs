@@ -8,8 +8,12 @@ using NotifyIcon = H.NotifyIcon.Core.TrayIcon;
 /// message window. Clicks arrive as points on the screen, which is where the menu opens.
 /// </summary>
 public sealed class TrayIcon : IDisposable {
+	// Held for the process: a collected Icon destroys its handle, and the icon is added again with
+	// that handle whenever the taskbar comes back.
+	static readonly System.Drawing.Icon Image = new(Path.Combine(AppContext.BaseDirectory, "Assets", "Weldefen.ico"));
+
 	readonly NotifyIcon _icon = new() {
-		Icon = new System.Drawing.Icon(Path.Combine(AppContext.BaseDirectory, "Assets", "Weldefen.ico")).Handle,
+		Icon = Image.Handle,
 		// Version 4 icons drop the plain tip unless asked to keep it, and the tip is the glance.
 		UseStandardTooltip = true,
 	};
