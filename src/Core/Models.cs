@@ -389,6 +389,16 @@ public static class Formatters
         return d.ToString(MonthFirst ? "dddd, MMMM d" : "dddd d MMMM", Reader);
     }
 
+    /// <summary>The heading of a day's group in a feed or thread: "Today", "Yesterday", else the
+    /// date; a null day, whose timestamp couldn't be read, falls under "Earlier".</summary>
+    public static string DayHeading(DateTime? day, DateTime today) => day switch
+    {
+        null => "Earlier",
+        { } d when d == today => "Today",
+        { } d when d == today.AddDays(-1) => "Yesterday",
+        { } d => d.ToString("dddd d MMMM", Au),
+    };
+
     /// <summary>Local clock for a timestamp's wall-clock time: "9:34am" where the
     /// reader's region uses a 12-hour clock, else "09:34".</summary>
     public static string Clock(DateTimeOffset date)

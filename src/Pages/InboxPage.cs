@@ -1,4 +1,3 @@
-using System.Globalization;
 using Weldefen.Controls;
 using Weldefen.Core;
 using Weldefen.Core.Api;
@@ -104,7 +103,7 @@ public sealed class InboxPage : MemberPage
         Services.Realtime.ConversationUpdated += OnUpdated;
         Services.Realtime.Typing += OnTyping;
 
-        _split = Split(_listHost, _detail, 340);
+        _split = Split(_listHost, _detail);
         // The questions view is offered only where the service counts followed questions.
         Content = HeaderAndBody(questions ? Header("Inbox", null, _view) : Header("Inbox"), _body);
         await LoadView();
@@ -282,14 +281,14 @@ public sealed class InboxPage : MemberPage
         if (_lines is null || _scroller is null || id != _open) return;
         var thread = _threads[id];
         // Runs and day dividers follow the reader's local calendar day.
-        var keys = thread.Select(l => (l.Mine, l.At?.ToLocalTime().Date)).ToList();
+        var keys = thread.Select(l => (l.Mine, Day: l.At?.ToLocalTime().Date)).ToList();
         var runs = Runs(keys);
         _lines.Children.Clear();
         for (var i = 0; i < thread.Count; i++)
         {
             var line = thread[i];
-            if (i == 0 || keys[i].Item2 != keys[i - 1].Item2)
-                _lines.Children.Add(ChatParts.DayDivider(DayLabel(keys[i].Item2, DateTime.Today)));
+            if (i == 0 || keys[i].Day != keys[i - 1].Day)
+                _lines.Children.Add(ChatParts.DayDivider(Formatters.DayHeading(keys[i].Day, DateTime.Today)));
             var text = Ui.Body(line.Text, line.Mine ? Ui.Brush("TextOnAccentFillColorPrimaryBrush") : null, selectable: true);
             _lines.Children.Add(ChatParts.Bubble(text, line.Mine, runs[i]));
             // Who replied and when close each run rather than every bubble.
@@ -529,16 +528,6 @@ public sealed class InboxPage : MemberPage
         }
         return runs;
     }
-
-    /// <summary>The divider's words for a day, as the notification feed heads its days; a message
-    /// with no readable date falls under "Earlier".</summary>
-    internal static string DayLabel(DateTime? day, DateTime today) => day switch
-    {
-        null => "Earlier",
-        { } d when d == today => "Today",
-        { } d when d == today.AddDays(-1) => "Yesterday",
-        { } d => d.ToString("dddd d MMMM", CultureInfo.GetCultureInfo("en-AU")),
-    };
 
     /// <summary>
     /// The company's typical reply time, rounded up so the promise is never shorter than the

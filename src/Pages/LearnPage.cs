@@ -67,12 +67,10 @@ public sealed class LearnPage : WeldefenPage
             string.IsNullOrEmpty(article.Category) ? null : Ui.Caption(article.Category, Ui.AccentInk, false),
             Ui.Strong(article.Title, 14, true),
             definition), 14);
-        card.VerticalAlignment = VerticalAlignment.Stretch;
         var button = Ui.RowButton(card, open, $"{article.Title}, {article.ShortDefinition}");
-        // The card draws the tile, so the button adds no padding of its own and stretches to the
-        // row's height.
+        // The card draws the tile, so the button adds no padding of its own and its card fills
+        // the button; the rows the tiles sit in stretch the buttons to the row's height.
         button.Padding = new Thickness(0);
-        button.VerticalAlignment = VerticalAlignment.Stretch;
         button.VerticalContentAlignment = VerticalAlignment.Stretch;
         return button;
     }

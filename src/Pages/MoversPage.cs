@@ -147,7 +147,7 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
     {
         var (_, title, rows) = Lists().First(l => l.Key == _selected);
         UIElement table = rows.Count == 0
-            ? Ui.Body("No moves yet. Prices appear here once the market opens.", Ui.TextSecondary, true)
+            ? Ui.Message("No moves yet. Prices appear here once the market opens.")
             : Table(rows);
         _detail.Content = new ScrollViewer
         {

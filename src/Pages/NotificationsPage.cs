@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Weldefen.Controls;
@@ -115,10 +114,7 @@ public sealed class NotificationsPage : MemberPage
                 {
                     // The group key is a local calendar date. Items whose date can't be parsed get
                     // a null key and fall under "Earlier", wherever they sit in the feed order.
-                    var day = group.Key is DateTime d
-                        ? (d == DateTime.Today ? "Today" : d == DateTime.Today.AddDays(-1) ? "Yesterday" : d.ToString("dddd d MMMM", CultureInfo.GetCultureInfo("en-AU")))
-                        : "Earlier";
-                    body.Children.Add(Ui.SectionHeader(day));
+                    body.Children.Add(Ui.SectionHeader(Formatters.DayHeading(group.Key, DateTime.Today)));
                     foreach (var notification in group)
                         body.Children.Add(Card(notification!, companies.GetValueOrDefault(notification?.CompanyId ?? ""), Load));
                 }

@@ -28,6 +28,14 @@ public class FormattersTests
     }
 
     [Fact]
+    public void Days_are_named_near_today_and_dated_further_back()
+    {
+        var today = new DateTime(2026, 3, 4);
+        Assert.Equal(("Today", "Yesterday"), (Formatters.DayHeading(today, today), Formatters.DayHeading(today.AddDays(-1), today)));
+        Assert.Equal(("Monday 2 March", "Earlier"), (Formatters.DayHeading(today.AddDays(-2), today), Formatters.DayHeading(null, today)));
+    }
+
+    [Fact]
     public void The_close_on_or_after_a_day_carries_its_move_from_the_close_before()
     {
         var bars = new[] { (DateTimeOffset.Parse("2024-05-03T06:00Z"), 2.10), (DateTimeOffset.Parse("2024-05-01T06:00Z"), 2.00) };

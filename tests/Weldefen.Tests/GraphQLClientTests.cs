@@ -63,8 +63,7 @@ public class GraphQLClientTests
         var client = http.GraphQL();
         Assert.False((await client.QueryResult<FollowedCompaniesReportingData>(new { days = 1 })).FromCache);
         // The answer is filed without being awaited.
-        string cache = Path.Combine(AppConfig.DataDirectory, "cache");
-        Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(cache, "FollowedCompaniesReporting-*").Any(f => new FileInfo(f).Length > 0), 5000));
+        Assert.True(TestData.Cached("FollowedCompaniesReporting"));
 
         online = false;
         var cached = await client.QueryResult<FollowedCompaniesReportingData>(new { days = 1 });

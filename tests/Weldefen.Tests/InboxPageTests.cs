@@ -18,16 +18,6 @@ public class InboxPageTests
         Assert.Equal([BubbleRun.First, BubbleRun.Middle, BubbleRun.Last, BubbleRun.Only, BubbleRun.First, BubbleRun.Last], runs);
     }
 
-    [Fact]
-    public void Days_are_named_near_today_and_dated_further_back()
-    {
-        var today = new DateTime(2026, 3, 4);
-        Assert.Equal("Today", InboxPage.DayLabel(today, today));
-        Assert.Equal("Yesterday", InboxPage.DayLabel(today.AddDays(-1), today));
-        Assert.Equal("Monday 2 March", InboxPage.DayLabel(today.AddDays(-2), today));
-        Assert.Equal("Earlier", InboxPage.DayLabel(null, today));
-    }
-
     [Theory]
     [InlineData(null, null)]
     [InlineData(45, "Usually replies within an hour")]

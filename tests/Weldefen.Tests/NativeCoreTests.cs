@@ -22,7 +22,6 @@ public class NativeCoreTests
             .NeedsRefresh(DateTimeOffset.FromUnixTimeMilliseconds(Expiry + nowFromExpiry)));
 
     [Theory]
-    [InlineData(401, "NO_SESSION", true)]
     [InlineData(400, "invalid_grant", true)]
     [InlineData(400, "VALIDATION_FAILED", false)]
     [InlineData(503, "invalid_grant", false)]

@@ -90,8 +90,7 @@ public class SessionTests
         var (member, _) = Start(online, MemoryCredentialStore.SignedIn());
         await member.Restore();
         Assert.Equal((SessionPhase.Member, "u1", false), (member.Phase, member.UserId, member.RestoredOffline));
-        string cache = Path.Combine(AppConfig.DataDirectory, "cache");
-        Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(cache, "CurrentUser-*").Any(f => new FileInfo(f).Length > 0), 5000));
+        Assert.True(TestData.Cached("CurrentUser"));
 
         var (later, _) = Start(offline, MemoryCredentialStore.SignedIn());
         await later.Restore();

@@ -16,4 +16,8 @@ internal static class TestData
         Directory.CreateDirectory(Root);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
     }
+
+    /// <summary>Waits for the operation's answer to reach the GraphQL cache, which is written without being awaited.</summary>
+    public static bool Cached(string operation) => SpinWait.SpinUntil(() =>
+        Directory.GetFiles(Path.Combine(Core.AppConfig.DataDirectory, "cache"), operation + "-*").Any(f => new FileInfo(f).Length > 0), 5000);
 }

@@ -55,25 +55,15 @@ impl RustBuffer {
     }
 }
 
-/// What a failed call returns in place of its result.
-trait Failed {
-    fn failed() -> Self;
-}
-
-impl Failed for RustBuffer {
-    fn failed() -> Self {
+/// What a failed call returns in place of its result: an empty buffer (an i8 result is 0).
+impl Default for RustBuffer {
+    fn default() -> Self {
         RustBuffer::from_vec(Vec::new())
     }
 }
 
-impl Failed for i8 {
-    fn failed() -> Self {
-        0
-    }
-}
-
 /// Runs one call, turning an error or a panic into call status 2 with its message.
-fn call<T: Failed>(status: &mut RustCallStatus, body: impl FnOnce() -> Result<T, String>) -> T {
+fn call<T: Default>(status: &mut RustCallStatus, body: impl FnOnce() -> Result<T, String>) -> T {
     let message = match panic::catch_unwind(AssertUnwindSafe(body)) {
         Ok(Ok(value)) => return value,
         Ok(Err(message)) => message,
@@ -84,7 +74,7 @@ fn call<T: Failed>(status: &mut RustCallStatus, body: impl FnOnce() -> Result<T,
     };
     status.code = 2;
     status.error_buf = RustBuffer::from_vec(message.into_bytes());
-    T::failed()
+    T::default()
 }
 
 /// A top-level string argument: the whole buffer is its UTF-8, with no length prefix.
