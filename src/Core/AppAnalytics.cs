@@ -202,6 +202,7 @@ public sealed class AppAnalytics
             }
             catch (JsonException) { }                      // corrupt is the same as absent
             catch (IOException) { }                        // cannot read: start a new installation
+            catch (UnauthorizedAccessException) { }        // no right to read it: the same
             // A new id is written out at once through the setter, so later runs keep the same
             // install id.
             return new Store(path, new Saved(Guid.NewGuid().ToString(), null)) { LastActiveAt = null };
