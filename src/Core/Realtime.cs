@@ -94,6 +94,8 @@ public sealed partial class Realtime : ObservableObject
         string? token;
         try { token = await _tokens.ValidAccessToken(); }
         catch { token = null; }
+        // Stop() may also have run while the token was fetched or refreshed.
+        if (!_wanted) return;
         // With no usable token the retry still goes through backoff, so a failing token refresh is
         // not called in a tight loop.
         if (token is null) { ScheduleReconnect(); return; }
