@@ -45,7 +45,10 @@ internal sealed class UpdateCheck
         {
             while (!token.IsCancellationRequested)
             {
-                await Check(token);
+                // A status the core rejects escapes Check; here it is as silent as a failed
+                // request, so the loop still checks again later.
+                try { await Check(token); }
+                catch (PanicException) { }
                 try
                 {
                     // When the delay is cancelled the while condition ends the loop. The next
