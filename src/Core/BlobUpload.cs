@@ -81,8 +81,10 @@ public sealed class BlobUpload(HttpClient http, TokenManager tokens)
         put.Headers.Add("x-vercel-blob-add-random-suffix", "false");
         using var response = await http.SendAsync(put, limit.Token);
         // The body is parsed before the status is checked so a server error message can be shown
-        // to the user.
-        var parsed = JsonNode.Parse(await response.Content.ReadAsStringAsync(limit.Token));
+        // to the user; an empty or non-JSON body has none.
+        JsonNode? parsed = null;
+        try { parsed = JsonNode.Parse(await response.Content.ReadAsStringAsync(limit.Token)); }
+        catch (JsonException) { }
         var url = response.IsSuccessStatusCode ? Json.S(parsed, "url") : null;
         if (url is null)
         {
