@@ -463,11 +463,11 @@ public static class Formatters
 
     /// <summary>+1.23% with a crisp sign (before the unit).</summary>
     public static string Percent(double value, int digits = 2) =>
-        Sign(value) + Math.Abs(value).ToString($"N{digits}", Au) + "%";
+        Sign(Math.Round(value, digits, MidpointRounding.AwayFromZero)) + Math.Abs(value).ToString($"N{digits}", Au) + "%";
 
     /// <summary>+0.18 / −1,743.00 - a signed CHANGE (never negative zero).</summary>
     public static string Signed(double value, int digits = 2) =>
-        Sign(value) + Math.Abs(value).ToString($"N{digits}", Au);
+        Sign(Math.Round(value, digits, MidpointRounding.AwayFromZero)) + Math.Abs(value).ToString($"N{digits}", Au);
 
     /// <summary>An index level to one decimal place.</summary>
     public static string Level(double value) => value.ToString("N1", Au);
