@@ -12,19 +12,20 @@ using Microsoft.Windows.AppNotifications.Builder;
 /// can take the person to the conversation it is about instead of just opening the app.
 /// </summary>
 public sealed class Toasts {
-	bool _registered;
+	bool _registered, _invokedAttached;
 
 	public void Register() {
-		// Register may be called more than once; the handler is attached only until registration
-		// first succeeds.
+		// Register may be called more than once: registration is tried until it first succeeds,
+		// and the handler is attached once, so one tap raises Activated once.
 		if (_registered) return;
 		try {
-			AppNotificationManager.Default.NotificationInvoked += (_, args) => {
+			if (!_invokedAttached) AppNotificationManager.Default.NotificationInvoked += (_, args) => {
 				if (!args.Arguments.TryGetValue("route", out var route)) return;
 				// Invoked arrives off the UI thread, so the event is raised through the UI
 				// dispatcher.
 				AppServices.Shared.UI.TryEnqueue(() => Activated?.Invoke(route));
 			};
+			_invokedAttached = true;
 			AppNotificationManager.Default.Register();
 			_registered = true;
 		} catch {
