@@ -58,7 +58,8 @@ public sealed class GraphQLClient
             JsonObject? cached = null;
             if (File.Exists(path))
             {
-                cached = JsonNode.Parse(await File.ReadAllTextAsync(path, ct)) as JsonObject;
+                try { cached = JsonNode.Parse(await File.ReadAllTextAsync(path, ct)) as JsonObject; }
+                catch (JsonException) { }     // a file cut short by an interrupted write holds nothing
             }
 
             // A missing file or one that doesn't hold a JSON object leaves nothing to serve, so
@@ -227,9 +228,9 @@ public sealed class GraphQLClient
                 }
 
                 var messages = errors.Select(e => e?["message"]?.GetValue<string>() ?? "").Where(m => m.Length > 0).ToList();
-                // Only the first error's code is kept; with several errors that is the one
-                // IsAuthentication is judged on.
-                return (null, new GraphQLException(messages, codes.FirstOrDefault()));
+                // One code is kept: the not-signed-in one wherever it stands, so IsAuthentication
+                // sees it among several errors; else the first error's.
+                return (null, new GraphQLException(messages, codes.Find(c => c == "UNAUTHENTICATED") ?? codes.FirstOrDefault()));
             }
 
             if (data is null)
