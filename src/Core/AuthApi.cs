@@ -24,7 +24,7 @@ public sealed class AuthApi(HttpClient http)
 
         // A readable sign-in needs an access token beginning "ey" and a refresh token; anything
         // else is reported as a server error rather than stored.
-        if (!tokens.AccessToken.StartsWith("ey") || tokens.RefreshToken is null)
+        if (tokens.AccessToken?.StartsWith("ey") != true || tokens.RefreshToken is null)
         {
             throw new ApiException(500, null, "The server sent back a sign-in we couldn't read.");
         }
