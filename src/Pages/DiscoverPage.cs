@@ -129,7 +129,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             grid.Children.Add(right);
             _layout.Content = grid;
         }
-        else _layout.Content = Ui.V(24, _signIn, _pulse, _ask, _sectors, _moves, _trending, _editors,
+        else _layout.Content = Ui.V(24, _signIn, _yours, _pulse, _ask, _sectors, _moves, _trending, _editors,
             _mentions, _newListings, _browse, _learn);
         // After the first load, a layout switch needs the width-sized sections redrawn for the new
         // column width.
