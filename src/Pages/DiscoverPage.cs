@@ -131,6 +131,9 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         }
         else _layout.Content = Ui.V(24, _signIn, _yours, _pulse, _ask, _sectors, _moves, _trending, _editors,
             _mentions, _newListings, _browse, _learn);
+        // The sign-in card is laid out for the column mode it was built in, and Refresh builds it
+        // before the first width arrives, so a shown card is rebuilt for the new mode.
+        if (_signIn.Content != null) _signIn.Content = SignInCard();
         // After the first load, a layout switch needs the width-sized sections redrawn for the new
         // column width.
         if (_loaded) RenderWidthSized();
