@@ -104,7 +104,8 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
 
             var companies = (await companiesTask).Data?.FavouritedCompanies;
             // Events are kept in the feed, but the latest announcement filter skips kind "event".
-            try { _items = (await feed).Data?.FollowingFeed; }
+            // A feed that comes back without its list counts as empty, as a failed one does.
+            try { _items = (await feed).Data?.FollowingFeed ?? []; }
             catch (Exception) { _items = []; }   // the main list should survive a feed failure
             try { _dated = await dated; } catch (Exception) { _dated = []; }
             // Coming up is stored as keys into the dated items, so the panel is rebuilt from the
