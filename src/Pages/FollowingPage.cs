@@ -230,10 +230,14 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
                 _companies.RemoveAll(x => x.Id == r.Id);
                 RenderList();
                 // Undo toggles the follow back and then refreshes the whole page on the UI thread,
-                // since the removed row is no longer held locally.
+                // since the removed row is no longer held locally; a failed re-follow is told.
                 Window.ShowConfirmation($"Unfollowed {c?.Name}.", "Undo", () =>
                     Services.ToggleFollow(r.Id, c?.Name ?? "")
-                        .ContinueWith(t => Services.UI.TryEnqueue(Nav.Refresh)));
+                        .ContinueWith(t => Services.UI.TryEnqueue(() =>
+                        {
+                            if (t.Result is { } undoError) Window.ShowConfirmation(undoError);
+                            Nav.Refresh();
+                        })));
             };
             facts.ContextFlyout = new MenuFlyout { Items = { unfollow } };
 
