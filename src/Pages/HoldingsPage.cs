@@ -66,10 +66,10 @@ public sealed class HoldingsPage : MemberPage
             {
                 try
                 {
-                    // A failed requests query is treated as having no requests, so
-                    // already-verified holdings from the session still list instead of the whole
-                    // page showing the load error.
-                    requests = (await GraphQL.Query<MyVerificationRequestsData>(null, Life))?.MyVerificationRequests;
+                    // A failed requests query, or one without its list, is treated as having no
+                    // requests, so already-verified holdings from the session still list instead
+                    // of the whole page showing the load error.
+                    requests = (await GraphQL.Query<MyVerificationRequestsData>(null, Life))?.MyVerificationRequests ?? [];
                 }
                 catch (GraphQLException)
                 {
