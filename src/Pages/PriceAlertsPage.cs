@@ -140,11 +140,13 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
 
     /// <summary>
     /// The user is refreshed and the page reloaded before the confirmation appears, so the removed
-    /// row is already gone when Undo is offered.
+    /// row is already gone when Undo is offered, unless that refresh fails: the removal has gone
+    /// through by then, so the failure is not reported as a failed removal, and the page reloads
+    /// from the user it had.
     /// </summary>
     private async Task After(string message, Action undo)
     {
-        await Session.RefreshUser();
+        try { await Session.RefreshUser(); } catch { }
         await Services.RefreshBadges();
         Nav.Refresh();
         Window.ShowConfirmation(message, "Undo", undo);
