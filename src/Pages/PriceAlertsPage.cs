@@ -104,21 +104,26 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
         {
             await GraphQL.Mutate<Core.Api.SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
             // Undo is passed as a plain Action, so the quiet restore's task is discarded rather
-            // than awaited.
+            // than awaited; the restore tells its own failure.
             await After("Alert removed.", () => _ = SetAlertQuiet(companyId, undoAbove, undoBelow));
         }
         catch (Exception error) { Window.ShowConfirmation("Couldn't remove the alert. " + ErrorText.UserMessage(error)); }
     }
 
     /// <summary>
-    /// Used only for undo. It shows no confirmation and does not catch errors, so it cannot offer
-    /// another undo.
+    /// Used only for undo. It shows no confirmation, so it cannot offer another undo; its task is
+    /// discarded, so a failed restore is told here, as the alert then stays removed. As in After, a
+    /// failed user refresh once the restore has gone through is not reported as a failed restore.
     /// </summary>
     private async Task SetAlertQuiet(string companyId, double? above, double? below)
     {
-        await GraphQL.Mutate<Core.Api.SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
-        await Session.RefreshUser();
-        Nav.Refresh();
+        try
+        {
+            await GraphQL.Mutate<Core.Api.SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
+            try { await Session.RefreshUser(); } catch { }
+            Nav.Refresh();
+        }
+        catch (Exception error) { Window.ShowConfirmation("Couldn't restore the alert. " + ErrorText.UserMessage(error)); }
     }
 
     private async Task SetPortfolio(object input, object undo)
@@ -128,11 +133,18 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
             // The anonymous object sets only the field it names, so removing one portfolio alert
             // leaves the other alone.
             await GraphQL.Mutate<Core.Api.SetPortfolioAlertConfigData>(new { input });
+            // The undo runs as an async Action, where an escaping exception would crash the app,
+            // so a failed restore is caught and told; a failed user refresh after it is not, as in
+            // After.
             await After("Alert removed.", async () =>
             {
-                await GraphQL.Mutate<Core.Api.SetPortfolioAlertConfigData>(new { input = undo });
-                await Session.RefreshUser();
-                Nav.Refresh();
+                try
+                {
+                    await GraphQL.Mutate<Core.Api.SetPortfolioAlertConfigData>(new { input = undo });
+                    try { await Session.RefreshUser(); } catch { }
+                    Nav.Refresh();
+                }
+                catch (Exception error) { Window.ShowConfirmation("Couldn't restore the alert. " + ErrorText.UserMessage(error)); }
             });
         }
         catch (Exception error) { Window.ShowConfirmation("Couldn't remove the alert. " + ErrorText.UserMessage(error)); }
