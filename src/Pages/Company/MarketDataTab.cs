@@ -25,12 +25,25 @@ public static class MarketDataTab
         {
             // Unauthenticated users get a locked panel in both slots, and nothing is queried.
             if (!c.Services.Session.IsMember) { foreach (var slot in new[] { tiles, history }) slot.Content = Ui.Locked("Market data is for members. Sign in to see it."); return; }
-            var md = await c.GraphQL.Query<GetCompanyMarketDataData>(new { c.ExchangeCode, c.TickerCode }, CancellationToken.None);
-            tiles.Content = c.ExchangeCode == "ASX" ? Ui.AsxMarketTiles(md.Company) : Ui.ReportedMarketTiles(md.Company);
-            // Dates that Formatters.Date cannot parse are dropped, and the points are sorted
-            // ascending so that grouping and change rely on order.
-            year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
-            RenderHistory();
+            try
+            {
+                var md = await c.GraphQL.Query<GetCompanyMarketDataData>(new { c.ExchangeCode, c.TickerCode }, CancellationToken.None);
+                tiles.Content = c.ExchangeCode == "ASX" ? Ui.AsxMarketTiles(md.Company) : Ui.ReportedMarketTiles(md.Company);
+                // Dates that Formatters.Date cannot parse are dropped, and the points are sorted
+                // ascending so that grouping and change rely on order.
+                year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
+                // RenderHistory draws nothing for an empty year, so the slot is cleared first and
+                // keeps neither the skeleton nor an earlier error.
+                history.Content = null;
+                RenderHistory();
+            }
+            catch (Exception ex) when (TabKit.Current(c))
+            {
+                // Either query failing leaves no skeleton loading: the tiles' goes when they never
+                // came, and the history slot shows the error with a retry of both queries.
+                if (tiles.Content is Microsoft.UI.Xaml.Shapes.Rectangle) tiles.Content = null;
+                history.Content = Ui.Banner("Couldn't load market data.", ErrorText.UserMessage(ex), InfoBarSeverity.Error, () => _ = Load());
+            }
         }
         void RenderHistory()
         {
@@ -45,7 +58,7 @@ public static class MarketDataTab
         }
         // Switching the step re-groups the year already held, with no new query.
         step.SelectionChanged += (_, _) => RenderHistory();
-        // This is fire-and-forget, so an exception thrown in Load is not observed here.
+        // This is fire-and-forget, so Load shows its own failure.
         _ = Load();
         stack.Children.Add(tiles); stack.Children.Add(range); stack.Children.Add(Ui.V(8, Ui.Row("*,Auto", 12, Ui.SectionHeader("Price history"), step), history)); stack.Children.Add(Ui.Caption("ASX prices are delayed 20 minutes. Prices without a delay are the last close."));
         return TabKit.Scroll(stack);
