@@ -104,7 +104,8 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
 
             var companies = (await companiesTask).Data?.FavouritedCompanies;
             // Events are kept in the feed, but the latest announcement filter skips kind "event".
-            try { _items = (await feed).Data?.FollowingFeed; }
+            // A feed that comes back without its list counts as empty, as a failed one does.
+            try { _items = (await feed).Data?.FollowingFeed ?? []; }
             catch (Exception) { _items = []; }   // the main list should survive a feed failure
             try { _dated = await dated; } catch (Exception) { _dated = []; }
             // Coming up is stored as keys into the dated items, so the panel is rebuilt from the
@@ -229,10 +230,14 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
                 _companies.RemoveAll(x => x.Id == r.Id);
                 RenderList();
                 // Undo toggles the follow back and then refreshes the whole page on the UI thread,
-                // since the removed row is no longer held locally.
+                // since the removed row is no longer held locally; a failed re-follow is told.
                 Window.ShowConfirmation($"Unfollowed {c?.Name}.", "Undo", () =>
                     Services.ToggleFollow(r.Id, c?.Name ?? "")
-                        .ContinueWith(t => Services.UI.TryEnqueue(Nav.Refresh)));
+                        .ContinueWith(t => Services.UI.TryEnqueue(() =>
+                        {
+                            if (t.Result is { } undoError) Window.ShowConfirmation(undoError);
+                            Nav.Refresh();
+                        })));
             };
             facts.ContextFlyout = new MenuFlyout { Items = { unfollow } };
 
