@@ -122,9 +122,9 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
 
     private void Render()
     {
-        // Selection is carried over by reference, so it survives a filter change but not a reload
-        // that builds new Item instances.
-        var previous = (_list.SelectedItem as ListViewItem)?.Tag;
+        // Selection is carried over by Id, so it survives both a filter change and a reload that
+        // builds new Item instances, which the refresh needs to update that grouping in place.
+        var previous = ((_list.SelectedItem as ListViewItem)?.Tag as Item)?.Id;
         _list.Items.Clear();
         var q = _filter.Text.Trim();
         foreach (var item in _items.Where(i => q.Length == 0 || i.Title.Contains(q, StringComparison.OrdinalIgnoreCase)))
@@ -137,7 +137,7 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
             _list.Items.Add(li);
             // Setting SelectedItem here fires SelectionChanged, which starts ShowDetail for the
             // same grouping again.
-            if (ReferenceEquals(item, previous)) _list.SelectedItem = li;
+            if (item.Id == previous) _list.SelectedItem = li;
         }
         // The placeholder row only appears when the filter hides everything; an empty grouping
         // list leaves the list blank. It is disabled and untagged, so selecting it never opens a
