@@ -88,12 +88,15 @@ public sealed class AskPage : WeldefenPage
             catch (Exception) { /* the chip falls back to its own name */ }
         }
 
+        // A company chosen in the chip while the list loaded keeps its chip and name; only the scope
+        // the page opened with is named here.
+        var unchanged = _conversation.CompanyId == scopedId;
         _scope.SetFollowed(_companies);
-        _scope.Set(scopedId, scopedName);
+        if (unchanged) _scope.Set(scopedId, scopedName);
         _conversation.Followed = _companies;
         _conversation.RefreshEmptyState();
         // Recorded so the subtitle can name the company; with no name it reads "this company".
-        _scopeName = scopedName;
+        if (unchanged) _scopeName = scopedName;
         UpdateCommands();
     }
 
