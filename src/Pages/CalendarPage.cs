@@ -97,9 +97,13 @@ public sealed class CalendarPage : MemberPage
                         // Disabled while the export runs so repeated clicks don't send duplicate
                         // events; re-enabled afterwards because adding again is allowed.
                         add.IsEnabled = false;
+                        var idle = add.Content;
                         add.Content = new ProgressRing { Width = 16, Height = 16, IsActive = true };
-                        await Add(new[] { r });
+                        var added = await Add(new[] { r });
                         add.IsEnabled = true;
+                        // A failed export puts the previous icon back, so the button never claims an
+                        // event that wasn't added.
+                        if (!added) { add.Content = idle; return; }
                         add.Content = Ui.Icon("\uE73E", 16, Ui.Brush("AccentTextFillColorPrimaryBrush"));
                         ToolTipService.SetToolTip(add, "Added to your calendar. Add it again if you removed it.");
                         AutomationProperties.SetName(add, "Added to calendar. Add again");
@@ -242,29 +246,39 @@ public sealed class CalendarPage : MemberPage
         }
     }
 
-    /// <summary>Writes the dates to an .ics file in the temp folder and opens it in the calendar app.</summary>
-    private async Task Add(IEnumerable<DatedItem> rows)
+    /// <summary>
+    /// Writes the dates to an .ics file in the temp folder and opens it in the calendar app; false, after
+    /// telling the user, when the export failed or came back empty.
+    /// </summary>
+    private async Task<bool> Add(IEnumerable<DatedItem> rows)
     {
         try
         {
             var items = rows.Select(r => new { r.CompanyId, r.Date, r.EventType, Title = r.Name + " - " + r.Label }).ToArray();
             var result = await GraphQL.Mutate<AddToCalendarData>(new { items });
             var export = result?.AddToCalendar;
+            // A missing export has nothing to open, so it is reported as a failure rather than an
+            // empty file announced as sent.
+            if (export?.Ics is not { Length: > 0 } ics)
+            {
+                Window.ShowConfirmation("Couldn't add to your calendar. The server sent an empty answer.");
+                return false;
+            }
             // The Unix-seconds suffix keeps each export a new file, so two exports a second or
             // more apart don't overwrite one that the calendar app may still be reading.
             var path = Path.Combine(Path.GetTempPath(), $"weldefen-calendar-{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}.ics");
-            // A missing export still writes an empty file, so the launch and confirmation below go
-            // ahead instead of throwing.
-            await File.WriteAllTextAsync(path, export?.Ics ?? "");
+            await File.WriteAllTextAsync(path, ics);
             var file = await StorageFile.GetFileFromPathAsync(path);
             await Launcher.LaunchFileAsync(file);
             // The count prefers the server's EventCount and falls back to the number of items
             // sent, e.g. one row gives "1 event sent".
             Window.ShowConfirmation($"{export?.EventCount ?? items.Length} {((export?.EventCount ?? items.Length) == 1 ? "event" : "events")} sent to your calendar.");
+            return true;
         }
         catch (Exception error)
         {
             Window.ShowConfirmation("Couldn't add to your calendar. " + Core.ErrorText.UserMessage(error));
+            return false;
         }
     }
 }
