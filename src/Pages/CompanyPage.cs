@@ -167,10 +167,10 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         }
         actions.VerticalAlignment = VerticalAlignment.Center;
         // An empty ticker is passed when there is none, and a null result becomes an empty
-        // caption.
+        // caption; the card's caption drops empty parts so it never starts with a separator.
         string ticker = Weldefen.Core.Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
         var left = Row("*,Auto", 16, V(0, Subtitle(_model.Name), Caption(ticker, null, true)), actions);
-        var identity = Row("Auto,*", 14, Logo(_model.Hero?.LogoUri, _model.Name, 48), V(0, SerifTitle(_model.Name, 28), Caption(string.Join(" · ", new[] { ticker, _model.Hero?.Industry }.Where(x => x is not null)), null, true)));
+        var identity = Row("Auto,*", 14, Logo(_model.Hero?.LogoUri, _model.Name, 48), V(0, SerifTitle(_model.Name, 28), Caption(string.Join(" · ", new[] { ticker, _model.Hero?.Industry }.Where(x => !string.IsNullOrEmpty(x))), null, true)));
         var card = Row("*,Auto", 16, identity, right);
         var header = V(14, left, card);
         // The offline banner goes first so it sits above the company heading.
