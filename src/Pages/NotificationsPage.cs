@@ -72,7 +72,8 @@ public sealed class NotificationsPage : MemberPage
         {
             await Guard(async () =>
             {
-                var notifications = (await GraphQL.Query<GetMyNotificationsData>(new { limit = 100 }, Life))?.MyNotifications;
+                // A reply with no list reads as an empty feed, not a load error.
+                var notifications = (await GraphQL.Query<GetMyNotificationsData>(new { limit = 100 }, Life))?.MyNotifications ?? [];
 
                 // The body and the card map are cleared together, because Highlight walks _cards
                 // and a stale entry would point at a card no longer on screen.
