@@ -111,8 +111,19 @@ public static class ForumTab
             await dialog.ShowAsync();
             // Only a successful post sets created, so a cancelled or failed dialog returns without
             // opening anything. The new thread is fetched again by id so the detail view gets a
-            // full ForumThread.
-            if (created != null) await OpenThreadAsync((await c.Services.GraphQL.Query<ForumThreadData>(new { id = created }, c.Life))!.ForumThread);
+            // full ForumThread; when that fetch fails or finds nothing, the refreshed list shows the
+            // posted thread instead.
+            if (created == null) return;
+            try
+            {
+                var thread = (await c.Services.GraphQL.Query<ForumThreadData>(new { id = created }, c.Life))?.ForumThread;
+                await (thread != null ? OpenThreadAsync(thread) : Show());
+            }
+            catch (Exception e) when (!c.Life.IsCancellationRequested)
+            {
+                c.Window.ShowConfirmation("Your thread was posted, but couldn't be opened. " + ErrorText.UserMessage(e));
+                await Show();
+            }
         }
 
         async Task ReportAsync(string targetId, string targetType)
