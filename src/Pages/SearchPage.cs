@@ -55,6 +55,9 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
                 i.LowConfidence ? Ui.Caption("Weldefen isn't sure it understood. Try naming a company or a sector.", Ui.Brush("WarnBrush")) : null), 12));
         }
 
+        // Counted after the interpretation card, so the empty and error states below still show
+        // when only that card was added.
+        var beforeResults = _body.Children.Count;
         var seen = new HashSet<string>();
         // Search hits come before screener hits, and HashSet.Add returns false for an Id it
         // already holds. A company found by both lookups is therefore listed once, in its search
@@ -100,9 +103,9 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         // Only the four list lookups are counted here. A screener or interpretation failure never
         // produces a banner or the error state.
         var failures = new[] { companies.Result.Item2, announcements.Result.Item2, people.Result.Item2, events.Result.Item2 }.OfType<Exception>().ToList();
-        // The skeleton has already been removed, so a count of one means no card or section was
-        // added after the header.
-        if (_body.Children.Count == 1) // header only: every group came back empty
+        // The skeleton has already been removed, so an unchanged count means no section was added
+        // after the header and the interpretation card.
+        if (_body.Children.Count == beforeResults) // no sections: every group came back empty
         {
             // The error state is shown only when all four lookups threw. It shows the first
             // failure's message, since one retry reloads them all.
