@@ -266,9 +266,13 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             else
                 Window.ShowConfirmation(wasFollowing ? "Unfollowed " + _model.Name + "." : "Following " + _model.Name + ".", "Undo", () =>
                 {
-                    // The continuation may run off the UI thread, so the button refresh is sent
-                    // back through the UI queue.
-                    Services.ToggleFollow(_model.Id, _model.Name).ContinueWith(_ => Services.UI.TryEnqueue(UpdateFollow));
+                    // The continuation may run off the UI thread, so the button refresh, and the
+                    // message of an undo that failed, are sent back through the UI queue.
+                    Services.ToggleFollow(_model.Id, _model.Name).ContinueWith(t => Services.UI.TryEnqueue(() =>
+                    {
+                        if (t.Result is { } undoError) Window.ShowConfirmation(undoError);
+                        UpdateFollow();
+                    }));
                 });
         });
     }
