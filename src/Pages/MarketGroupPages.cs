@@ -198,7 +198,7 @@ public abstract class MemberPage : WeldefenPage
         var identity = Ui.Row("Auto,*", 12,
             Ui.Logo(model.Hero?.LogoUri, model.Name, 44),
             Ui.V(0, Ui.SerifTitle(model.Name, 24),
-                Ui.Caption(Formatters.Listing(model.Exchange, model.Ticker ?? "") + (model.Hero?.Industry is { } ind ? " · " + ind : ""))));
+                Ui.Caption(string.Join(" · ", new[] { Formatters.Listing(model.Exchange, model.Ticker ?? ""), model.Hero?.Industry }.Where(x => !string.IsNullOrEmpty(x))))));
         // Moves the price block between row 0, column 1 (beside the identity) and row 1, column 0
         // (under it), and aligns its children to match.
         void LayoutPriceBlock(double width)
