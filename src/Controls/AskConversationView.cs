@@ -323,9 +323,9 @@ public sealed class AskConversationView : UserControl
 				{
 					var data = await _services.GraphQL.Query<GetCompanyData>(new { id });
 					var name = data.Company?.Name;
-					// The looked-up name is cached. A later SetScope always replaces it, so a
-					// stale name never outlives its company.
-					CompanyName = name;
+					// The looked-up name is cached only while its company is still the scope, so a
+					// lookup that ends after SetScope never names the company that replaced it.
+					if (scoped == CompanyId) CompanyName = name;
 				}
 				UpdateComposer();
 				var sugg = await _services.GraphQL.Query<CompanyAskSuggestionsData>(new { companyId = id });
