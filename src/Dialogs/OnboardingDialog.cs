@@ -38,6 +38,9 @@ public static class OnboardingDialog
         // Starts from what the user already follows, so SaveSelection can diff against the
         // session.
         var selected = new HashSet<string>(services.Session.FollowedIds);
+        // What the server follows, kept in step with each toggle that succeeds, so a save that
+        // failed partway and is tried again doesn't flip back the companies it already toggled.
+        var current = services.Session.FollowedIds.ToHashSet();
         var list = new StackPanel { Spacing = 2 };
         var count = Caption("");
         var error = new InfoBar { Severity = InfoBarSeverity.Error, IsClosable = false };
@@ -212,13 +215,18 @@ public static class OnboardingDialog
 
         async Task SaveSelection()
         {
-            var current = services.Session.FollowedIds.ToHashSet();
             // Toggling flips state, so only the differences are sent: newly selected companies,
             // then deselected ones.
-            foreach (var id in selected.Where(id => !current.Contains(id)))
+            foreach (var id in selected.Where(id => !current.Contains(id)).ToList())
+            {
                 await graphQL.Mutate<ToggleFavouriteData>(new { companyId = id });
-            foreach (var id in current.Where(id => !selected.Contains(id)))
+                current.Add(id);
+            }
+            foreach (var id in current.Where(id => !selected.Contains(id)).ToList())
+            {
                 await graphQL.Mutate<ToggleFavouriteData>(new { companyId = id });
+                current.Remove(id);
+            }
             await services.Session.RefreshUser();
         }
 
