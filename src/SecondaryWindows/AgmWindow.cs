@@ -36,8 +36,8 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
         Windows[companyId] = w;
         // The entry is dropped on close so a later Open builds a new window. Cancelling the token
         // stops the 15-second refresh loop, which otherwise keeps running after the window has
-        // closed.
-        w.Closed += (_, _) => { Windows.Remove(companyId); w._refresh.Cancel(); };
+        // closed, and clearing the player's source stops the stream, which would otherwise play on.
+        w.Closed += (_, _) => { Windows.Remove(companyId); w._refresh.Cancel(); w._player.Source = null; };
         w.Activate();
     }
 
@@ -145,7 +145,9 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
     {
         try
         {
-            _session = (await _services.GraphQL.Query<AgmSessionData>(new { id = _companyId }))?.AgmSession;
+            // The close token cancels the query too, so a session that answers after the window
+            // has closed can't start its stream.
+            _session = (await _services.GraphQL.Query<AgmSessionData>(new { id = _companyId }, _refresh.Token))?.AgmSession;
             // With no session there are no votes or questions to render, so the refresh stops
             // after setting the note.
             if (_session is null) { _streamNote.Text = "There's no AGM session for this company."; return; }
