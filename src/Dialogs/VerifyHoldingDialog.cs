@@ -203,8 +203,9 @@ public static partial class VerifyHoldingDialog
                     await graphQL.Mutate<SubmitCustodialVerificationData>(
                         new { input = new { fileUrl = upload.Url, companyId = target.Id, fileName = upload.Filename, mimeType = upload.MimeType, fileSize = (int)upload.Size } });
                 }
-                // Picks up the new verification status without a relaunch.
-                await services.Session.RefreshUser();
+                // Picks up the new verification status without a relaunch. The submission is
+                // recorded by now, so a failed refresh is no failure to report or send again.
+                try { await services.Session.RefreshUser(); } catch (Exception) { }
                 submitted = true;
                 dialog.Hide();
             }
