@@ -542,7 +542,9 @@ public sealed class AskConversationView : UserControl
 			card.Children.Add(Ui.H(8, Ui.Caption(fail, Ui.Down), Ui.Link("Try again", () =>
 			{
 				// The failed turn is removed before asking again, so the retry takes its place
-				// rather than adding a duplicate.
+				// rather than adding a duplicate. While another answer streams Ask drops the retry,
+				// so the turn is kept and nothing is asked.
+				if (IsStreaming) return;
 				_turns.Remove(turn); _thread.Children.Remove(turn.View);
 				_ = Ask(turn.Question);
 			})));
