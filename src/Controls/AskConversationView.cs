@@ -560,9 +560,9 @@ public sealed class AskConversationView : UserControl
 			foreach (var source in turn.Sources)
 			{
 				var chip = ChatParts.SourceChip(n++, source.Title, () => Open(source));
-				// A chip with neither a document id nor a URL is disabled because Open would do
-				// nothing with it.
-				chip.IsEnabled = source.InternalDocId is not null || source.SourceUrl is not null;
+				// A chip Open would do nothing with is disabled: one with no URL and no document id,
+				// or only a document id while unscoped, since the reader window needs the company.
+				chip.IsEnabled = (source.InternalDocId is not null && CompanyId is not null) || source.SourceUrl is not null;
 				sources.Children.Add(chip);
 			}
 			card.Children.Add(sources);
