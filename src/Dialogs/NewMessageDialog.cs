@@ -301,9 +301,9 @@ public static class NewMessageDialog
                     Ui.Body("All dates opens them on the company page.", Ui.TextSecondary, true),
                     DateActions(option.Id, name));
             }
-            // The dates load can finish after the reader picks another topic; the answer is shown
-            // only if Dates is still selected.
-            if (SelectedTopic() == MessageTopic.Dates) {
+            // The dates load can finish after the reader picks another topic or company; the
+            // answer is shown only if Dates is still selected for the company it was loaded for.
+            if (SelectedTopic() == MessageTopic.Dates && chosen == option) {
                 topicAnswer.Content = Ui.Card(answer, 12);
             }
         }
