@@ -111,9 +111,12 @@ public static class OnboardingDialog
             try
             {
                 // Empty text means the 12 editor's picks; otherwise up to 18 search results.
-                candidates = text.Length == 0
+                var found = text.Length == 0
                     ? (await graphQL.Query<GetEditorsPicksData>(new { limit = 12 })).EditorsPicks
                     : await CompanyRows.Search(graphQL, text, 18);
+                // A slower load for earlier text must not replace the list for what the box says now.
+                if (text != query.Text.Trim()) return;
+                candidates = found;
                 RenderList();
             }
             catch (Exception ex)
