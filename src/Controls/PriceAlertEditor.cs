@@ -31,6 +31,8 @@ public sealed class PriceAlertEditor : UserControl
     private readonly Button _save;
     private readonly Button _remove;
     private readonly TextBlock _note;
+    /// <summary>True while Write's mutations are in flight, so editing a price can't re-enable Save.</summary>
+    private bool _writing;
 
     public event Action? Done;
 
@@ -97,7 +99,7 @@ public sealed class PriceAlertEditor : UserControl
         var above = Parse(_above.Text);
         var below = Parse(_below.Text);
         // Both set must be ordered, or the watcher would alert on every tick.
-        _save.IsEnabled = above.Valid && below.Valid
+        _save.IsEnabled = !_writing && above.Valid && below.Valid
             && (above.Value is not { } a || below.Value is not { } b || b < a);
     }
 
@@ -119,6 +121,7 @@ public sealed class PriceAlertEditor : UserControl
     {
         // Both buttons stay disabled while the writes are in flight, so a second click cannot send
         // overlapping mutations.
+        _writing = true;
         _save.IsEnabled = _remove.IsEnabled = false;
         try
         {
@@ -150,6 +153,7 @@ public sealed class PriceAlertEditor : UserControl
             _note.Foreground = Ui.Down;
             // Save is re-enabled through validation, not set to true, so an unordered pair stays
             // blocked after an error.
+            _writing = false;
             Validate();
             _remove.IsEnabled = true;
         }
