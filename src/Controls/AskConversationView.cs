@@ -323,9 +323,9 @@ public sealed class AskConversationView : UserControl
 				{
 					var data = await _services.GraphQL.Query<GetCompanyData>(new { id });
 					var name = data.Company?.Name;
-					// The looked-up name is cached. A later SetScope always replaces it, so a
-					// stale name never outlives its company.
-					CompanyName = name;
+					// The looked-up name is cached only while its company is still the scope, so a
+					// lookup that ends after SetScope never names the company that replaced it.
+					if (scoped == CompanyId) CompanyName = name;
 				}
 				UpdateComposer();
 				var sugg = await _services.GraphQL.Query<CompanyAskSuggestionsData>(new { companyId = id });
@@ -542,7 +542,9 @@ public sealed class AskConversationView : UserControl
 			card.Children.Add(Ui.H(8, Ui.Caption(fail, Ui.Down), Ui.Link("Try again", () =>
 			{
 				// The failed turn is removed before asking again, so the retry takes its place
-				// rather than adding a duplicate.
+				// rather than adding a duplicate. While another answer streams Ask drops the retry,
+				// so the turn is kept and nothing is asked.
+				if (IsStreaming) return;
 				_turns.Remove(turn); _thread.Children.Remove(turn.View);
 				_ = Ask(turn.Question);
 			})));
@@ -558,9 +560,9 @@ public sealed class AskConversationView : UserControl
 			foreach (var source in turn.Sources)
 			{
 				var chip = ChatParts.SourceChip(n++, source.Title, () => Open(source));
-				// A chip with neither a document id nor a URL is disabled because Open would do
-				// nothing with it.
-				chip.IsEnabled = source.InternalDocId is not null || source.SourceUrl is not null;
+				// A chip Open would do nothing with is disabled: one with no URL and no document id,
+				// or only a document id while unscoped, since the reader window needs the company.
+				chip.IsEnabled = (source.InternalDocId is not null && CompanyId is not null) || source.SourceUrl is not null;
 				sources.Children.Add(chip);
 			}
 			card.Children.Add(sources);
