@@ -41,6 +41,8 @@ public sealed class WebcastWindow : WeldefenSecondaryWindow
         if (AgmWindow.IsDirectMedia(url))
         {
             var player = new MediaPlayerElement { AreTransportControlsEnabled = true, Source = MediaSource.CreateFromUri(url), AutoPlay = true };
+            // Clearing the source on close stops the video, which would otherwise play on.
+            Closed += (_, _) => player.Source = null;
             Body.Content = new Grid
             {
                 Background = new SolidColorBrush(Microsoft.UI.Colors.Black),
