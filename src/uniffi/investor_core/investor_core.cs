@@ -8,8 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 
-using System;
-
 /// <summary>
 /// Every future entry point comes as a poll, cancel, free triple per return type. The suffix must
 /// match the type the future produces, because the handle is only valid for the family it came
