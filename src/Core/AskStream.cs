@@ -112,7 +112,7 @@ public sealed class AskStream
     /// A null from the core means the frame carries nothing the app shows, so Stream yields nothing
     /// for it.
     /// </summary>
-    private static AskEvent? Map(uniffi.investor_core.AskEvent e) => e switch
+    private static AskEvent? Map(uniffi.investor_core.AskEvent? e) => e switch
     {
         null => null,
         uniffi.investor_core.AskEvent.TextDelta d => new AskEvent.TextDelta(d.Text),

@@ -9,12 +9,12 @@ namespace uniffi.investor_core {
     /// result from the returned status buffer.
     /// </summary>
     internal static class InvestorCoreMethods {
-        public static AskEvent ParseAskData(string data) =>
+        public static AskEvent? ParseAskData(string data) =>
                 FfiConverterOptionalTypeAskEvent.INSTANCE.Lift(_UniffiHelpers.RustCall((ref UniffiRustCallStatus _status) =>
             _UniFFILib.uniffi_investor_core_fn_func_parse_ask_data(
                 FfiConverterString.INSTANCE.Lower(data),
             ref _status)));
-        public static AskEvent ParseAskFrame(string frame) =>
+        public static AskEvent? ParseAskFrame(string frame) =>
                 FfiConverterOptionalTypeAskEvent.INSTANCE.Lift(_UniffiHelpers.RustCall((ref UniffiRustCallStatus _status) =>
             _UniFFILib.uniffi_investor_core_fn_func_parse_ask_frame(
                 FfiConverterString.INSTANCE.Lower(frame),
