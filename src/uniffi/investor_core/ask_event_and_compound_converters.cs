@@ -139,7 +139,7 @@ class FfiConverterOptionalString: FfiConverterRustBuffer<string?> {
     public override string? Read(BigEndianStream stream) {
         // One marker byte comes first: 0 means null and nothing follows. Any other value is read
         // as present, so both 1 and 2 yield a string.
-        return stream.ReadByte() == (byte)0
+        return stream.ReadByte() == 0
             ? null
             : FfiConverterString.INSTANCE.Read(stream);
     }
@@ -156,9 +156,9 @@ class FfiConverterOptionalString: FfiConverterRustBuffer<string?> {
 
     public override void Write(string? value, BigEndianStream stream) {
         if (value == null) {
-            stream.WriteByte((byte)0);
+            stream.WriteByte(0);
         } else {
-            stream.WriteByte((byte)1);
+            stream.WriteByte(1);
             FfiConverterString.INSTANCE.Write(value, stream);
         }
     }
@@ -171,7 +171,7 @@ class FfiConverterOptionalTypeUpdateOffer: FfiConverterRustBuffer<UpdateOffer?> 
     public static FfiConverterOptionalTypeUpdateOffer INSTANCE = new FfiConverterOptionalTypeUpdateOffer();
     
     public override UpdateOffer? Read(BigEndianStream stream) {
-        return stream.ReadByte() == (byte)0
+        return stream.ReadByte() == 0
             ? null
             : FfiConverterTypeUpdateOffer.INSTANCE.Read(stream);
     }
@@ -184,9 +184,9 @@ class FfiConverterOptionalTypeUpdateOffer: FfiConverterRustBuffer<UpdateOffer?> 
 
     public override void Write(UpdateOffer? value, BigEndianStream stream) {
         if (value == null) {
-            stream.WriteByte((byte)0);
+            stream.WriteByte(0);
         } else {
-            stream.WriteByte((byte)1);
+            stream.WriteByte(1);
             FfiConverterTypeUpdateOffer.INSTANCE.Write(value, stream);
         }
     }
@@ -199,7 +199,7 @@ class FfiConverterOptionalTypeAskEvent: FfiConverterRustBuffer<AskEvent?> {
     public static FfiConverterOptionalTypeAskEvent INSTANCE = new FfiConverterOptionalTypeAskEvent();
     
     public override AskEvent? Read(BigEndianStream stream) {
-        return stream.ReadByte() == (byte)0
+        return stream.ReadByte() == 0
             ? null
             : FfiConverterTypeAskEvent.INSTANCE.Read(stream);
     }
@@ -212,9 +212,9 @@ class FfiConverterOptionalTypeAskEvent: FfiConverterRustBuffer<AskEvent?> {
 
     public override void Write(AskEvent? value, BigEndianStream stream) {
         if (value == null) {
-            stream.WriteByte((byte)0);
+            stream.WriteByte(0);
         } else {
-            stream.WriteByte((byte)1);
+            stream.WriteByte(1);
             FfiConverterTypeAskEvent.INSTANCE.Write(value, stream);
         }
     }
