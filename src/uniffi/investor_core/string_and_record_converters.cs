@@ -201,23 +201,20 @@ internal class FfiConverterTypeAnswerPart : FfiConverterRustBuffer<AnswerPart> {
     /// </summary>
     public override int AllocationSize(AnswerPart value) {
         switch (value) {
-            case AnswerPart.Text:
-                var t1 = (AnswerPart.Text)value;
+            case AnswerPart.Text variant_value:
                  return(
                     4 +
-                    FfiConverterString.INSTANCE.AllocationSize(t1.TextValue)
+                    FfiConverterString.INSTANCE.AllocationSize(variant_value.TextValue)
                 );
-            case AnswerPart.Cite:
-                var t2 = (AnswerPart.Cite)value;
+            case AnswerPart.Cite variant_value:
                  return(
                     4 +
-                    FfiConverterSequenceUInt32.INSTANCE.AllocationSize(t2.Refs)
+                    FfiConverterSequenceUInt32.INSTANCE.AllocationSize(variant_value.Refs)
                 );
-            case AnswerPart.Market:
-                var t3 = (AnswerPart.Market)value;
+            case AnswerPart.Market variant_value:
                  return(
                     4 +
-                    FfiConverterOptionalString.INSTANCE.AllocationSize(t3.Subject)
+                    FfiConverterOptionalString.INSTANCE.AllocationSize(variant_value.Subject)
                 );
             default:
                 throw new InternalException(String.Format("invalid enum value '{0}' in FfiConverterTypeAnswerPart.AllocationSize()", value));
@@ -230,20 +227,17 @@ internal class FfiConverterTypeAnswerPart : FfiConverterRustBuffer<AnswerPart> {
     /// </summary>
     public override void Write(AnswerPart value, BigEndianStream stream) {
         switch (value) {
-            case AnswerPart.Text:
-                var t1 = (AnswerPart.Text)value;
+            case AnswerPart.Text variant_value:
                     stream.WriteInt(1);
-                    FfiConverterString.INSTANCE.Write(t1.TextValue, stream);
+                    FfiConverterString.INSTANCE.Write(variant_value.TextValue, stream);
                     break;
-            case AnswerPart.Cite:
-                var t2 = (AnswerPart.Cite)value;
+            case AnswerPart.Cite variant_value:
                     stream.WriteInt(2);
-                    FfiConverterSequenceUInt32.INSTANCE.Write(t2.Refs, stream);
+                    FfiConverterSequenceUInt32.INSTANCE.Write(variant_value.Refs, stream);
                     break;
-            case AnswerPart.Market:
-                var t3 = (AnswerPart.Market)value;
+            case AnswerPart.Market variant_value:
                     stream.WriteInt(3);
-                    FfiConverterOptionalString.INSTANCE.Write(t3.Subject, stream);
+                    FfiConverterOptionalString.INSTANCE.Write(variant_value.Subject, stream);
                     break;
             default:
                 throw new InternalException(String.Format("invalid enum value '{0}' in FfiConverterTypeAnswerPart.Write()", value));
