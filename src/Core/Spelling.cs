@@ -79,17 +79,17 @@ public static class Spelling
     {
         var caUsFamilies = new HashSet<string>(SpellingVariants.CaUsFamilies);
         var map = new Dictionary<string, string>();
-        foreach (var (us, other, family, oneWayUsIsBritish) in SpellingVariants.Pairs)
+        foreach (var (commonwealth, us, family, oneWayUsIsBritish) in SpellingVariants.Pairs)
         {
-            // Toward US every pair maps US to the other form; Canada does the same only for
-            // families it spells the US way.
+            // Toward US every pair maps the Commonwealth form to the US one; Canada does the same
+            // only for families it spells the US way.
             if (to == SpellingProfile.Us || (to == SpellingProfile.Ca && caUsFamilies.Contains(family)))
             {
-                map[us] = other;
+                map[commonwealth] = us;
                 continue;
             }
             // One-way pairs are not mapped back.
-            if (!oneWayUsIsBritish) map[other] = us;
+            if (!oneWayUsIsBritish) map[us] = commonwealth;
         }
         return map;
     }

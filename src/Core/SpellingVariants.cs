@@ -28,8 +28,8 @@ public static class SpellingVariants {
     };
 
     public static readonly (
-        string Ayze,
-        string Ayse,
+        string Commonwealth,
+        string Us,
         string Family,
         bool ContextStrict
     )[] Pairs = {
