@@ -417,24 +417,24 @@ public static class Formatters
     /// the stamp rather than reporting a midnight it did not ask for.</summary>
     public static string Recency(DateTimeOffset date, DateTimeOffset? now = default)
     {
-        var ref_ = now ?? DateTimeOffset.Now;
+        var reference = now ?? DateTimeOffset.Now;
         // A date-only value goes straight to the stamp. This skips the hour arithmetic, which
         // would otherwise count from UTC midnight.
-        if (IsDateOnly(date)) return ShortDate(date, ref_);
-        var s = (ref_ - date).TotalSeconds;
+        if (IsDateOnly(date)) return ShortDate(date, reference);
+        var s = (reference - date).TotalSeconds;
         if (s < 60) return "Just now";
         if (s < 3600) return $"{(int)(s / 60)}m ago";
         // The hour count is used only while the local calendar day is still today. Two hours ago
         // across local midnight reads "Yesterday" instead.
         var day = date.ToLocalTime().Date;
-        if (day == ref_.ToLocalTime().Date) return $"{(int)(s / 3600)}h ago";
+        if (day == reference.ToLocalTime().Date) return $"{(int)(s / 3600)}h ago";
         // Compares local calendar days, so 23:50 last night read at 00:10 today is "Yesterday",
         // not an hour count.
-        if (day == ref_.ToLocalTime().Date.AddDays(-1)) return "Yesterday";
+        if (day == reference.ToLocalTime().Date.AddDays(-1)) return "Yesterday";
         // The weekday name is used only under six days. At seven days a weekday would name a day
         // that could equally be today's.
         if (s < 6 * 86400) return date.ToLocalTime().ToString("ddd", Reader);
-        return ShortDate(date, ref_);
+        return ShortDate(date, reference);
     }
 
     /// <summary>A dollar price: 3 dp under a dollar, else 2 dp.</summary>
