@@ -37,10 +37,8 @@ public sealed class ApiException(int status, string? code, string message, int? 
         if (message is null && root.ValueKind == JsonValueKind.Object
             && root.TryGetProperty("message", out JsonElement list) && list.ValueKind == JsonValueKind.Array && list.GetArrayLength() > 0)
         {
-            JsonElement first = list[0];
-
             // Validation failures arrive as an array of messages; the first one is used.
-            message = first.GetString();
+            message = list[0].GetString();
         }
 
         // Code falls back to "error". With no usable message, status 503 gives "The request failed
