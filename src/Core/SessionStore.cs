@@ -4,7 +4,7 @@ using Weldefen.Core.Api;
 namespace Weldefen.Core;
 
 /// <summary>
-/// Session state. Drives navigation for both shells (M27). Logout failures are ignored.
+/// Session state. Drives navigation for both shells. Logout failures are ignored.
 /// Follow state comes from the user (followedIds).
 /// </summary>
 public sealed partial class SessionStore : ObservableObject
@@ -19,7 +19,7 @@ public sealed partial class SessionStore : ObservableObject
     [ObservableProperty]
     public partial CurrentUserData.User? User { get; private set; }
 
-    /// <summary>True when the shown user was restored offline (M10).</summary>
+    /// <summary>True when the shown user was restored offline.</summary>
     [ObservableProperty]
     public partial bool RestoredOffline { get; private set; }
 
@@ -45,7 +45,7 @@ public sealed partial class SessionStore : ObservableObject
         bool RecordAnswers = false,
         bool MessageTopics = false);
 
-    // Cancels an in-flight profile retry when the session changes underneath it (M18).
+    // Cancels an in-flight profile retry when the session changes underneath it.
     private int _generation;
 
     public SessionStore(TokenManager tokens, GraphQLClient graphQL, AuthApi authApi)
@@ -59,7 +59,7 @@ public sealed partial class SessionStore : ObservableObject
     }
 
     /// <summary>
-    /// Shells subscribe to resume realtime on member, disconnect on guest (M14/M17).
+    /// Shells subscribe to resume realtime on member, disconnect on guest.
     /// </summary>
     public Func<bool, Task>? MemberChanged { get; set; }
 
@@ -96,8 +96,8 @@ public sealed partial class SessionStore : ObservableObject
     /// <summary>
     /// Called once at first render: restore a session from the token store.
     /// Guest when no tokens; member when the profile loads. An auth error ends the
-    /// session (M18); a transient error keeps the member session and retries in
-    /// the background (M10).
+    /// session; a transient error keeps the member session and retries in
+    /// the background.
     /// </summary>
     public async Task Restore()
     {
@@ -142,7 +142,7 @@ public sealed partial class SessionStore : ObservableObject
         }
     }
 
-    /// <summary>Backs off 5s to 60s until the profile loads or the session ends (M10).</summary>
+    /// <summary>Backs off 5s to 60s until the profile loads or the session ends.</summary>
     private async Task RetryProfile()
     {
         // The generation is captured once; sign-in and sign-out bump it, so a loop started for an
@@ -206,7 +206,7 @@ public sealed partial class SessionStore : ObservableObject
         var response = await authApi.VerifyPasswordless(email, code);
         // Bumped only after the code verifies, so a failed sign-in leaves a running retry for the
         // current session alone.
-        _generation++; // cancels any profile retry from a previous session (M18)
+        _generation++; // cancels any profile retry from a previous session
         tokens.Install(response);
         // Cleared after installing the new tokens and before querying, so the profile query cannot
         // be answered from the previous user's cache.
@@ -234,7 +234,7 @@ public sealed partial class SessionStore : ObservableObject
         }
         catch (Exception e) when (ErrorText.IsOffline(e))
         {
-            // Shown user stands until connectivity returns (M30).
+            // Shown user stands until connectivity returns.
             RestoredOffline = true;
         }
     }
@@ -265,7 +265,7 @@ public sealed partial class SessionStore : ObservableObject
     public async Task FinishSignOut()
     {
         // Bumped first so a retry waking during the awaited notify sees the session as gone.
-        _generation++; // cancels any profile retry (M18)
+        _generation++; // cancels any profile retry
         tokens.Clear();
         graphQL.ClearCache();
         User = null;

@@ -9,7 +9,7 @@ namespace Weldefen.Core;
 public enum SpellingProfile { Us, Ca, Commonwealth }
 
 /// <summary>
-/// Reader-side spelling-standard conversion (M46). The word pairs live in
+/// Reader-side spelling-standard conversion. The word pairs live in
 /// <see cref="SpellingVariants"/>; conversion follows the device locale.
 /// </summary>
 public static class Spelling
