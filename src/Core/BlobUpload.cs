@@ -60,7 +60,7 @@ public sealed class BlobUpload(HttpClient http, TokenManager tokens)
         // A failed token request and a success without "clientToken" both end as the same
         // user-facing error.
         string? clientToken = tokenResponse.IsSuccessStatusCode
-            ? Json.S(JsonNode.Parse(await tokenResponse.Content.ReadAsStringAsync(limit.Token)), "clientToken")
+            ? Json.String(JsonNode.Parse(await tokenResponse.Content.ReadAsStringAsync(limit.Token)), "clientToken")
             : null;
         if (clientToken is null)
         {
@@ -85,10 +85,10 @@ public sealed class BlobUpload(HttpClient http, TokenManager tokens)
         JsonNode? parsed = null;
         try { parsed = JsonNode.Parse(await response.Content.ReadAsStringAsync(limit.Token)); }
         catch (JsonException) { }
-        var url = response.IsSuccessStatusCode ? Json.S(parsed, "url") : null;
+        var url = response.IsSuccessStatusCode ? Json.String(parsed, "url") : null;
         if (url is null)
         {
-            var serverMessage = Json.S(Json.O(parsed, "error"), "message");
+            var serverMessage = Json.String(Json.Object(parsed, "error"), "message");
             throw new UploadException(serverMessage ?? "The upload failed. Try again.");
         }
         return new Uploaded(url, name, mime, bytes.Length);

@@ -9,10 +9,10 @@ namespace Weldefen.Core;
 /// </summary>
 public static class Json
 {
-    public static string? S(this JsonNode? node, string key) =>
+    public static string? String(this JsonNode? node, string key) =>
         node?[key] is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
 
-    public static double? D(this JsonNode? node, string key)
+    public static double? Double(this JsonNode? node, string key)
     {
         if (node?[key] is not JsonValue v)
         {
@@ -32,20 +32,20 @@ public static class Json
     /// <summary>
     /// The cast truncates toward zero: "2.9" gives 2, and "-2.9" gives -2.
     /// </summary>
-    public static int? I(this JsonNode? node, string key) => node.D(key) is double d ? (int)d : null;
+    public static int? Int(this JsonNode? node, string key) => node.Double(key) is double d ? (int)d : null;
 
     /// <summary>
     /// Missing, null or non-boolean all read as false, never as an error.
     /// </summary>
-    public static bool B(this JsonNode? node, string key) =>
+    public static bool Bool(this JsonNode? node, string key) =>
         node?[key] is JsonValue v && v.TryGetValue<bool>(out var b) && b;
 
-    public static JsonObject? O(this JsonNode? node, string key) => node?[key] as JsonObject;
+    public static JsonObject? Object(this JsonNode? node, string key) => node?[key] as JsonObject;
 
     /// <summary>
     /// Non-object items in the array are dropped, so a null entry doesn't break a list.
     /// </summary>
-    public static List<JsonObject> A(this JsonNode? node, string key) =>
+    public static List<JsonObject> Objects(this JsonNode? node, string key) =>
         node?[key] is JsonArray a ? a.OfType<JsonObject>().ToList() : new List<JsonObject>();
 
     public static List<string> Strings(this JsonNode? node, string key) =>
