@@ -1,7 +1,7 @@
 namespace Weldefen.Core;
 
 /// <summary>
-/// The lane a display line travels through the register renderer.
+/// What a new message to a company is about, which decides where it goes.
 /// </summary>
 public enum MessageTopic {
     /// <summary>
