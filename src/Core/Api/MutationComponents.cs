@@ -9,7 +9,7 @@ namespace Weldefen.Core.Api
 /// field, so the JSON name must match the field selected in the query text or the payload
 /// deserializes to null.
 /// </summary>
-public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVoteData>
+public sealed record SubmitAgmVoteData : IOperationData
 {
     /// <summary>
     /// Static so callers can read the operation name from the type without an instance; it must
@@ -18,7 +18,7 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
     public static string OperationName => "SubmitAgmVote";
     [JsonPropertyName("submitAgmVote")]
     public AgmSession? SubmitAgmVote { get; init; }
-    public record AgmSession : IEquatable<AgmSession>
+    public record AgmSession
     {
         [JsonPropertyName("id")]
         public string? Id { get; init; }
@@ -49,7 +49,7 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
         public string? CreatedAt { get; init; }
         [JsonPropertyName("updatedAt")]
         public string? UpdatedAt { get; init; }
-        public record AgmResolution : IEquatable<AgmResolution>
+        public record AgmResolution
         {
             [JsonPropertyName("resolutionId")]
             public string? ResolutionId { get; init; }
@@ -72,24 +72,24 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
 /// Custodial and HIN/CHESS submissions share VerificationRequest as their payload; only the root
 /// field name differs.
 /// </summary>
-public sealed record SubmitCustodialVerificationData : IOperationData, IEquatable<SubmitCustodialVerificationData>
+public sealed record SubmitCustodialVerificationData : IOperationData
 {
     public static string OperationName => "SubmitCustodialVerification";
     [JsonPropertyName("submitCustodialVerification")]
     public VerificationRequest? SubmitCustodialVerification { get; init; }
 }
-public sealed record SubmitHinChessVerificationData : IOperationData, IEquatable<SubmitHinChessVerificationData>
+public sealed record SubmitHinChessVerificationData : IOperationData
 {
     public static string OperationName => "SubmitHinChessVerification";
     [JsonPropertyName("submitHinChessVerification")]
     public VerificationRequest? SubmitHinChessVerification { get; init; }
 }
-public sealed record ToggleFavouriteData : IOperationData, IEquatable<ToggleFavouriteData>
+public sealed record ToggleFavouriteData : IOperationData
 {
     public static string OperationName => "ToggleFavourite";
     [JsonPropertyName("toggleFavourite")]
     public Company? ToggleFavourite { get; init; }
-    public record Company : ICompanyIdentity, IEquatable<Company>
+    public record Company : ICompanyIdentity
     {
         [JsonPropertyName("id")]
         public string? Id { get; init; }
