@@ -5,14 +5,11 @@ namespace Weldefen.Core.Api
 {
     public sealed record MoverSparklinesData : IOperationData
     {
-
-
         /// <summary>
         /// This name pairs the record with its query; two records sharing one name would make the
         /// pairing ambiguous.
         /// </summary>
         public static string OperationName { get; } = "MoverSparklines";
-
 
         /// <summary>
         /// A missing "companyQuotes" key leaves this null, not empty, because System.Text.Json only
@@ -22,8 +19,6 @@ namespace Weldefen.Core.Api
         public List<Company> CompanyQuotes { get; init; }
         public record Company
         {
-
-
             [JsonPropertyName("id")]
             public string Id { get; init; }
 
@@ -35,18 +30,9 @@ namespace Weldefen.Core.Api
             public List<PricePoint> PriceHistory { get; init; }
             public record PricePoint
             {
-
-
                 [JsonPropertyName("price")]
                 public double Price { get; init; }
-                public PricePoint() { }
             }
-            public Company() { }
         }
-        public MoverSparklinesData() { }
-
-
-
-
     }
 }

@@ -5,17 +5,9 @@ namespace Weldefen.Core.Api
 {
     public sealed record MyVerificationRequestsData : IOperationData
     {
-
-
         public static string OperationName { get; } = "MyVerificationRequests";
-
 
         [JsonPropertyName("myVerificationRequests")]
         public List<VerificationRequest> MyVerificationRequests { get; init; }
-        public MyVerificationRequestsData() { }
-
-
-
-
     }
 }

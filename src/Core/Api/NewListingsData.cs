@@ -5,17 +5,12 @@ namespace Weldefen.Core.Api
 {
     public sealed record NewListingsData : IOperationData
     {
-
-
         public static string OperationName { get; } = "NewListings";
-
 
         [JsonPropertyName("newListings")]
         public List<RecentListing> NewListings { get; init; }
         public record RecentListing
         {
-
-
             [JsonPropertyName("companyId")]
             public string CompanyId { get; init; }
 
@@ -37,12 +32,6 @@ namespace Weldefen.Core.Api
 
             [JsonPropertyName("logoUri")]
             public string LogoUri { get; init; }
-            public RecentListing() { }
         }
-        public NewListingsData() { }
-
-
-
-
     }
 }

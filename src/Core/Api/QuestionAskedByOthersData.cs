@@ -5,17 +5,12 @@ namespace Weldefen.Core.Api
 {
     public sealed record QuestionAskedByOthersData : IOperationData
     {
-
-
         public static string OperationName { get; } = "QuestionAskedByOthers";
-
 
         [JsonPropertyName("questionAskedByOthers")]
         public AskedByOthers QuestionAskedByOthers { get; init; }
         public record AskedByOthers
         {
-
-
             [JsonPropertyName("key")]
             public string Key { get; init; }
 
@@ -34,12 +29,6 @@ namespace Weldefen.Core.Api
 
             [JsonPropertyName("answer")]
             public QuestionAnswerFields Answer { get; init; }
-            public AskedByOthers() { }
         }
-        public QuestionAskedByOthersData() { }
-
-
-
-
     }
 }

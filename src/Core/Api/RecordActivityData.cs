@@ -5,17 +5,9 @@ namespace Weldefen.Core.Api
 {
     public sealed record RecordActivityData : IOperationData
     {
-
-
         public static string OperationName { get; } = "RecordActivity";
-
 
         [JsonPropertyName("recordActivity")]
         public bool RecordActivity { get; init; }
-        public RecordActivityData() { }
-
-
-
-
     }
 }
