@@ -9,7 +9,7 @@ namespace Weldefen.Core.Api
 /// field, so the JSON name must match the field selected in the query text or the payload
 /// deserializes to null.
 /// </summary>
-public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVoteData>
+public sealed record SubmitAgmVoteData : IOperationData
 {
     /// <summary>
     /// Static so callers can read the operation name from the type without an instance; it must
@@ -18,7 +18,7 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
     public static string OperationName => "SubmitAgmVote";
     [JsonPropertyName("submitAgmVote")]
     public AgmSession? SubmitAgmVote { get; init; }
-    public record AgmSession : IEquatable<AgmSession>
+    public record AgmSession
     {
         [JsonPropertyName("id")]
         public string? Id { get; init; }
@@ -49,7 +49,7 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
         public string? CreatedAt { get; init; }
         [JsonPropertyName("updatedAt")]
         public string? UpdatedAt { get; init; }
-        public record AgmResolution : IEquatable<AgmResolution>
+        public record AgmResolution
         {
             [JsonPropertyName("resolutionId")]
             public string? ResolutionId { get; init; }
@@ -66,51 +66,6 @@ public sealed record SubmitAgmVoteData : IOperationData, IEquatable<SubmitAgmVot
             [JsonPropertyName("abstainCount")]
             public int AbstainCount { get; init; }
         }
-    }
-}
-/// <summary>
-/// Custodial and HIN/CHESS submissions share VerificationRequest as their payload; only the root
-/// field name differs.
-/// </summary>
-public sealed record SubmitCustodialVerificationData : IOperationData, IEquatable<SubmitCustodialVerificationData>
-{
-    public static string OperationName => "SubmitCustodialVerification";
-    [JsonPropertyName("submitCustodialVerification")]
-    public VerificationRequest? SubmitCustodialVerification { get; init; }
-}
-public sealed record SubmitHinChessVerificationData : IOperationData, IEquatable<SubmitHinChessVerificationData>
-{
-    public static string OperationName => "SubmitHinChessVerification";
-    [JsonPropertyName("submitHinChessVerification")]
-    public VerificationRequest? SubmitHinChessVerification { get; init; }
-}
-public sealed record ToggleFavouriteData : IOperationData, IEquatable<ToggleFavouriteData>
-{
-    public static string OperationName => "ToggleFavourite";
-    [JsonPropertyName("toggleFavourite")]
-    public Company? ToggleFavourite { get; init; }
-    public record Company : ICompanyIdentity, IEquatable<Company>
-    {
-        [JsonPropertyName("id")]
-        public string? Id { get; init; }
-        [JsonPropertyName("name")]
-        public string? Name { get; init; }
-        [JsonPropertyName("logoUri")]
-        public string? LogoUri { get; init; }
-        [JsonPropertyName("tickerCode")]
-        public string? TickerCode { get; init; }
-        [JsonPropertyName("exchangeCode")]
-        public string? ExchangeCode { get; init; }
-        [JsonPropertyName("industry")]
-        public string? Industry { get; init; }
-        [JsonPropertyName("askAiProvenance")]
-        public string? AskAiProvenance { get; init; }
-        /// <summary>
-        /// Holds the state after the toggle as returned by the server, so use it instead of
-        /// flipping the local value.
-        /// </summary>
-        [JsonPropertyName("isFavourited")]
-        public bool IsFavourited { get; init; }
     }
 }
 }
