@@ -18,7 +18,7 @@ namespace Weldefen
                     $"{System.DateTimeOffset.Now:O} {e.Exception}\n\n");
         }
 
-        // 常駐インスタンス: 2 回目の起動はこれにリダイレクトして終わり、ウインドウだけ出す。
+        // Single instance: a second launch redirects here and ends; only the window is shown.
         protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args)
         {
             var key = Microsoft.Windows.AppLifecycle.AppInstance.FindOrRegisterForKey(Core.AppConfig.InstanceKey);
