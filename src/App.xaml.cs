@@ -21,15 +21,15 @@ namespace Weldefen
         // Single instance: a second launch redirects here and ends; only the window is shown.
         protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs args)
         {
-            var key = Microsoft.Windows.AppLifecycle.AppInstance.FindOrRegisterForKey(Core.AppConfig.InstanceKey);
+            var instance = Microsoft.Windows.AppLifecycle.AppInstance.FindOrRegisterForKey(Core.AppConfig.InstanceKey);
             // Only the first process to register the key stays alive. Any later launch hands its
             // activation arguments to that process and then leaves.
-            if (!key.IsCurrent)
+            if (!instance.IsCurrent)
             {
                 // The redirect is awaited synchronously so the first instance receives the
                 // activation before this process exits.
                 System.WindowsRuntimeSystemExtensions.AsTask(
-                    key.RedirectActivationToAsync(Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent()
+                    instance.RedirectActivationToAsync(Microsoft.Windows.AppLifecycle.AppInstance.GetCurrent()
                         .GetActivatedEventArgs())).Wait();
                 // Exit happens before any window, tray icon or toast registration is created, so a
                 // second instance leaves nothing behind.
@@ -40,7 +40,7 @@ namespace Weldefen
             // Redirected activations can arrive off the UI thread, so the window is reached
             // through its dispatcher. Window may still be null if an activation lands before
             // construction finishes.
-            key.Activated += (_, _) => Window?.DispatcherQueue.TryEnqueue(() => Window?.BringForward());
+            instance.Activated += (_, _) => Window?.DispatcherQueue.TryEnqueue(() => Window?.BringForward());
 
             // This must run on the UI thread, because services capture that thread's dispatcher
             // queue.
