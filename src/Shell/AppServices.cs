@@ -56,7 +56,6 @@ public sealed partial class AppServices : ObservableObject
         Toasts = new Toasts();
         Updates = new UpdateCheck(Http);
 
-        var graphQL = GraphQL;
         var store = AppAnalytics.Store.Load(Path.Combine(AppConfig.DataDirectory, "analytics.json"));
         Analytics = new AppAnalytics(
             store,
@@ -66,7 +65,7 @@ public sealed partial class AppServices : ObservableObject
             {
                 try
                 {
-                    await graphQL.Mutate<RecordAppEventsData>(new
+                    await GraphQL.Mutate<RecordAppEventsData>(new
                     {
                         input = new
                         {
