@@ -59,7 +59,7 @@ public sealed class TrayController : IDisposable {
 
 	public async Task Refresh() => await Glance.Refresh(
 		_services.GraphQL, _services.Session.IsMember,
-		async (g, ids) => (await Quotes.Load(g, ids)).Item1,
+		async (g, ids) => (await Quotes.Load(g, ids)).Prices,
 		_life.Token);
 
 	async Task Loop() {
