@@ -265,7 +265,7 @@ public sealed class MainWindow : Window
         if (_avatar is not { } avatar || _compactPane == true || _pane.SettingsItem is not NavigationViewItem settings) return;
         // Settings may hold several icon elements. The first one with a width is the one actually
         // laid out; before layout there is none, and nothing moves.
-        if (System.Linq.Enumerable.FirstOrDefault(Descendants(settings).OfType<IconElement>(), e => e.ActualWidth > 0) is not { } icon) return;
+        if (Descendants(settings).OfType<IconElement>().FirstOrDefault(e => e.ActualWidth > 0) is not { } icon) return;
         var target = icon.TransformToVisual(_pane).TransformPoint(new Windows.Foundation.Point(icon.ActualWidth / 2, 0)).X;
         var origin = avatar.TransformToVisual(_pane).TransformPoint(new Windows.Foundation.Point(avatar.ActualWidth / 2, 0)).X - avatar.Margin.Left;
         // The avatar's current left margin is taken out of its origin, so the new margin is
