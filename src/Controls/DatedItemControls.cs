@@ -46,12 +46,10 @@ public static class DatedItemControls
             BorderThickness = new Thickness(1.5),
         };
 
-        /// <summary>
-        /// The toggle's styling resolves the theme's control-fill and accent brushes, which are only
-        /// there once the window's resources are merged, so each one is written the instant this is
-        /// built rather than left to the control's implicit default style (which paints the checked
-        /// state the fixed accent blue in every theme).
-        /// </summary>
+        // The toggle's styling resolves the theme's control-fill and accent brushes, which are only
+        // there once the window's resources are merged, so each one is written the instant this is
+        // built rather than left to the control's implicit default style (which paints the checked
+        // state the fixed accent blue in every theme).
         static object Theme(string key) => Application.Current.Resources[key];
         // Unchecked and at rest the ring has no fill, so only the stroke shows until the item is
         // done.
@@ -75,10 +73,8 @@ public static class DatedItemControls
         void Style(bool done)
         {
             tick.IsChecked = done;
-            /// <summary>
-            /// A check mark on the accent fill once the item is done - it reads as done at a glance rather
-            /// than as a hollow outline - and an empty ring before that.
-            /// </summary>
+            // A check mark on the accent fill once the item is done - it reads as done at a glance rather
+            // than as a hollow outline - and an empty ring before that.
             tick.Content = done ? Ui.Icon("\uE73E", 12, null) : null;
             ToolTipService.SetToolTip(tick, done ? "Mark as not done" : "Mark as done");
             Strike(name, done);

@@ -60,8 +60,8 @@ public static class ExamplePreviews
         column.Width = 320;
         column.Padding = new Thickness(0, 0, 16, 0);
 
-        /// <summary>The investor's messages in the accent fill on the right, the replies in the quiet
-        /// fill with who they're from on the left.</summary>
+        // The investor's messages in the accent fill on the right, the replies in the quiet
+        // fill with who they're from on the left.
         StackPanel messages = new() { Spacing = 10, Padding = new Thickness(20) };
         // Thread order is oldest first, so messages stack top to bottom in reading order; "mine"
         // picks both the side and the fill.
@@ -121,19 +121,15 @@ public static class ExamplePreviews
     /// decoration and can't be mistaken for - or visited as - a real item.</summary>
     private static FrameworkElement Dim(FrameworkElement e, string spoken)
     {
-        /// <summary>
-        /// 0.8 fades the decoration into the page without risking the contrast the app works to keep
-        /// (theme text colours at this opacity still clear WCAG AA over every theme's background).
-        /// </summary>
+        // 0.8 fades the decoration into the page without risking the contrast the app works to keep
+        // (theme text colours at this opacity still clear WCAG AA over every theme's background).
         e.Opacity = 0.8;
         // With hit-testing off, clicks and hover fall through, so the fake rows and badges can't
         // be pressed or focused by pointer.
         e.IsHitTestVisible = false;
-        /// <summary>
-        /// A screen reader skips the blurb and gets a line naming what's on screen: without this a
-        /// blind user reads the faked rows as if they were real (an alert card announced as the
-        /// reminder without its kind, say). The disclosure text alongside still explains it.
-        /// </summary>
+        // A screen reader skips the blurb and gets a line naming what's on screen: without this a
+        // blind user reads the faked rows as if they were real (an alert card announced as the
+        // reminder without its kind, say). The disclosure text alongside still explains it.
         AutomationProperties.SetName(e, spoken);
         // The Content view keeps the element in the reader's content tree under the name set just
         // above it.
