@@ -17,7 +17,7 @@ public sealed class LodgementChart : UserControl
         public bool Sensitive => Filings.Any(f => f.IsPriceSensitive);
     }
 
-    private readonly List<(DateTimeOffset, double)> _history;
+    private readonly List<(DateTimeOffset Date, double Close)> _history;
     private readonly List<Dot> _dots;
     private readonly Action<Filing> _open, _ask;
 
@@ -77,11 +77,11 @@ public sealed class LodgementChart : UserControl
     {
         var plotW = ActualWidth - 2 * PadX;
         var plotH = ActualHeight - 2 * PadY - AxisHeight;
-        var t0 = _history[0].Item1;
+        var t0 = _history[0].Date;
         // The one-second floor avoids dividing by zero when the first and last dates are the same.
-        var span = Math.Max(1, (_history[^1].Item1 - t0).TotalSeconds);
-        var min = _history.Min(p => p.Item2);
-        var max = _history.Max(p => p.Item2);
+        var span = Math.Max(1, (_history[^1].Date - t0).TotalSeconds);
+        var min = _history.Min(p => p.Close);
+        var max = _history.Max(p => p.Close);
         // A flat series has max equal to min, so it is drawn at mid-height instead of dividing by
         // zero.
         var range = max == min ? 0.5 : (close - min) / (max - min);
@@ -134,8 +134,8 @@ public sealed class LodgementChart : UserControl
         _canvas.Children.Insert(0, fill);
         _canvas.Children.Insert(1, line);
 
-        var t0 = _history[0].Item1;
-        var t1 = _history[^1].Item1;
+        var t0 = _history[0].Date;
+        var t1 = _history[^1].Date;
         for (var i = 0; i < 5; i++)
         {
             // The five labels fall at quarters of the date span. Multiplying the ticks before
