@@ -313,7 +313,7 @@ public sealed class AskConversationView : UserControl
 		// The component can move to another company while this runs, so the
 		// scope is captured and checked again after the awaits.
 		var scoped = CompanyId;
-		IReadOnlyList<string> crossMarket = CrossMarketPrompts;
+		IReadOnlyList<string> prompts = CrossMarketPrompts;
 		if (scoped is not null)
 		{
 			var id = scoped;
@@ -329,9 +329,9 @@ public sealed class AskConversationView : UserControl
 				}
 				UpdateComposer();
 				var sugg = await _services.GraphQL.Query<CompanyAskSuggestionsData>(new { companyId = id });
-				crossMarket = sugg.CompanyAskSuggestions.Take(4).ToList();
+				prompts = sugg.CompanyAskSuggestions.Take(4).ToList();
 			}
-			catch (Exception) { crossMarket = Array.Empty<string>(); }
+			catch (Exception) { prompts = Array.Empty<string>(); }
 		}
 		// The scope moved or the thread began while awaiting - these choices
 		// are for a state that no longer holds.
@@ -385,7 +385,7 @@ public sealed class AskConversationView : UserControl
 				Ui.Text("Start with a company you follow", 14, FontWeights.SemiBold),
 				pickGrid));
 		}
-		if (crossMarket.Count > 0)
+		if (prompts.Count > 0)
 		{
 			// Two columns on the full window; one on the narrow pane.
 			var cols = ChooseCompany is null ? 1 : 2;
@@ -393,10 +393,10 @@ public sealed class AskConversationView : UserControl
 			for (var c = 0; c < cols; c++) grid.ColumnDefinitions.Add(new());
 			// Cards fill row by row. With 2 columns, prompt index 3 goes to row 1 and column 1,
 			// and a fifth prompt would start row 2.
-			for (var i = 0; i < crossMarket.Count; i++)
+			for (var i = 0; i < prompts.Count; i++)
 			{
 				if (i % cols == 0) grid.RowDefinitions.Add(new() { Height = GridLength.Auto });
-				var prompt = crossMarket[i];
+				var prompt = prompts[i];
 				var card = new Button
 				{
 					Content = Ui.Row("Auto,*", 8,
