@@ -105,7 +105,7 @@ public sealed class AskConversationView : UserControl
 		// One centered column; the thread never touches either edge.
 		_scroll = new ScrollViewer
 		{
-			Content = new Microsoft.UI.Xaml.Controls.Border
+			Content = new Border
 			{
 				Padding = new Thickness(0, 0, 4, 12), MaxWidth = 780,
 				Child = Ui.V(16, _suggestions, _thread),
@@ -236,7 +236,7 @@ public sealed class AskConversationView : UserControl
 		}
 		toggle = Ui.Button("Follow", Flip);
 		Render();
-		var card = new Microsoft.UI.Xaml.Controls.Border
+		var card = new Border
 		{
 			Background = Ui.CardFill,
 			BorderBrush = Ui.CardStroke,

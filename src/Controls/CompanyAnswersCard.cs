@@ -54,7 +54,7 @@ public static class CompanyAnswersCard
                 var when = Formatters.Date(answer.PublishedAt) is { } d
                     ? Ui.Caption("Answered " + Formatters.FullDate(d), null, true)
                     : null;
-                stack.Children.Add(Ui.V(4, Ui.Strong(answer.Question, 14, true), body, source, when!));
+                stack.Children.Add(Ui.V(4, Ui.Strong(answer.Question, 14, true), body, source, when));
             }
             host.Content = Ui.Card(stack, 14);
             host.Visibility = Visibility.Visible;
