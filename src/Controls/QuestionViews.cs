@@ -35,8 +35,8 @@ public static class QuestionViews
                 Ui.Brush("AccentSoftBrush"), Ui.Brush("AccentSoftInkBrush"))
             : null;
 
-        var heading1 = Ui.Strong(heading ?? QuestionAnswers.Heading(answer.Kind, companyName), 14, true);
-        AutomationProperties.SetHeadingLevel(heading1, AutomationHeadingLevel.Level3);
+        var headingBlock = Ui.Strong(heading ?? QuestionAnswers.Heading(answer.Kind, companyName), 14, true);
+        AutomationProperties.SetHeadingLevel(headingBlock, AutomationHeadingLevel.Level3);
 
         UIElement body;
         if (isVerdict)
@@ -73,7 +73,7 @@ public static class QuestionViews
         // The null heading pill, subheading and footer are passed as is, on the assumption that
         // the layout helpers skip null children.
         var content = Ui.V(8,
-            Ui.Row("*,Auto", 8, heading1, when),
+            Ui.Row("*,Auto", 8, headingBlock, when),
             subheading is null ? null : Ui.Caption(subheading, null, true),
             body,
             cite,
