@@ -26,20 +26,20 @@ public static class WatchNoteCard {
         // The row is rebuilt from the session each time, so Cancel and Escape discard unsaved
         // text.
         void RenderContent() {
-            string n = LoadWatchNote();
-            var words = n.Length == 0
+            string note = LoadWatchNote();
+            var words = note.Length == 0
                 ? Ui.Body("Add a private note (only you see this)", Ui.TextSecondary)
-                : Ui.Body(n, null);
+                : Ui.Body(note, null);
             words.TextTrimming = Microsoft.UI.Xaml.TextTrimming.CharacterEllipsis;
             var row = Ui.Row("Auto,*,Auto", 8,
-                Ui.Icon(n.Length == 0 ? "\uE710" : "\uE72E", 12, Ui.TextSecondary),
+                Ui.Icon(note.Length == 0 ? "\uE710" : "\uE72E", 12, Ui.TextSecondary),
                 words,
-                n.Length == 0 ? null! : Ui.Text("Edit", 13, null, Ui.AccentInk));
+                note.Length == 0 ? null! : Ui.Text("Edit", 13, null, Ui.AccentInk));
             foreach (var child in row.Children.OfType<FrameworkElement>())
                 child.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
             var button = Ui.RowButton(row,
                 () => OpenEditor(),
-                n.Length == 0 ? $"Add a private note on {companyName}, only you see it" : $"Your private note: {n}. Edit");
+                note.Length == 0 ? $"Add a private note on {companyName}, only you see it" : $"Your private note: {note}. Edit");
             button.Padding = new Microsoft.UI.Xaml.Thickness(4, 4, 4, 4);
             host.Content = button;
         }
