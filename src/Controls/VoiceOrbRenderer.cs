@@ -179,9 +179,9 @@ public sealed class VoiceOrbRenderer {
                     a = MathF.Max(a, waveSum * fall * speak * 0.7f);
                 }
 
-                int ch = (y * n + x);
-                _color[ch] = col;
-                _alpha[ch] = a;
+                int index = y * n + x;
+                _color[index] = col;
+                _alpha[index] = a;
             }
         });
 
@@ -220,10 +220,10 @@ public sealed class VoiceOrbRenderer {
                     float g = Smooth(b, 0f, (px - s).Length()) * lt
                         * Smooth(0.98f, 0.7f, px.Length());         // same fade as the membrane
                     if (g <= 0f) continue;
-                    int ch = (y * n + x);
+                    int index = y * n + x;
                     // Colour adds without limit where sparks overlap; packing clamps it.
-                    _color[ch] += sc * g * sparkBoost;
-                    _alpha[ch] = MathF.Max(_alpha[ch], MathF.Min(1f, g * sparkBoost));
+                    _color[index] += sc * g * sparkBoost;
+                    _alpha[index] = MathF.Max(_alpha[index], MathF.Min(1f, g * sparkBoost));
                 }
         }
 
