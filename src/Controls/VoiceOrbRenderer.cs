@@ -288,10 +288,8 @@ public sealed class VoiceOrbRenderer {
     /// </summary>
     static float Noise(Vector2 p) {
         Vector2 i = new(MathF.Floor(p.X), MathF.Floor(p.Y)), f = p - i,
-                u = f * f * (new Vector2(3f) - 2f * f)
-            ;
-        float a = Hash(i), b = Hash(i + new Vector2(1, 0)), c = Hash(i + new Vector2(0, 1)), d = Hash(i + new Vector2(1, 1))
-            ;
+                u = f * f * (new Vector2(3f) - 2f * f);
+        float a = Hash(i), b = Hash(i + new Vector2(1, 0)), c = Hash(i + new Vector2(0, 1)), d = Hash(i + new Vector2(1, 1));
         return a + (b - a) * u.X + (c - a) * u.Y + (a - b - c + d) * u.X * u.Y;
     }
 
