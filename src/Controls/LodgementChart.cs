@@ -156,7 +156,7 @@ public sealed class LodgementChart : UserControl
         {
             var p = Position(dot.Date, dot.Close);
             const double d = 12;
-            var shape = new Microsoft.UI.Xaml.Shapes.Ellipse
+            var shape = new Ellipse
             {
                 Width = d, Height = d, StrokeThickness = 1.5,
                 Fill = dot.Sensitive ? Ui.Brush("PriceSensitiveBrush")

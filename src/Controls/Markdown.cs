@@ -151,15 +151,15 @@ public static partial class Markdown
         }
     }
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^(#{1,4})\s+(.*)$")]
+    [GeneratedRegex(@"^(#{1,4})\s+(.*)$")]
     private static partial Regex HeadingPattern();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^\s*[-*•]\s+(.*)$")]
+    [GeneratedRegex(@"^\s*[-*•]\s+(.*)$")]
     private static partial Regex BulletPattern();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^\s*(\d+[.)])\s+(.*)$")]
+    [GeneratedRegex(@"^\s*(\d+[.)])\s+(.*)$")]
     private static partial Regex NumberedPattern();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"\*\*(.+?)\*\*")]
+    [GeneratedRegex(@"\*\*(.+?)\*\*")]
     private static partial Regex BoldPattern();
 }

@@ -34,7 +34,7 @@ public static class WatchNoteCard {
             var row = Ui.Row("Auto,*,Auto", 8,
                 Ui.Icon(note.Length == 0 ? "\uE710" : "\uE72E", 12, Ui.TextSecondary),
                 words,
-                note.Length == 0 ? null! : Ui.Text("Edit", 13, null, Ui.AccentInk));
+                note.Length == 0 ? null : Ui.Text("Edit", 13, null, Ui.AccentInk));
             foreach (var child in row.Children.OfType<FrameworkElement>())
                 child.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
             var button = Ui.RowButton(row,
