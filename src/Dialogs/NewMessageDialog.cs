@@ -5,7 +5,7 @@ using Weldefen.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
-using NG = Weldefen.Core.Api.GetCompanyCalendarData.CompanyData;
+using CalendarCompany = Weldefen.Core.Api.GetCompanyCalendarData.CompanyData;
 
 namespace Weldefen.Dialogs;
 
@@ -271,7 +271,7 @@ public static class NewMessageDialog
                 // check below decides whether its result is shown.
                 var data = await graphQL.Query<GetCompanyCalendarData>(new { id = option.Id });
                 var actions = data?.Company?.CalendarEvents
-                           ?? new List<NG.CorporateAction>();
+                           ?? new List<CalendarCompany.CorporateAction>();
                 var today = DateTime.Today;
                 // Each event is dated by its first present date, AGM first and plain date last;
                 // events without a parseable date or dated before today are dropped, and the next
