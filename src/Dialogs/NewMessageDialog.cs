@@ -127,10 +127,8 @@ public static class NewMessageDialog
                 return;
             }
             examples.Children.Add(Ui.Caption("For example"));
-            // Only the first two examples are offered, and each is captured in its own variable
-            // for its click handler.
-            foreach (var example in MessageExamples(companyName).Take(2)) {
-                var text = example;
+            // Only the first two examples are offered.
+            foreach (var text in MessageExamples(companyName).Take(2)) {
                 examples.Children.Add(Ui.Link(text, () =>
                 {
                     message.Text = text;
