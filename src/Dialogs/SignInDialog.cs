@@ -72,7 +72,7 @@ public static class SignInDialog
             dialog.IsPrimaryButtonEnabled = !on && (onCode ? code.Text.Length == 6 && triesLeft > 0 : IsEmail(email.Text.Trim()));
         }
 
-        void ShowPane(bool show)
+        void ShowCodePane(bool show)
         {
             onCode = show;
             emailStep.Visibility = show ? Visibility.Collapsed : Visibility.Visible;
@@ -103,7 +103,7 @@ public static class SignInDialog
                 email.Text = address; sentTo.Text = address; error.IsOpen = false;
                 // A fresh code resets the try count to 5 and blocks another resend for 30 seconds.
                 code.Text = ""; triesLeft = 5; resendAt = DateTimeOffset.UtcNow.AddSeconds(30);
-                ShowPane(true);
+                ShowCodePane(true);
             }
             catch (ApiException ex) when (ex.Status == 429) { Fail(ex.Message.TrimEnd('.') + "."); }
             catch (Exception ex) { Fail(ErrorText.IsOffline(ex) ? "You're offline. Connect to the internet and try again." : ErrorText.UserMessage(ex)); }
@@ -142,7 +142,7 @@ public static class SignInDialog
         code.BeforeTextChanging += (s, e) => e.Cancel = e.NewText.Any(c => !char.IsDigit(c));
         // The sixth digit submits the code without a button press.
         code.TextChanged += (_, _) => { Busy(false); if (code.Text.Length == 6) _ = Verify(); };
-        changeEmail.Click += (_, _) => { code.Text = ""; error.IsOpen = false; ShowPane(false); };
+        changeEmail.Click += (_, _) => { code.Text = ""; error.IsOpen = false; ShowCodePane(false); };
 
         // Cancel keeps the dialog open while the request runs; Verify hides it itself on success.
         dialog.PrimaryButtonClick += (s, e) => { e.Cancel = true; if (!onCode) _ = SendCode(false); else _ = Verify(); };
