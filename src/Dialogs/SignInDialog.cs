@@ -67,7 +67,7 @@ public static class SignInDialog
         {
             working = on;
             progress.IsActive = on;
-            // Open needs a valid email on the first pane, and on the code pane six digits with
+            // Primary needs a valid email on the first pane, and on the code pane six digits with
             // tries remaining; it stays off while a request is running.
             dialog.IsPrimaryButtonEnabled = !on && (onCode ? code.Text.Length == 6 && triesLeft > 0 : IsEmail(email.Text.Trim()));
         }
