@@ -227,8 +227,8 @@ public abstract class MemberPage : WeldefenPage
 
         var open = Ui.Link("Open company", () => Nav.OpenCompany(id, CompanyTab.Overview));
         var body = Company.OverviewTab.Build(new Company.CompanyTabContext(Services, Nav, Window, model, Life,
-            OpenFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: false),
-            AskAboutFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, opened: true)));
+            OpenFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, asking: false),
+            AskAboutFiling: fid => SecondaryWindows.ReaderWindow.Open(id, fid, asking: true)));
         var content = new Grid
         {
             Padding = new Thickness(24, 0, 32, 0),

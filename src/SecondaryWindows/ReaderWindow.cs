@@ -17,13 +17,13 @@ namespace Weldefen.SecondaryWindows;
 public sealed class ReaderWindow : WeldefenSecondaryWindow
 {
     /// <summary>
-    /// Opens the filing <paramref name="documentId"/> of a company. <paramref name="opened"/> opens
+    /// Opens the filing <paramref name="documentId"/> of a company. <paramref name="asking"/> opens
     /// it ready to ask about it, with the question box open and focused. A caller that already holds
     /// the document's address - a cited source, which may point into a page - passes it as
     /// <paramref name="url"/>, and that is the document shown.
     /// </summary>
-    public static void Open(string companyId, string documentId, bool opened = false, string? url = null)
-        => new ReaderWindow(companyId, documentId, opened, url).Activate();
+    public static void Open(string companyId, string documentId, bool asking = false, string? url = null)
+        => new ReaderWindow(companyId, documentId, asking, url).Activate();
 
     private readonly AppServices _services = AppServices.Shared;
     private readonly string _companyId;
@@ -37,7 +37,7 @@ public sealed class ReaderWindow : WeldefenSecondaryWindow
     private Filing? _filing;
     private FlowCompanyHero? _company;
 
-    private ReaderWindow(string companyId, string documentId, bool opened, string? url) : base("Announcement", 1000, 900)
+    private ReaderWindow(string companyId, string documentId, bool asking, string? url) : base("Announcement", 1000, 900)
     {
         _companyId = companyId;
         _documentId = documentId;
@@ -45,9 +45,9 @@ public sealed class ReaderWindow : WeldefenSecondaryWindow
 
         _ask = Ui.Row("*,Auto", 8, _question, Ui.Button("Ask", Ask, true));
         _ask.Padding = new Thickness(16, 0, 16, 12);
-        _ask.Visibility = opened ? Visibility.Visible : Visibility.Collapsed;
+        _ask.Visibility = asking ? Visibility.Visible : Visibility.Collapsed;
         _question.KeyDown += (_, e) => { if (e.Key == VirtualKey.Enter) { e.Handled = true; Ask(); } };
-        if (opened) _question.Loaded += (_, _) => _question.Focus(FocusState.Programmatic);
+        if (asking) _question.Loaded += (_, _) => _question.Focus(FocusState.Programmatic);
         var askAbout = Ui.Button("Ask about this", () => { _ask.Visibility = Visibility.Visible; _question.Focus(FocusState.Programmatic); });
         // Sharing needs the filing's own document address, so it waits for the filing to load.
         _share = Ui.Button("Copy link", CopyLink);
