@@ -9,13 +9,13 @@ namespace Weldefen.Dialogs;
 
 public static class CompanyRows
 {
-    public static FrameworkElement Identity(ICompanyIdentity company, double logo = 28)
+    public static FrameworkElement Identity(ICompanyIdentity company, double logoSize = 28)
     {
         // A missing ticker is passed as empty, and a null listing becomes empty, so the secondary
         // line always has text.
         var code = Formatters.Listing(company.ExchangeCode, company.TickerCode ?? "") ?? "";
         return Ui.Row("Auto,*", 10,
-            Ui.Logo(company.LogoUri, company.Name, logo),
+            Ui.Logo(company.LogoUri, company.Name, logoSize),
             Ui.V(0, Ui.Body(company.Name), Ui.Figure(code, 12, Ui.TextSecondary)));
     }
 
