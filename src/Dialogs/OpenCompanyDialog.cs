@@ -77,8 +77,8 @@ public static class OpenCompanyDialog
             if (c is not null) { entered = true; dialog.Hide(); }
         };
         // Clicking Open without picking anything opens the top match of the latest search.
-        dialog.PrimaryButtonClick += (a, b) => chosen ??= results.FirstOrDefault();
-        dialog.Opened += (a, b) => box.Focus(FocusState.Programmatic);
+        dialog.PrimaryButtonClick += (_, _) => chosen ??= results.FirstOrDefault();
+        dialog.Opened += (_, _) => box.Focus(FocusState.Programmatic);
 
         var result = await dialog.ShowAsync();
         var id = chosen?.Id;
