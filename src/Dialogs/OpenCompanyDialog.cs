@@ -72,9 +72,8 @@ public static class OpenCompanyDialog
         };
         box.QuerySubmitted += (s, e) =>                             // Enter: pick the highlighted suggestion, else the best match
         {
-            var c = (e.ChosenSuggestion as Suggestion)?.Company ?? chosen ?? results.FirstOrDefault();
-            chosen = c;
-            if (c is not null) { entered = true; dialog.Hide(); }
+            chosen = (e.ChosenSuggestion as Suggestion)?.Company ?? chosen ?? results.FirstOrDefault();
+            if (chosen is not null) { entered = true; dialog.Hide(); }
         };
         // Clicking Open without picking anything opens the top match of the latest search.
         dialog.PrimaryButtonClick += (_, _) => chosen ??= results.FirstOrDefault();
