@@ -5,7 +5,7 @@ using Weldefen.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
-using NG = Weldefen.Core.Api.GetCompanyCalendarData.CompanyData;
+using CalendarCompany = Weldefen.Core.Api.GetCompanyCalendarData.CompanyData;
 
 namespace Weldefen.Dialogs;
 
@@ -127,10 +127,8 @@ public static class NewMessageDialog
                 return;
             }
             examples.Children.Add(Ui.Caption("For example"));
-            // Only the first two examples are offered, and each is captured in its own variable
-            // for its click handler.
-            foreach (var example in MessageExamples(companyName).Take(2)) {
-                var text = example;
+            // Only the first two examples are offered.
+            foreach (var text in MessageExamples(companyName).Take(2)) {
                 examples.Children.Add(Ui.Link(text, () =>
                 {
                     message.Text = text;
@@ -271,7 +269,7 @@ public static class NewMessageDialog
                 // check below decides whether its result is shown.
                 var data = await graphQL.Query<GetCompanyCalendarData>(new { id = option.Id });
                 var actions = data?.Company?.CalendarEvents
-                           ?? new List<NG.CorporateAction>();
+                           ?? new List<CalendarCompany.CorporateAction>();
                 var today = DateTime.Today;
                 // Each event is dated by its first present date, AGM first and plain date last;
                 // events without a parseable date or dated before today are dropped, and the next

@@ -72,13 +72,12 @@ public static class OpenCompanyDialog
         };
         box.QuerySubmitted += (s, e) =>                             // Enter: pick the highlighted suggestion, else the best match
         {
-            var c = (e.ChosenSuggestion as Suggestion)?.Company ?? chosen ?? results.FirstOrDefault();
-            chosen = c;
-            if (c is not null) { entered = true; dialog.Hide(); }
+            chosen = (e.ChosenSuggestion as Suggestion)?.Company ?? chosen ?? results.FirstOrDefault();
+            if (chosen is not null) { entered = true; dialog.Hide(); }
         };
         // Clicking Open without picking anything opens the top match of the latest search.
-        dialog.PrimaryButtonClick += (a, b) => chosen ??= results.FirstOrDefault();
-        dialog.Opened += (a, b) => box.Focus(FocusState.Programmatic);
+        dialog.PrimaryButtonClick += (_, _) => chosen ??= results.FirstOrDefault();
+        dialog.Opened += (_, _) => box.Focus(FocusState.Programmatic);
 
         var result = await dialog.ShowAsync();
         var id = chosen?.Id;
