@@ -323,7 +323,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         var level = Ui.Figure(Formatters.Level(lead.Level), 40, ink, FontWeights.Medium);
         var lead1 = Ui.H(18, [
             Ui.V(4, [Ui.Text(lead.Name, 12, brush: muted, wrap: true), level]),
-            Change(lead.ChangePercent, MoveCardGap)
+            Change(lead.ChangePercent, 14)
         ]);
         ((FrameworkElement)lead1.Children[1]).VerticalAlignment = VerticalAlignment.Bottom;
         ((FrameworkElement)lead1.Children[1]).Margin = new Thickness(0, 0, 0, 6);
@@ -356,7 +356,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             Background = highContrast ? Ui.CardFill : new SolidColorBrush(PulseGround),
             BorderBrush = highContrast ? Ui.CardStroke : null, BorderThickness = new Thickness(highContrast ? 1 : 0),
             CornerRadius = new CornerRadius(18), Padding = new Thickness(20, 18, 20, 16),
-            Child = Ui.V(MoveCardGap, header, lead1, rest.Count > 0 ? grid : null)
+            Child = Ui.V(14, header, lead1, rest.Count > 0 ? grid : null)
         };
     }
 
@@ -478,7 +478,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // Only series with two points or more are drawn. The line width is the card width less 28,
         // with a floor of 40.
         if (_sparks.GetValueOrDefault(row.Id) is { Count: >= 2 } spark)
-            column.Children.Add(Sparkline(spark, Math.Max(40, width - ColumnGap), 34, quote?.IsUp ?? true));
+            column.Children.Add(Sparkline(spark, Math.Max(40, width - 28), 34, quote?.IsUp ?? true));
         if (why != null)
         {
             var headline = Ui.Body(why.Headline, null, true);
@@ -492,7 +492,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             column.Children.Add(Ui.H(5, Ui.Icon("\uE823", 11, Ui.TextSecondary),
                 Ui.Caption(string.Join(" · ", new[] { company.ExchangeCode, "20 min delayed" }.Where(s => s != null)))));
         else if (Formatters.Date(why.PublishedAt) is {} at) column.Children.Add(Ui.Caption(Formatters.ShortDate(at)));
-        var card = Ui.Card(column, MoveCardGap);
+        var card = Ui.Card(column, 14);
         card.VerticalAlignment = VerticalAlignment.Stretch;
         var button = Ui.RowButton(card, () => Nav.OpenCompany(row.Id),
             string.Join(", ", new[] { company.Name, quote?.Value, quote == null ? null : Formatters.SpokenChange(quote.DeltaPercent), why?.Headline }.Where(s => s != null)));
@@ -537,7 +537,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             // A parse failure reads "recently", never today's date.
             var ago = ListedAgo(listing.DateListed);
             var cell = Ui.RowButton(Ui.Row("Auto,*,Auto", 10,
-                    Ui.Logo(listing.LogoUri, listing.Name, ColumnGap),
+                    Ui.Logo(listing.LogoUri, listing.Name, 28),
                     Ui.V(1, Ui.Strong(listing.Name, 13), Ui.Caption(string.Join(" · ", new[] { listing.Ticker, listing.Sector }.Where(s => s != null)))),
                     Ui.Caption(ago)),
                 () => Nav.OpenCompany(listing.CompanyId), listing.Name + ", listed " + ago);
@@ -625,7 +625,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
                 ZeroBar(flat ? 0 : Math.Min(1, Math.Abs(p) / scale), p > 0, barWidth), change), () => Nav.Go(new Route.Sector(s.Name)),
                 flat ? s.Name + ", unchanged" : s.Name + ", " + Formatters.SpokenChange(p));
             cell.MinHeight = 30;
-            cell.Padding = new Thickness(MoveCardGap, 4, MoveCardGap, 4);
+            cell.Padding = new Thickness(14, 4, 14, 4);
             return cell;
         }
         var all = Ui.Link("See all", () => Nav.Select(Surface.Sectors));
@@ -633,7 +633,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         var heading = Ui.Row("*,Auto", 8,
             Ui.SectionHeader(MarketOpen() ? "ASX sectors today" : "ASX sectors · last session"),
             all);
-        heading.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 4);
+        heading.Margin = new Thickness(14, 12, 14, 4);
         // Two columns at desktop width read better than one very long list.
         if (!TwoColumns && _width >= 600)
         {
@@ -687,9 +687,9 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // A member who follows no one gets a prompt card instead of nothing.
         if (companies.Count > 0) return CompanyCard("Your companies", companies.Cast<ICompanyIdentity>().ToList());
         var heading = Ui.SectionHeader("Your companies");
-        heading.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 4);
+        heading.Margin = new Thickness(14, 12, 14, 4);
         var description = Ui.Caption("Follow a company to see its announcements here.", null, true);
-        description.Margin = new Thickness(MoveCardGap, 0, MoveCardGap, 12);
+        description.Margin = new Thickness(14, 0, 14, 12);
         return Ui.Card(Ui.V(0, heading, description), 0);
     }
 
@@ -708,7 +708,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
                 ? Ui.V(1, Ui.Figure(quote.Value, 12, weight: FontWeights.Medium), Ui.Change(quote.DeltaPercent, 11))
                 : Ui.Figure("-", 12, Ui.TextSecondary);
             if (move is StackPanel moveColumn) moveColumn.HorizontalAlignment = HorizontalAlignment.Right;
-            var cell = Ui.RowButton(Ui.Row("Auto,*,Auto", 10, Ui.Logo(company.LogoUri, company.Name, ColumnGap),
+            var cell = Ui.RowButton(Ui.Row("Auto,*,Auto", 10, Ui.Logo(company.LogoUri, company.Name, 28),
                 Ui.V(1, Ui.Strong(company.Name, 13), Ui.Caption(string.Join(" · ", new[] { company.TickerCode, company.ExchangeCode, sector }.Where(s => s != null)))),
                 move), () => Nav.OpenCompany(company.Id),
                 string.Join(", ", new[] { company.Name, quote?.Value, quote == null ? null : Formatters.SpokenChange(quote.DeltaPercent), company.TickerCode }.Where(s => s != null)));
@@ -716,7 +716,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             rows.Children.Add(new Border { BorderBrush = Ui.Divider, BorderThickness = new Thickness(0, i > 0 ? 1 : 0, 0, 0), Child = cell });
         }
         var header = Ui.SectionHeader(title);
-        header.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 4);
+        header.Margin = new Thickness(14, 12, 14, 4);
         return Ui.Card(Ui.V(0, header, rows), 0);
     }
 
@@ -727,7 +727,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // The card appears only when there is at least one topic or one voice.
         if (topics.Count == 0 && influencers.Count == 0) return null;
         var header = Ui.SectionHeader("Trending mentions");
-        header.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 4);
+        header.Margin = new Thickness(14, 12, 14, 4);
         var rows = Ui.V(0, header);
         for (int i = 0; i < topics.Count; i++)
         {
@@ -749,7 +749,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         {
             var voices = Ui.Text("VOICES", 11, FontWeights.SemiBold, Ui.TextSecondary);
             voices.CharacterSpacing = 50;
-            voices.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 2);
+            voices.Margin = new Thickness(14, 12, 14, 2);
             rows.Children.Add(voices);
             for (int i = 0; i < influencers.Count; i++)
             {
@@ -777,7 +777,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             return row;
         }
         var heading = Ui.SectionHeader("Browse the market");
-        heading.Margin = new Thickness(MoveCardGap, 12, MoveCardGap, 4);
+        heading.Margin = new Thickness(14, 12, 14, 4);
         var rows = new[]
         {
             Line(SurfaceInfo.Glyph(Surface.Sectors), "By sector", sectorCount > 0 ? $"{sectorCount} GICS groups" : "Browse by sector", () => Nav.Select(Surface.Sectors)),
