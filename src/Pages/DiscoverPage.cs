@@ -369,7 +369,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         var blob = new Border
         {
             CornerRadius = new CornerRadius(8),
-            Background = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 10, 23, 51)),
+            Background = new SolidColorBrush(PulseGround),
             Padding = new Thickness(12, 0, 16, 0),
             Child = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4, VerticalAlignment = VerticalAlignment.Center,
                                      Children = { orb, caption } }
@@ -434,7 +434,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // Each card needs about 270 pixels including its gap, and the gap is added back once
         // because the last card has none. A 560 wide column gives (560 + 14) / 270 = 2 columns;
         // never fewer than one.
-        int columns = Math.Max(1, (int)((width + MoveCardGap) / 270));
+        int columns = Math.Max(1, (int)((width + MoveCardGap) / (MoveCardMinWidth + MoveCardGap)));
         // At most six cards: three rows in the two-column layout, two rows in the single column,
         // and never more than there are movers.
         int shown = Math.Min(Math.Min(6, columns * (TwoColumns ? 3 : 2)), _movers.Count);
