@@ -150,14 +150,14 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         else right = V(2, Right(Figure("-", 36, TextSecondary)), Right(Caption("Price unavailable", null, true)));
 
         UpdateFollow();
-        var voice = new Button { Content = Weldefen.Controls.Ui.H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
-        voice.Click += (_, _) => MessageIR();
-        ToolTipService.SetToolTip(voice, "Message the IR team (Ctrl+Shift+M)");
-        AutomationProperties.SetAutomationId(voice, "CompanyAskIR");
-        AutomationProperties.SetName(voice, "Message " + _model.Name);
+        var message = new Button { Content = Weldefen.Controls.Ui.H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
+        message.Click += (_, _) => MessageIR();
+        ToolTipService.SetToolTip(message, "Message the IR team (Ctrl+Shift+M)");
+        AutomationProperties.SetAutomationId(message, "CompanyAskIR");
+        AutomationProperties.SetName(message, "Message " + _model.Name);
         var overflow = IconButton("\uE712", "More company commands", "CompanyMore", () => { });
         overflow.Flyout = Overflow();
-        var actions = Weldefen.Controls.Ui.H(4, _follow, _alert, voice, _share, overflow);
+        var actions = Weldefen.Controls.Ui.H(4, _follow, _alert, message, _share, overflow);
         if (Session.IsMember)
         {
             var voiceButton = IconButton("\uE720", "Ask about " + _model.Name + " by voice", "CompanyVoice", () => VoiceWindow.Open(_model.Id, _model.Name));
@@ -169,10 +169,10 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         // An empty ticker is passed when there is none, and a null result becomes an empty
         // caption; the card's caption drops empty parts so it never starts with a separator.
         string ticker = Weldefen.Core.Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
-        var left = Row("*,Auto", 16, V(0, Subtitle(_model.Name), Caption(ticker, null, true)), actions);
+        var titleRow = Row("*,Auto", 16, V(0, Subtitle(_model.Name), Caption(ticker, null, true)), actions);
         var identity = Row("Auto,*", 14, Logo(_model.Hero?.LogoUri, _model.Name, 48), V(0, SerifTitle(_model.Name, 28), Caption(string.Join(" · ", new[] { ticker, _model.Hero?.Industry }.Where(x => !string.IsNullOrEmpty(x))), null, true)));
         var card = Row("*,Auto", 16, identity, right);
-        var header = V(14, left, card);
+        var header = V(14, titleRow, card);
         // The offline banner goes first so it sits above the company heading.
         if (_model.FromCache)
             header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Weldefen.Core.Formatters.Clock(at) + "." : "the last prices Weldefen saved."), Microsoft.UI.Xaml.Controls.InfoBarSeverity.Warning));

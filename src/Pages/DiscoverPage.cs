@@ -321,13 +321,13 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         timestamp.VerticalAlignment = VerticalAlignment.Center;
         var header = Ui.Row("Auto,*", 8, badge, timestamp);
         var level = Ui.Figure(Formatters.Level(lead.Level), 40, ink, FontWeights.Medium);
-        var lead1 = Ui.H(18, [
+        var leadRow = Ui.H(18, [
             Ui.V(4, [Ui.Text(lead.Name, 12, brush: muted, wrap: true), level]),
             Change(lead.ChangePercent, 14)
         ]);
-        ((FrameworkElement)lead1.Children[1]).VerticalAlignment = VerticalAlignment.Bottom;
-        ((FrameworkElement)lead1.Children[1]).Margin = new Thickness(0, 0, 0, 6);
-        AutomationProperties.SetName(lead1, $"{lead.Name}, {Formatters.Level(lead.Level)}, {Formatters.SpokenChange(lead.ChangePercent)}");
+        ((FrameworkElement)leadRow.Children[1]).VerticalAlignment = VerticalAlignment.Bottom;
+        ((FrameworkElement)leadRow.Children[1]).Margin = new Thickness(0, 0, 0, 6);
+        AutomationProperties.SetName(leadRow, $"{lead.Name}, {Formatters.Level(lead.Level)}, {Formatters.SpokenChange(lead.ChangePercent)}");
 
         var rest = _indices.Skip(1).Take(8).ToList();
         // Four tiles a row when the main column is over 520 wide, else two; up to eight indices
@@ -356,7 +356,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             Background = highContrast ? Ui.CardFill : new SolidColorBrush(PulseGround),
             BorderBrush = highContrast ? Ui.CardStroke : null, BorderThickness = new Thickness(highContrast ? 1 : 0),
             CornerRadius = new CornerRadius(18), Padding = new Thickness(20, 18, 20, 16),
-            Child = Ui.V(14, header, lead1, rest.Count > 0 ? grid : null)
+            Child = Ui.V(14, header, leadRow, rest.Count > 0 ? grid : null)
         };
     }
 

@@ -164,10 +164,10 @@ public sealed class HoldingsPage : MemberPage
                     ? Controls.Ui.Button("Try again…", () => Present(r.CompanyId))
                     : Controls.Ui.Figure(r.When is { } at ? (r.Status is "verified" or "approved" ? Formatters.FullDate(at) : (at.ToLocalTime().Date == DateTime.Today ? "Submitted today" : "Submitted " + Formatters.ShortDate(at))) : "");
 
-                var body2 = Controls.Ui.V(4, Controls.Ui.H(6, [Controls.Ui.Strong(c?.Name ?? "Company", 14, false), CompanyTable.ListingCode(c?.TickerCode, c?.ExchangeCode)]),
+                var details = Controls.Ui.V(4, Controls.Ui.H(6, [Controls.Ui.Strong(c?.Name ?? "Company", 14, false), CompanyTable.ListingCode(c?.TickerCode, c?.ExchangeCode)]),
                     Controls.Ui.H(8, [Controls.Ui.Pill(status, Controls.Ui.Brush(statusBackdrop), Controls.Ui.Brush(statusTextBrush)), Controls.Ui.Caption(method)]),
                     r.Status == "rejected" && !string.IsNullOrEmpty(r.RejectionReason) ? Controls.Ui.Caption(r.RejectionReason, Controls.Ui.Down) : null);
-                var row = Controls.Ui.Row("Auto,*,Auto", 10, Controls.Ui.Logo(c?.LogoUri, c?.Name), body2, tail);
+                var row = Controls.Ui.Row("Auto,*,Auto", 10, Controls.Ui.Logo(c?.LogoUri, c?.Name), details, tail);
                 row.Padding = new Thickness(12, 8, 12, 8);
                 // Copied into a local so each row's click handler selects its own company.
                 var companyId = r.CompanyId;

@@ -256,7 +256,7 @@ public abstract class MemberPage : WeldefenPage
         g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         g.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
         // Only a FrameworkElement carries a margin; other headers are added as they are.
-        if (header is FrameworkElement header1) header1.Margin = new Thickness(32, 20, 32, 12);
+        if (header is FrameworkElement element) element.Margin = new Thickness(32, 20, 32, 12);
         Grid.SetRow((FrameworkElement)body, 1);
         g.Children.Add(header);
         g.Children.Add(body);
