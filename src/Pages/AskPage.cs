@@ -84,7 +84,7 @@ public sealed class AskPage : WeldefenPage
         if (scopedId != null && scopedName == null)
         {
             // Only a company outside the favourites needs a separate name lookup.
-            try { scopedName = (await GraphQL.Query<GetCompanyData>(new { id = (string?)scopedId }, Life)).Company?.Name; }
+            try { scopedName = (await GraphQL.Query<GetCompanyData>(new { id = scopedId }, Life)).Company?.Name; }
             catch (Exception) { /* the chip falls back to its own name */ }
         }
 

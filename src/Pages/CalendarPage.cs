@@ -80,9 +80,9 @@ public sealed class CalendarPage : MemberPage
                     // Weekday and day come from the UTC date with a fixed en-AU culture, so labels
                     // don't shift with the PC's time zone or language.
                     var dow = Ui.Caption(at is { } d ? d.UtcDateTime.ToString("ddd", System.Globalization.CultureInfo.GetCultureInfo("en-AU")) : null, wrap: true);
-                    ((FrameworkElement)dow).HorizontalAlignment = HorizontalAlignment.Center;
+                    dow.HorizontalAlignment = HorizontalAlignment.Center;
                     var day = Ui.Figure(at is { } x ? x.UtcDateTime.Day.ToString() : "", 17);
-                    ((FrameworkElement)day).HorizontalAlignment = HorizontalAlignment.Center;
+                    day.HorizontalAlignment = HorizontalAlignment.Center;
                     var dateCol = Ui.V(0, dow, day);
                     dateCol.Width = 34;
                     dateCol.VerticalAlignment = VerticalAlignment.Center;

@@ -118,7 +118,7 @@ public sealed class InboxPage : MemberPage
         _body.Content = _split;
         _detail.Content = null;
         _list.Items.Clear();
-        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 6).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 48))]);
+        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 6).Select(_ => Ui.Skeleton(double.NaN, 48))]);
         return IsQuestions ? LoadQuestions() : LoadConversations();
     }
 

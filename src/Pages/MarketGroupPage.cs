@@ -97,7 +97,7 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
     {
         // Eight skeleton rows hold the master column's place until the groupings arrive or the
         // error view replaces them.
-        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 8).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 36))]);
+        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 8).Select(_ => Ui.Skeleton(double.NaN, 36))]);
         await Guard(async () =>
         {
             _items = await LoadItems();
@@ -171,7 +171,7 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
         var detailLine = item.Subtitle;
         if (!inPlace)
             _detail.Content = Ui.V(12, ShowDetailHead(),
-                Ui.V(6, [.. Enumerable.Range(0, 6).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 30))]));
+                Ui.V(6, [.. Enumerable.Range(0, 6).Select(_ => Ui.Skeleton(double.NaN, 30))]));
         try
         {
             // Cleared before the load so a total left over from an earlier grouping can't make

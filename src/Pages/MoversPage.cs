@@ -66,8 +66,8 @@ public sealed class MoversPage : WeldefenPage, IRefreshablePage
 
     private async Task Reload()
     {
-        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 3).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 36))]);
-        _detail.Content = Ui.V(6, [.. Enumerable.Range(0, 6).Select(_ => (UIElement)Ui.Skeleton(double.NaN, 30))]);
+        _listHost.Content = Ui.V(8, [.. Enumerable.Range(0, 3).Select(_ => Ui.Skeleton(double.NaN, 36))]);
+        _detail.Content = Ui.V(6, [.. Enumerable.Range(0, 6).Select(_ => Ui.Skeleton(double.NaN, 30))]);
         await Guard(Fetch, error =>
         {
             // The retry runs the whole Reload again, skeletons included.

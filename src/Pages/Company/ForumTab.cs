@@ -42,7 +42,7 @@ public static class ForumTab
         {
             // Skeletons appear only on the first load; when paging, the current list stays visible
             // until the next page arrives.
-            if (soFar == null) host.Content = Ui.V(8, [.. Enumerable.Range(0, 6).Select(_ => (UIElement)Ui.Skeleton(height: 44))]);
+            if (soFar == null) host.Content = Ui.V(8, [.. Enumerable.Range(0, 6).Select(_ => Ui.Skeleton(height: 44))]);
             try
             {
                 var page = (await c.Services.GraphQL.Query<ForumThreadsData>(new { companyId = c.Model.Id, after = cursor, first = 30 }, c.Life))?.ForumThreads;
