@@ -575,11 +575,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
     {
         // No articles collapses the section instead of showing an empty row.
         if (articles.Count == 0) { _learn.Content = null; return; }
-        var tiles = articles.Take(3).Select(a =>
-        {
-            var tile = LearnPage.ArticleTile(a, () => Nav.Go(new Route.Article(a.Id)));
-            return tile;
-        }).ToArray();
+        var tiles = articles.Take(3).Select(a => LearnPage.ArticleTile(a, () => Nav.Go(new Route.Article(a.Id)))).ToArray();
         // One equal star column for each tile, up to three.
         var row = Ui.Row(string.Join(",", tiles.Select(_ => "*")), 10, tiles);
         foreach (var tile in row.Children.OfType<FrameworkElement>()) tile.VerticalAlignment = VerticalAlignment.Stretch;

@@ -89,7 +89,7 @@ public sealed class IndicesPage(AppServices services, NavigationModel nav, MainW
         Dictionary<string, int> countMap;
         // Grouping first keeps ToDictionary from throwing if a symbol comes back twice; the first
         // count wins.
-        try { var c = await counts; countMap = c.IndexConstituentCounts.GroupBy(x => x.Symbol).ToDictionary(g => g.Key, g => g.First().ConstituentCount); }
+        try { countMap = (await counts).IndexConstituentCounts.GroupBy(x => x.Symbol).ToDictionary(g => g.Key, g => g.First().ConstituentCount); }
         catch (System.Exception) { countMap = []; }
         // Grouped by symbol so a symbol the feed returns twice doesn't throw on a bare Dictionary.
         Dictionary<string, MarketIndexQuote> levels = indices.GroupBy(i => i.Symbol).ToDictionary(g => g.Key, g => g.First());
@@ -114,8 +114,7 @@ public sealed class IndicesPage(AppServices services, NavigationModel nav, MainW
 
     protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
     {
-        List<FlowCompanyRow> rows = (await GraphQL.Query<IndexConstituentsData>(new { index = item.Id }, Life)).IndexConstituents;
-        return rows;
+        return (await GraphQL.Query<IndexConstituentsData>(new { index = item.Id }, Life)).IndexConstituents;
     }
 
     /// <summary>
