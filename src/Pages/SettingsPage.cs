@@ -11,7 +11,6 @@ using Separator = Microsoft.UI.Xaml.Controls.MenuFlyoutSeparator;
 using Border = Microsoft.UI.Xaml.Controls.Border;
 using HAlign = Microsoft.UI.Xaml.HorizontalAlignment;
 using ToggleSwitch = Microsoft.UI.Xaml.Controls.ToggleSwitch;
-using WinUi = Weldefen.Controls.Ui;
 
 namespace Weldefen.Pages;
 
@@ -27,7 +26,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 
 	public override Task Load() {
 		foreach (var (tag, label) in new[] { ("general", "General"), ("notifications", "Notifications"), ("account", "Account"), ("privacy", "Privacy"), ("accessibility", "Accessibility") }) {
-			var item = WinUi.Selector(label, tag);
+			var item = Ui.Selector(label, tag);
 			_sections.Items.Add(item);
 			// Any tag not in this list falls through to the first section below.
 			if (tag == _section || (_section == "account" && tag == "account")) _sections.SelectedItem = item;
@@ -43,7 +42,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		// section.
 		breadcrumb.ItemClicked += (_, e) => { if (e.Index == 0) _sections.SelectedItem = _sections.Items[0]; };
 		ShowTrail();
-		Content = WeldefenPage.Scroll(WinUi.V(12, breadcrumb, _sections, _error, _body), 860);
+		Content = WeldefenPage.Scroll(Ui.V(12, breadcrumb, _sections, _error, _body), 860);
 		Render();
 		return Task.CompletedTask;
 	}
@@ -53,7 +52,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		var tag = (_sections.SelectedItem as Microsoft.UI.Xaml.Controls.SelectorBarItem)?.Tag as string ?? "general";
 		// Settings that live on the user's account are meaningless signed out.
 		if (tag is not ("general" or "accessibility") && !Session.IsMember) {
-			_body.Content = WinUi.Empty("\uE77B", "Sign in to change these settings",
+			_body.Content = Ui.Empty("\uE77B", "Sign in to change these settings",
 				"Notifications, your account and privacy are kept with your Weldefen account.",
 				actionLabel: "Sign in", action: () => Member(Render));
 			return;
@@ -76,11 +75,11 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 			Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(control, title);
 			if (description is not null) Microsoft.UI.Xaml.Automation.AutomationProperties.SetHelpText(control, description);
 		}
-		return WinUi.Card(WinUi.Row("*,Auto", 16, WinUi.V(2, WinUi.Body(title), description is null ? null : WinUi.Caption(description)), control));
+		return Ui.Card(Ui.Row("*,Auto", 16, Ui.V(2, Ui.Body(title), description is null ? null : Ui.Caption(description)), control));
 	}
 
 	static StackPanel Group(string heading, params Microsoft.UI.Xaml.UIElement[] cards) {
-		var section = WinUi.V(4, WinUi.SectionHeader(heading));
+		var section = Ui.V(4, Ui.SectionHeader(heading));
 		section.Margin = new Microsoft.UI.Xaml.Thickness(0, 8, 0, 0);
 		foreach (var card in cards) section.Children.Add(card);
 		return section;
@@ -106,7 +105,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		if (start.SelectedIndex < 0) start.SelectedIndex = 0;
 		start.SelectionChanged += (_, _) => { prefs.StartSurface = (string)start.SelectedItem!; prefs.Save(); };
 
-		return WinUi.V(4,
+		return Ui.V(4,
 			Group("Appearance", Card("App theme", "Weldefen follows Windows unless you choose here.", appearance)),
 			Group("Startup",
 				Card("Open to", "The page Weldefen shows when it starts.", start),
@@ -141,8 +140,8 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		var minimise = new ToggleSwitch { IsOn = prefs.MinimiseToTray, OnContent = "On", OffContent = "Off", IsEnabled = prefs.ShowInTray };
 		var pieces = Weldefen.Core.GlancePiece.Decode(prefs.TrayPieces);
 
-		var list = WinUi.V(4);
-		var preview = WinUi.Caption("");
+		var list = Ui.V(4);
+		var preview = Ui.Caption("");
 		var add = new Microsoft.UI.Xaml.Controls.DropDownButton { Content = "Add…" };
 		// A flyout has no label of its own.
 		Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(add, "Add to the label");
@@ -158,7 +157,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 
 		void Render() {
 			list.Children.Clear();
-			if (pieces.Count == 0) list.Children.Add(WinUi.Caption("Just the Weldefen icon"));
+			if (pieces.Count == 0) list.Children.Add(Ui.Caption("Just the Weldefen icon"));
 			// In order, with move up / move down.
 			for (var i = 0; i < pieces.Count; i++) {
 				int index = i;
@@ -176,9 +175,9 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 				// keeps index - 1 and index + 1 in range.
 				up.IsEnabled = index > 0;
 				down.IsEnabled = index < pieces.Count - 1;
-				var title = WinUi.Body(piece.Title);
+				var title = Ui.Body(piece.Title);
 				title.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
-				list.Children.Add(WinUi.Row("*,Auto,Auto,Auto", 2, title, up, down, remove));
+				list.Children.Add(Ui.Row("*,Auto,Auto,Auto", 2, title, up, down, remove));
 			}
 
 			var menu = new Microsoft.UI.Xaml.Controls.MenuFlyout { Placement = Microsoft.UI.Xaml.Controls.Primitives.FlyoutPlacementMode.Bottom };
@@ -222,8 +221,8 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 
 		Render();
 
-		var labelCard = WinUi.Card(WinUi.V(8,
-			WinUi.V(2, WinUi.Body("Label"), WinUi.Caption("What the icon's tooltip shows, in this order. The flyout shows your dates, your companies' moves and unread replies.")),
+		var labelCard = Ui.Card(Ui.V(8,
+			Ui.V(2, Ui.Body("Label"), Ui.Caption("What the icon's tooltip shows, in this order. The flyout shows your dates, your companies' moves and unread replies.")),
 			list, add, preview));
 
 		return Group("Notification area",
@@ -233,9 +232,9 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 	}
 
 	Microsoft.UI.Xaml.UIElement UpdateButton() {
-		var result = WinUi.Caption("");
+		var result = Ui.Caption("");
 		Microsoft.UI.Xaml.Controls.Button check = null!;
-		check = WinUi.Button("Check for updates", async () => {
+		check = Ui.Button("Check for updates", async () => {
 			check.IsEnabled = false;
 			result.Text = "Checking…";
 			var found = await Services.Updates.CheckNow();
@@ -246,7 +245,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 				? Services.Updates.Offer is { } offer ? $"Weldefen {offer.Version} is available." : "Weldefen is up to date."
 				: "Couldn't reach Weldefen. Check your connection and try again.";
 		});
-		var panel = WinUi.V(4, check, result);
+		var panel = Ui.V(4, check, result);
 		panel.HorizontalAlignment = HAlign.Right;
 		return panel;
 	}
@@ -322,14 +321,14 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		matrix.ColumnDefinitions.Add(new() { Width = new Microsoft.UI.Xaml.GridLength(60) });
 		matrix.RowDefinitions.Add(new() { Height = Microsoft.UI.Xaml.GridLength.Auto });
 		foreach (var (label, col) in new[] { ("Push", 1), ("Email", 2) }) {
-			var header = WinUi.Caption(label);
+			var header = Ui.Caption(label);
 			Grid.SetColumn(header, col);
 			matrix.Children.Add(header);
 		}
 		void MatrixRow(string title, bool push, Func<bool, object> pushInput, bool? email, Func<bool, object>? emailInput) {
 			int row = matrix.RowDefinitions.Count;
 			matrix.RowDefinitions.Add(new() { Height = Microsoft.UI.Xaml.GridLength.Auto });
-			var text = WinUi.Body(title);
+			var text = Ui.Body(title);
 			text.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
 			var cells = new Microsoft.UI.Xaml.FrameworkElement[] { text,
 				Check(push, $"{title} by push", pushInput), Check(email ?? false, $"{title} by email", emailInput) };
@@ -361,7 +360,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		var host = new StackPanel { Spacing = 4 };
 		LoadOverrides(host);
 
-		return WinUi.V(4, section, Group("What to send", WinUi.Card(matrix)), Group("Per company", host));
+		return Ui.V(4, section, Group("What to send", Ui.Card(matrix)), Group("Per company", host));
 	}
 
 	Microsoft.UI.Xaml.UIElement QuietHours(Weldefen.Core.Api.QuietHours q) {
@@ -378,17 +377,17 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		to.SelectionChanged += (_, _) => Save();
 		through.Checked += (_, _) => Save();
 		through.Unchecked += (_, _) => Save();
-		return WinUi.Card(WinUi.H(16, from, to, through));
+		return Ui.Card(Ui.H(16, from, to, through));
 	}
 
 	async Task LoadOverrides(StackPanel host) {
-		host.Children.Add(WinUi.Skeleton(double.NaN, 44));
+		host.Children.Add(Ui.Skeleton(double.NaN, 44));
 		try {
 			var companies = (await GraphQL.Query<GetFavouritedCompaniesData>(null, Life))?.FavouritedCompanies;
 			host.Children.Clear();
 			// A null result throws here and shows the error banner instead of a blank list.
 			if (companies!.Count == 0) {
-				host.Children.Add(WinUi.Card(WinUi.Body("Follow a company to set its alerts separately.", WinUi.TextSecondary)));
+				host.Children.Add(Ui.Card(Ui.Body("Follow a company to set its alerts separately.", Ui.TextSecondary)));
 				return;
 			}
 			foreach (var company in companies) {
@@ -401,14 +400,14 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 					_ when override_ is not null => "Overridden",
 					_ => "Uses your defaults"
 				};
-				var edit = WinUi.Button("Edit…", () => EditCompany(company));
+				var edit = Ui.Button("Edit…", () => EditCompany(company));
 				Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(edit, $"Edit {company?.Name} notifications");
 				host.Children.Add(Card(company?.Name ?? "", note, edit));
 			}
 		}
 		catch (Exception ex) when (!Life.IsCancellationRequested) {
 			host.Children.Clear();
-			host.Children.Add(WinUi.Banner("Couldn't load the companies you follow.", ErrorText.UserMessage(ex)));
+			host.Children.Add(Ui.Banner("Couldn't load the companies you follow.", ErrorText.UserMessage(ex)));
 		}
 	}
 
@@ -436,7 +435,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog {
 			XamlRoot = Window.Content.XamlRoot,
 			Title = $"Alerts for {company?.Name}",
-			Content = WinUi.V(10, announcements, capital, agm, calendar, channel, error),
+			Content = Ui.V(10, announcements, capital, agm, calendar, channel, error),
 			PrimaryButtonText = "Save", CloseButtonText = "Cancel", DefaultButton = Microsoft.UI.Xaml.Controls.ContentDialogButton.Primary
 		};
 		dialog.PrimaryButtonClick += async (d, e) => {
@@ -464,7 +463,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 	Microsoft.UI.Xaml.UIElement Account() {
 		var name = new TextBox { Text = Session.User?.DisplayName ?? "", Width = 260 };
 		Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(name, "Display name");
-		var saveName = WinUi.Button("Save", () => { });
+		var saveName = Ui.Button("Save", () => { });
 		saveName.IsEnabled = false;
 		Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(saveName, "Save display name");
 		// Save stays off for blank names and for a name equal to the current one after trimming.
@@ -488,8 +487,8 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 			catch (Exception ex) { _error.Message = $"Your name wasn't saved. {ErrorText.UserMessage(ex)}"; _error.IsOpen = true; }
 		}
 
-		var exportState = WinUi.Caption("A copy of your follows, messages and settings.");
-		var export = WinUi.Button("Request export", () => { });
+		var exportState = Ui.Caption("A copy of your follows, messages and settings.");
+		var export = Ui.Button("Request export", () => { });
 		export.Click += async (_, _) => {
 			export.IsEnabled = false;
 			try {
@@ -506,8 +505,8 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 
 		var memberships = new StackPanel { Spacing = 4 };
 		LoadMemberships(memberships);
-		var delete = WinUi.Button("Delete account…", () => DeleteAccount());
-		delete.Foreground = WinUi.Down;
+		var delete = Ui.Button("Delete account…", () => DeleteAccount());
+		delete.Foreground = Ui.Down;
 
 		var picture = new Microsoft.UI.Xaml.Controls.PersonPicture {
 			DisplayName = Session.User?.DisplayName ?? Session.User?.Email,
@@ -515,15 +514,15 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 			Height = 40
 		};
 
-		return WinUi.V(4,
-			WinUi.Card(WinUi.Row("Auto,*", 14, picture,
-				WinUi.V(2, WinUi.Strong(Session.User?.DisplayName ?? "Your account", 14), WinUi.Caption(Session.User?.Email)))),
+		return Ui.V(4,
+			Ui.Card(Ui.Row("Auto,*", 14, picture,
+				Ui.V(2, Ui.Strong(Session.User?.DisplayName ?? "Your account", 14), Ui.Caption(Session.User?.Email)))),
 			Group("Profile",
-				Card("Display name", "Shown on messages you send and on forum posts.", WinUi.H(8, name, saveName))),
+				Card("Display name", "Shown on messages you send and on forum posts.", Ui.H(8, name, saveName))),
 			Group("Company invitations", memberships),
 			Group("Your data",
-				Card("Export my data", null, WinUi.V(4, export, exportState)),
-				Card("Sign out", "Notifications on this PC stop until you sign in again.", WinUi.Button("Sign out", () => Services.SignOut())),
+				Card("Export my data", null, Ui.V(4, export, exportState)),
+				Card("Sign out", "Notifications on this PC stop until you sign in again.", Ui.Button("Sign out", () => Services.SignOut())),
 				Card("Delete account", "Removes your profile, follows and verified holdings. Companies keep their own record of messages you sent them. This can't be undone.", delete)));
 	}
 
@@ -534,14 +533,14 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		try {
 			var memberships = (await GraphQL.Query<InvestorMembershipsData>(null, Life))?.InvestorMemberships;
 			if (memberships!.Count == 0) {
-				host.Children.Add(WinUi.Card(WinUi.Body("No company has invited you to its investor portal.", WinUi.TextSecondary)));
+				host.Children.Add(Ui.Card(Ui.Body("No company has invited you to its investor portal.", Ui.TextSecondary)));
 				return;
 			}
 			foreach (var m in memberships)
 				host.Children.Add(Card($"{m?.CompanyName} - {(m?.RequiresAcceptance == true ? "invited" : "joined")}", m?.Ticker, null));
 		}
 		catch (Exception ex) when (!Life.IsCancellationRequested) {
-			host.Children.Add(WinUi.Banner("Couldn't load invitations.", ErrorText.UserMessage(ex)));
+			host.Children.Add(Ui.Banner("Couldn't load invitations.", ErrorText.UserMessage(ex)));
 		}
 	}
 
@@ -554,10 +553,10 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 			Ui.ShowArrows = arrows.IsOn;
 		};
 
-		return WinUi.V(4,
+		return Ui.V(4,
 			Group("Prices", Card(Spelling.Text("Show price changes with arrows as well as colour"), "▲ up · ▼ down, alongside green and red", arrows)),
 			// Text size, contrast and animation are left to Windows' own Accessibility settings.
-			Group("Windows settings", Card("Text size, contrast themes and animation", "Weldefen follows Windows Settings › Accessibility.", WinUi.Link("Open", () => _ = Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:easeofaccess"))))));
+			Group("Windows settings", Card("Text size, contrast themes and animation", "Weldefen follows Windows Settings › Accessibility.", Ui.Link("Open", () => _ = Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:easeofaccess"))))));
 	}
 
 	Microsoft.UI.Xaml.UIElement Privacy() {
@@ -575,7 +574,7 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 			}
 		};
 
-		return WinUi.V(4,
+		return Ui.V(4,
 			Group("Companies", Card("Let companies I invest in see I'm on Weldefen", "IR teams of companies where you hold a verified holding can include you in investor updates.", optIn)),
 			Group("What Weldefen keeps", Card("Holdings", "Weldefen stores that you hold shares, never your balance.", null)));
 	}
@@ -602,8 +601,8 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 		var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog {
 			XamlRoot = Window.Content.XamlRoot,
 			Title = "Delete your Weldefen account?",
-			Content = WinUi.V(10,
-				WinUi.Body($"Your {follows} {(follows == 1 ? "follow" : "follows")}, {conversations} {(conversations == 1 ? "conversation" : "conversations")} and {holdings} verified {(holdings == 1 ? "holding" : "holdings")} are deleted permanently. Messages you sent stay with the companies that received them. Type your email to confirm."),
+			Content = Ui.V(10,
+				Ui.Body($"Your {follows} {(follows == 1 ? "follow" : "follows")}, {conversations} {(conversations == 1 ? "conversation" : "conversations")} and {holdings} verified {(holdings == 1 ? "holding" : "holdings")} are deleted permanently. Messages you sent stay with the companies that received them. Type your email to confirm."),
 				typed, error),
 			PrimaryButtonText = "Cancel",
 			SecondaryButtonText = "Delete account",
