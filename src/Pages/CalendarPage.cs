@@ -42,7 +42,7 @@ public sealed class CalendarPage : MemberPage
         var heading = Ui.Row("*,Auto", 16, Ui.V(2, Ui.Subtitle("Reporting calendar"), subtitle), actions);
         body.Padding = new Thickness(16, 0, 16, 16);
         // The right half of the scroller hosts the company card while something is picked.
-        var rowButtons = new List<(string Id, Panel Panel)>();
+        var rowPanels = new List<(string Id, Panel Panel)>();
         var preview = new ContentControl
         {
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
@@ -133,7 +133,7 @@ public sealed class CalendarPage : MemberPage
                     grid.CornerRadius = new CornerRadius(first ? 7 : 0, first ? 7 : 0, last ? 7 : 0, last ? 7 : 0);
                     // Kept per row so SelectRow can highlight every row of the same company, not
                     // only the one clicked.
-                    rowButtons.Add((r.CompanyId, grid));
+                    rowPanels.Add((r.CompanyId, grid));
                     group.Children.Add(grid);
                     // Hairlines go between rows only, never after the last; the left inset lines
                     // them up past the date column.
@@ -164,7 +164,7 @@ public sealed class CalendarPage : MemberPage
         void SelectRow(string companyId)
         {
             // Clearing other rows' backgrounds keeps exactly one company highlighted at a time.
-            foreach (var item in rowButtons)
+            foreach (var item in rowPanels)
                 item.Panel.Background = item.Id == companyId
                     ? Ui.Brush("SubtleFillColorSecondaryBrush")
                     : null;
