@@ -9,7 +9,7 @@ using Microsoft.UI.Xaml.Controls;
 namespace Weldefen.Pages;
 
 /// <summary>
-/// Markets →[ Sectors | Industries | Exchanges ] — one master list of a company grouping, one detail list of
+/// Markets →[ Sectors | Exchanges | Indices ] — one master list of a company grouping, one detail list of
 /// its companies. The three kinds share this page.
 ///
 /// A grouping having no companies is correct state rather than an absent one, and `EmptyMessage` says why per kind.
