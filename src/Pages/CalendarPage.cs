@@ -42,7 +42,7 @@ public sealed class CalendarPage : MemberPage
         var heading = Ui.Row("*,Auto", 16, Ui.V(2, Ui.Subtitle("Reporting calendar"), subtitle), actions);
         body.Padding = new Thickness(16, 0, 16, 16);
         // The right half of the scroller hosts the company card while something is picked.
-        var rowButtons = new List<(string Id, Panel Panel)>();
+        var rowPanels = new List<(string Id, Panel Panel)>();
         var preview = new ContentControl
         {
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
@@ -80,9 +80,9 @@ public sealed class CalendarPage : MemberPage
                     // Weekday and day come from the UTC date with a fixed en-AU culture, so labels
                     // don't shift with the PC's time zone or language.
                     var dow = Ui.Caption(at is { } d ? d.UtcDateTime.ToString("ddd", System.Globalization.CultureInfo.GetCultureInfo("en-AU")) : null, wrap: true);
-                    ((FrameworkElement)dow).HorizontalAlignment = HorizontalAlignment.Center;
+                    dow.HorizontalAlignment = HorizontalAlignment.Center;
                     var day = Ui.Figure(at is { } x ? x.UtcDateTime.Day.ToString() : "", 17);
-                    ((FrameworkElement)day).HorizontalAlignment = HorizontalAlignment.Center;
+                    day.HorizontalAlignment = HorizontalAlignment.Center;
                     var dateCol = Ui.V(0, dow, day);
                     dateCol.Width = 34;
                     dateCol.VerticalAlignment = VerticalAlignment.Center;
@@ -117,14 +117,14 @@ public sealed class CalendarPage : MemberPage
                     var text = Ui.V(2, name, sub);
                     text.VerticalAlignment = VerticalAlignment.Center;
                     var evt = Ui.Row("Auto,Auto,*", 12, dateCol, logo, text);
-                    var at2 = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 2, VerticalAlignment = VerticalAlignment.Center };
+                    var trailing = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 2, VerticalAlignment = VerticalAlignment.Center };
                     var sourceIcon = DatedItemControls.SourceIcon(r);
-                    if (sourceIcon is not null) at2.Children.Add(sourceIcon);
-                    at2.Children.Add(add);
+                    if (sourceIcon is not null) trailing.Children.Add(sourceIcon);
+                    trailing.Children.Add(add);
                     var row = Ui.RowButton(evt, () => SelectRow(r.CompanyId), $"{r.Name}, {r.Label}, {at?.UtcDateTime.ToString("dddd d MMMM", System.Globalization.CultureInfo.GetCultureInfo("en-AU"))}");
                     row.Padding = new Thickness(4, 2, 4, 2);
-                    var tickBound = DatedItemControls.Tick(r, GraphQL, Window, name);
-                    var grid = Ui.Row("Auto,*,Auto", 8, tickBound, row, at2);
+                    var tick = DatedItemControls.Tick(r, GraphQL, Window, name);
+                    var grid = Ui.Row("Auto,*,Auto", 8, tick, row, trailing);
                     grid.Padding = new Thickness(12, 6, 10, 6);
                     var first = i == 0;
                     var last = i == listed.Count - 1;
@@ -133,7 +133,7 @@ public sealed class CalendarPage : MemberPage
                     grid.CornerRadius = new CornerRadius(first ? 7 : 0, first ? 7 : 0, last ? 7 : 0, last ? 7 : 0);
                     // Kept per row so SelectRow can highlight every row of the same company, not
                     // only the one clicked.
-                    rowButtons.Add((r.CompanyId, grid));
+                    rowPanels.Add((r.CompanyId, grid));
                     group.Children.Add(grid);
                     // Hairlines go between rows only, never after the last; the left inset lines
                     // them up past the date column.
@@ -164,7 +164,7 @@ public sealed class CalendarPage : MemberPage
         void SelectRow(string companyId)
         {
             // Clearing other rows' backgrounds keeps exactly one company highlighted at a time.
-            foreach (var item in rowButtons)
+            foreach (var item in rowPanels)
                 item.Panel.Background = item.Id == companyId
                     ? Ui.Brush("SubtleFillColorSecondaryBrush")
                     : null;
