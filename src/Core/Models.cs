@@ -161,24 +161,24 @@ public static class FilingCategory
 public sealed record CloseAfter(DateTimeOffset Date, double Close, double? Change)
 {
     /// <summary>Looks up one trading day ("yyyy-MM-dd") among unsorted bars.</summary>
-    public static CloseAfter Find(string tradingDay, IEnumerable<(DateTimeOffset, double)> bars) =>
+    public static CloseAfter Find(string tradingDay, IEnumerable<(DateTimeOffset Date, double Close)> bars) =>
         Sorted(bars).Find(tradingDay);
 
     /// <summary>The bars sorted once by time, for repeated lookups.</summary>
-    public static Series Sorted(IEnumerable<(DateTimeOffset, double)> bars) =>
-        new(bars.OrderBy(b => b.Item1).ToList());
+    public static Series Sorted(IEnumerable<(DateTimeOffset Date, double Close)> bars) =>
+        new(bars.OrderBy(b => b.Date).ToList());
 
     /// <summary>Time-sorted bars with their UTC calendar days, searched by day.</summary>
     public sealed class Series
     {
-        private (DateTimeOffset, double)[] points;
+        private (DateTimeOffset Date, double Close)[] points;
         private string[] days;
 
         /// <summary>
         /// points and days must be the same length, index-aligned, and sorted ascending by time.
         /// Find's binary search depends on that order and does not check it.
         /// </summary>
-        public Series((DateTimeOffset, double)[] points, string[] days)
+        public Series((DateTimeOffset Date, double Close)[] points, string[] days)
         {
             this.points = points;
             this.days = days;
@@ -188,8 +188,8 @@ public sealed record CloseAfter(DateTimeOffset Date, double Close, double? Chang
         /// The caller must pass points already sorted by time, as Sorted does. Each day label is
         /// derived here from the point at the same index.
         /// </summary>
-        public Series(List<(DateTimeOffset, double)> points)
-            : this(points.ToArray(), points.Select(p => Day(p.Item1)).ToArray())
+        public Series(List<(DateTimeOffset Date, double Close)> points)
+            : this(points.ToArray(), points.Select(p => Day(p.Date)).ToArray())
         {
         }
 
@@ -225,14 +225,14 @@ public sealed record CloseAfter(DateTimeOffset Date, double Close, double? Chang
             // lo equal to the length means every bar falls before tradingDay, so nothing is on or
             // after it.
             if (lo == days.Length) return null;
-            var close = points[lo].Item2;
+            var close = points[lo].Close;
             // The move is measured against the bar just before the match, not against tradingDay.
             // Closes of 2.00 then 2.10 give (2.10 - 2.00) / 2.00 * 100 = 5. The first bar has no
             // predecessor and gets null.
             double? change = lo > 0
-                ? (close - points[lo - 1].Item2) / points[lo - 1].Item2 * 100
+                ? (close - points[lo - 1].Close) / points[lo - 1].Close * 100
                 : null;
-            return new CloseAfter(points[lo].Item1, close, change);
+            return new CloseAfter(points[lo].Date, close, change);
         }
     }
 }
