@@ -168,7 +168,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // the same for both cases.
         var followed = Session.IsMember
             ? Try(GraphQL.QueryResult<GetFavouritedCompaniesData>(cancellationToken: Life))
-            : Task.FromResult<(GraphQLResult<GetFavouritedCompaniesData>?, Exception?)>((null, null));
+            : Task.FromResult<(GraphQLResult<GetFavouritedCompaniesData>? Response, Exception? Error)>((null, null));
         await Task.WhenAll(indices, sectors, picks, trending, learn, why, listings, sectorList, exchanges,
                            followed, mentions);
         // The page may have been left during the wait; nothing is written to its controls after
@@ -201,28 +201,28 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
                 InfoBarSeverity.Error, () => _ = Refresh());
         // Keeps the first explanation per company when the API returns several, since ToDictionary
         // throws on a duplicate key.
-        _why = (why.Result.Item1?.Data.MoverExplanations ?? [])
+        _why = (why.Result.Response?.Data.MoverExplanations ?? [])
             .GroupBy(e => e.CompanyId).ToDictionary(g => g.Key, g => g.First());
-        _listings = listings.Result.Item1?.Data.NewListings ?? [];
-        var sectorCount = (sectorList.Result.Item1?.Data.CompanySectors ?? [])
+        _listings = listings.Result.Response?.Data.NewListings ?? [];
+        var sectorCount = (sectorList.Result.Response?.Data.CompanySectors ?? [])
             .Count(s => s.Name != "Other");
-        var exchangeCodes = (exchanges.Result.Item1?.Data.CompanyExchanges ?? []).Select(e => e.Code).ToList();
+        var exchangeCodes = (exchanges.Result.Response?.Data.CompanyExchanges ?? []).Select(e => e.Code).ToList();
         _browse.Content = BrowseCard(sectorCount, exchangeCodes);
-        RenderLearn(learn.Result.Item1?.Data.EducationArticles ?? []);
-        _mentions.Content = MentionsCard(mentions.Result.Item1?.Data.TrendingMentions);
+        RenderLearn(learn.Result.Response?.Data.EducationArticles ?? []);
+        _mentions.Content = MentionsCard(mentions.Result.Response?.Data.TrendingMentions);
 
-        var editors = picks.Result.Item1?.Data.EditorsPicks ?? [];
-        var trend = trending.Result.Item1?.Data.Trending ?? [];
+        var editors = picks.Result.Response?.Data.EditorsPicks ?? [];
+        var trend = trending.Result.Response?.Data.Trending ?? [];
         var seen = new HashSet<string>();
         // Editor's picks come first, so a company in both lists keeps its pick entry. seen.Add is
         // false for a repeat id, which drops it. Only ASX rows count as movers.
         var pool = editors.Concat(trend).Where(c => c.ExchangeCode == "ASX" && seen.Add(c.Id)).ToList();
         // A movers error banner is shown only when the pool is empty and the picks query failed;
         // RenderMoves keeps that banner instead of its empty state.
-        if (pool.Count == 0 && picks.Result.Item2 != null)
-            _moves.Content = Ui.Banner("Couldn't load movers.", ErrorText.UserMessage(picks.Result.Item2!),
+        if (pool.Count == 0 && picks.Result.Error != null)
+            _moves.Content = Ui.Banner("Couldn't load movers.", ErrorText.UserMessage(picks.Result.Error!),
                 InfoBarSeverity.Error, () => _ = Refresh());
-        var own = (followed.Result.Item1?.Data.FavouritedCompanies ?? []).Take(YourCompaniesShown).ToList();
+        var own = (followed.Result.Response?.Data.FavouritedCompanies ?? []).Take(YourCompaniesShown).ToList();
         var poolIds = pool.Select(c => c.Id).ToHashSet();
         // One quote batch covers the pool and any followed company not already in it, so no id is
         // requested twice.
@@ -254,7 +254,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
     /// Turns a faulted query into (null, error), so callers test for a missing result instead of
     /// catching.
     /// </summary>
-    private static async Task<(GraphQLResult<T>?, Exception?)> Try<T>(Task<GraphQLResult<T>> task)
+    private static async Task<(GraphQLResult<T>? Response, Exception? Error)> Try<T>(Task<GraphQLResult<T>> task)
     {
         try { return (await task, null); }
         catch (Exception error) { return (null, error); }
@@ -270,8 +270,8 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             // Non-finite prices are dropped, and a series left with fewer than two points is
             // skipped, since a line needs two points.
             _sparks = data.CompanyQuotes
-                .Select(c => (c.Id, (c.PriceHistory ?? []).Select(p => p.Price).Where(double.IsFinite).ToList()))
-                .Where(c => c.Item2.Count >= 2).ToDictionary(c => c.Id, c => c.Item2);
+                .Select(c => (c.Id, Prices: (c.PriceHistory ?? []).Select(p => p.Price).Where(double.IsFinite).ToList()))
+                .Where(c => c.Prices.Count >= 2).ToDictionary(c => c.Id, c => c.Prices);
             if (!Life.IsCancellationRequested) RenderMoves();
         }
         catch (Exception) { }

@@ -47,7 +47,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         // appear alongside it.
         _body.Children.Remove(loading);
 
-        if (interpretation.Result.Item1?.InterpretSearch is { } i && i.Restatement is { Length: > 0 } restatement)
+        if (interpretation.Result.Data?.InterpretSearch is { } i && i.Restatement is { Length: > 0 } restatement)
         {
             _body.Children.Add(Ui.Card(Ui.V(4,
                 Ui.Caption("Interpreted your search"),
@@ -62,7 +62,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         // Search hits come before screener hits, and HashSet.Add returns false for an Id it
         // already holds. A company found by both lookups is therefore listed once, in its search
         // position, and the count in the heading counts it once.
-        var companyHits = (companies.Result.Item1?.Companies.Companies ?? []).Concat(screener.Result.Item1?.CompanyScreener.Companies ?? [])
+        var companyHits = (companies.Result.Data?.Companies.Companies ?? []).Concat(screener.Result.Data?.CompanyScreener.Companies ?? [])
             .Where(c => seen.Add(c.Id)).Cast<ICompanyIdentity>().ToList();
         if (companyHits.Count > 0)
         {
@@ -73,7 +73,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
                     id => Nav.OpenCompany(id, CompanyTab.Overview), null, null)));
         }
 
-        var filings = announcements.Result.Item1?.SearchAnnouncements ?? [];
+        var filings = announcements.Result.Data?.SearchAnnouncements ?? [];
         if (filings.Count > 0)
         {
             _body.Children.Add(Section($"Announcements ({filings.Count})", List(filings.Select(f => Ui.RowButton(Ui.V(2,
@@ -82,7 +82,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
                 f.Snippet is { Length: > 0 } s ? Ui.Body(s, Ui.TextSecondary) : null!), () => ReaderWindow.Open(f.CompanyId, f.Id), f.Title)))));
         }
 
-        var peopleHits = people.Result.Item1?.SearchPeople ?? [];
+        var peopleHits = people.Result.Data?.SearchPeople ?? [];
         if (peopleHits.Count > 0)
         {
             _body.Children.Add(Section($"People ({peopleHits.Count})", List(peopleHits.Select(p => Ui.RowButton(Ui.Row("Auto,*", 10,
@@ -91,7 +91,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
                 () => Nav.OpenCompany(p.CompanyId, CompanyTab.People), p.Name)))));
         }
 
-        var eventHits = events.Result.Item1?.SearchEvents ?? [];
+        var eventHits = events.Result.Data?.SearchEvents ?? [];
         if (eventHits.Count > 0)
         {
             _body.Children.Add(Section($"Events ({eventHits.Count})", List(eventHits.Select(e => Ui.RowButton(Ui.Row("*,Auto", 10,
@@ -102,7 +102,7 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
 
         // Only the four list lookups are counted here. A screener or interpretation failure never
         // produces a banner or the error state.
-        var failures = new[] { companies.Result.Item2, announcements.Result.Item2, people.Result.Item2, events.Result.Item2 }.OfType<Exception>().ToList();
+        var failures = new[] { companies.Result.Error, announcements.Result.Error, people.Result.Error, events.Result.Error }.OfType<Exception>().ToList();
         // The skeleton has already been removed, so an unchanged count means no section was added
         // after the header and the interpretation card.
         if (_body.Children.Count == beforeResults) // no sections: every group came back empty
@@ -123,10 +123,10 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
 
     /// <summary>
     /// Turns a fault into a value so that Task.WhenAll above never throws and each group can be
-    /// judged on its own. Item1 is null exactly when Item2 holds the exception; cancellation
+    /// judged on its own. Data is null exactly when Error holds the exception; cancellation
     /// arrives here as an exception too.
     /// </summary>
-    private static async Task<(T?, Exception?)> Run<T>(Task<T> task) where T : class
+    private static async Task<(T? Data, Exception? Error)> Run<T>(Task<T> task) where T : class
     {
         try
         {

@@ -116,10 +116,10 @@ public sealed class CompanyModel
         {
             var data = await _graphQL.Query<GetCompanyPriceHistoryData>(new { id = Id, priceRange = Ranges[requested].Range });
             history = (data.Company?.PriceHistory ?? new List<GetCompanyPriceHistoryData.CompanyData.PricePoint>())
-                .Select(p => (Formatters.Date(p.Date), p.Price))
-                .Where(p => p.Item1 is not null)
-                .Select(p => (p.Item1!.Value, p.Price))
-                .OrderBy(p => p.Item1)
+                .Select(p => (Date: Formatters.Date(p.Date), p.Price))
+                .Where(p => p.Date is not null)
+                .Select(p => (Date: p.Date!.Value, p.Price))
+                .OrderBy(p => p.Date)
                 .ToList();
             error = history.Count == 0 ? "Prices are unavailable right now." : null;
         }

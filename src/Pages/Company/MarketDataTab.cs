@@ -31,7 +31,7 @@ public static class MarketDataTab
                 tiles.Content = c.ExchangeCode == "ASX" ? Ui.AsxMarketTiles(md.Company) : Ui.ReportedMarketTiles(md.Company);
                 // Dates that Formatters.Date cannot parse are dropped, and the points are sorted
                 // ascending so that grouping and change rely on order.
-                year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Formatters.Date(p.Date), p.Price)).Where(p => p.Item1.HasValue).Select(p => (Date: p.Item1!.Value, Price: p.Item2)).OrderBy(p => p.Date).ToList();
+                year = (await c.GraphQL.Query<GetCompanyPriceHistoryData>(new { id = c.Model.Id, priceRange = "YEAR" }, CancellationToken.None)).Company.PriceHistory.Select(p => (Date: Formatters.Date(p.Date), p.Price)).Where(p => p.Date.HasValue).Select(p => (Date: p.Date!.Value, p.Price)).OrderBy(p => p.Date).ToList();
                 // RenderHistory draws nothing for an empty year, so the slot is cleared first and
                 // keeps neither the skeleton nor an earlier error.
                 history.Content = null;
