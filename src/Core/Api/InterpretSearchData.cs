@@ -34,19 +34,15 @@ public sealed record InterpretSearchData : IOperationData
     /// </summary>
     public record SearchInterpretation
     {
-        /// <inheritdoc cref="API.SearchInterpretation.Restatement" />
         [JsonPropertyName("restatement")]
         public string Restatement { get; init; }
 
-        /// <inheritdoc cref="API.SearchInterpretation.MatchedCompanyCount" />
         [JsonPropertyName("matchedCompanyCount")]
         public int MatchedCompanyCount { get; init; }
 
-        /// <inheritdoc cref="API.SearchInterpretation.LowConfidence" />
         [JsonPropertyName("lowConfidence")]
         public bool LowConfidence { get; init; }
 
-        /// <inheritdoc cref="API.SearchInterpretation.Notes" />
         [JsonPropertyName("notes")]
         public List<string> Notes { get; init; }
     }
