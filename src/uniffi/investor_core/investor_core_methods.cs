@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 namespace uniffi.investor_core {
     /// <summary>
     /// Each method lowers its arguments, calls the native library through RustCall, and lifts the
-    /// result from the returned status buffer.
+    /// value the call returns.
     /// </summary>
     internal static class InvestorCoreMethods {
         public static AskEvent? ParseAskData(string data) =>
