@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Text.Json;
-using System.Net.Http.Json;
 using System.Runtime.CompilerServices;
 
 namespace uniffi.investor_core;
