@@ -205,7 +205,7 @@ public sealed partial class Realtime : ObservableObject
     /// Returns null for a non-object element, a missing key or a non-string value, so callers can
     /// chain into nested payloads safely.
     /// </summary>
-    internal static string? Str(JsonElement e, string k) =>
-        e.ValueKind == JsonValueKind.Object && e.TryGetProperty(k, out var v) && v.ValueKind == JsonValueKind.String
+    internal static string? Str(JsonElement element, string key) =>
+        element.ValueKind == JsonValueKind.Object && element.TryGetProperty(key, out var v) && v.ValueKind == JsonValueKind.String
             ? v.GetString() : null;
 }

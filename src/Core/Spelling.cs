@@ -52,10 +52,10 @@ public static class Spelling
             if (!parts[0].Equals("en", StringComparison.OrdinalIgnoreCase)) continue;
             // The tag's own two-letter region wins; the device region applies only when the tag
             // has none, e.g. "en" with region "CA".
-            var region2 = RegionOf(tag) ?? region?.ToUpperInvariant();
+            var effectiveRegion = RegionOf(tag) ?? region?.ToUpperInvariant();
             // An English tag whose region is unknown returns the fallback at once rather than
             // trying later tags.
-            return region2 is not null && RegionProfile.TryGetValue(region2, out var profile)
+            return effectiveRegion is not null && RegionProfile.TryGetValue(effectiveRegion, out var profile)
                 ? profile : fallback;
         }
         return fallback;
@@ -64,12 +64,12 @@ public static class Spelling
     private static Dictionary<string, SpellingProfile> BuildRegions()
     {
         var regions = new Dictionary<string, SpellingProfile>();
-        foreach (var (locale, members) in SpellingVariants.Locales)
+        foreach (var (profile, members) in SpellingVariants.Locales)
         {
             foreach (var member in members)
             {
                 // xx-REGION: the profile is a pure function of the region code.
-                regions[member.Split('-')[1].ToUpperInvariant()] = Parse(locale);
+                regions[member.Split('-')[1].ToUpperInvariant()] = Parse(profile);
             }
         }
         return regions;
