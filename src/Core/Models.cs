@@ -151,7 +151,7 @@ public static class FilingCategory
     /// <summary>
     /// The category label the filing already carries.
     /// </summary>
-    public static string LabelFor(Weldefen.Core.Api.Filing filing) => filing.CategoryLabel;
+    public static string LabelFor(Filing filing) => filing.CategoryLabel;
 }
 
 /// <summary>
