@@ -1,6 +1,3 @@
-using Windows.Security.Credentials;
-using Windows.Storage.Streams;
-
 namespace Weldefen.Core;
 
 /// <summary>
@@ -10,7 +7,7 @@ public interface ICredentialStore {
     /// <summary>
     /// One remembered account per machine; Save replaces it and Clear forgets it.
     /// </summary>
-    Credentials Load();
+    Credentials? Load();
     void Save(Credentials credentials);
     void Clear();
 }
