@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 
 namespace Weldefen.Core;
 
-/// <summary>The API client. This class exists because Ask streams rather than answering in one piece: the answer
+/// <summary>The Ask client. This class exists because Ask streams rather than answering in one piece: the answer
 /// comes back as server-sent events and is handed over while it is still arriving.</summary>
 public sealed class AskStream
 {

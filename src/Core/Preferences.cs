@@ -24,7 +24,7 @@ public sealed class Preferences
     private static string FilePath => Path.Combine(AppConfig.DataDirectory, "preferences.json");
 
     /// <summary>
-    /// A missing or unreadable file falls back to the defaults; a file that can't be read at all
+    /// A missing or malformed file falls back to the defaults; a file that can't be read at all
     /// still throws.
     /// </summary>
     public static Preferences Load()

@@ -5,7 +5,7 @@ namespace Weldefen.Core;
 
 /// <summary>
 /// Session state. Drives navigation for both shells. Logout failures are ignored.
-/// Follow state comes from the user (followedIds).
+/// Follow state comes from the user (FavouriteCompanyIds).
 /// </summary>
 public sealed partial class SessionStore : ObservableObject
 {

@@ -38,7 +38,7 @@ public sealed class TokenManager
     /// </summary>
     public Func<Task>? SessionEnded { get; set; }
 
-    /// <summary>The current session, or null. Reads the keychain the first time.</summary>
+    /// <summary>The current session, or null. Reads the store the first time.</summary>
     public Credentials? Current()
     {
         // The store object is the lock for every read and write of _credentials and _loaded, so a
@@ -75,7 +75,7 @@ public sealed class TokenManager
 
     /// <summary>
     /// Installs the tokens a sign-in just received, saving them and marking them as loaded so
-    /// the keychain isn't read afterwards.
+    /// the store isn't read afterwards.
     /// </summary>
     /// <exception cref="ApiException">The response didn't include a refresh token.</exception>
     public void Install(AuthApi.TokenResponse response)
