@@ -46,7 +46,7 @@ namespace Weldefen.Core.Api
             public string? RecordingUrl { get; init; }
 
             /// <summary>
-            /// A non-nullable bool reads as false when the field is absent or null.
+            /// A non-nullable bool reads as false when the field is absent.
             /// </summary>
             [JsonPropertyName("votingEnabled")]
             public bool VotingEnabled { get; init; }

@@ -14,7 +14,7 @@ public record Conversation
     public Message? LastMessage { get; init; }
 
     /// <summary>
-    /// Non-nullable, so a missing or null-free absent field deserializes as zero unread.
+    /// Non-nullable, so a missing field deserializes as zero unread.
     /// </summary>
     [JsonPropertyName("unreadCount")]
     public int UnreadCount { get; init; }

@@ -13,7 +13,7 @@ public sealed record GetCompanyData : IOperationData
     public static string OperationName => "GetCompany";
 
     /// <summary>
-    /// Required, so a reply that lacks "company" or sends null fails deserialization.
+    /// Required, so a reply that lacks "company" fails deserialization.
     /// </summary>
     [JsonPropertyName("company")]
     public required FlowCompanyHero Company { get; init; }

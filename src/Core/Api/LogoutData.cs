@@ -7,7 +7,7 @@ namespace Weldefen.Core.Api
         public static string OperationName => "Logout";
 
         /// <summary>
-        /// A bool, so an absent or null "logout" field reads as false.
+        /// A bool, so an absent "logout" field reads as false.
         /// </summary>
         [JsonPropertyName("logout")]
         public bool Logout { get; init; }

@@ -6,7 +6,7 @@ public sealed record ResetCalendarFeedData : IOperationData {
     public static string OperationName => "ResetCalendarFeed";
 
     /// <summary>
-    /// Required string, so a missing or null field fails deserialization rather than yielding null.
+    /// Required string, so a missing field fails deserialization rather than yielding null.
     /// </summary>
     [JsonPropertyName("resetCalendarFeed")]
     public required string ResetCalendarFeed { get; init; }

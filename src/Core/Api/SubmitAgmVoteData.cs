@@ -35,7 +35,7 @@ public sealed record SubmitAgmVoteData : IOperationData
         [JsonPropertyName("recordingUrl")]
         public string? RecordingUrl { get; init; }
         /// <summary>
-        /// Non-nullable bool, so a missing or null "votingEnabled" reads as false and hides voting
+        /// Non-nullable bool, so a missing "votingEnabled" reads as false and hides voting
         /// rather than failing.
         /// </summary>
         [JsonPropertyName("votingEnabled")]
