@@ -9,7 +9,7 @@ namespace Weldefen.Core.Api;
 public sealed record GetCompanyBoardData : IOperationData
 {
     /// <summary>
-    /// Wire-format operation name used in the `{ data }` envelope.
+    /// Wire-format operation name, sent as the request's operationName.
     /// </summary>
     public static string OperationName => "GetCompanyBoard";
 
