@@ -8,12 +8,12 @@ namespace Weldefen.Core.Api;
 public sealed record GetCompanyData : IOperationData
 {
     /// <summary>
-    /// Wire-format operation name used in the `{ data }` envelope.
+    /// Wire-format operation name, sent as the request's operationName.
     /// </summary>
     public static string OperationName => "GetCompany";
 
     /// <summary>
-    /// Required, so a reply that lacks "company" or sends null fails deserialization.
+    /// Required, so a reply that lacks "company" fails deserialization.
     /// </summary>
     [JsonPropertyName("company")]
     public required FlowCompanyHero Company { get; init; }
