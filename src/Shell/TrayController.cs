@@ -76,7 +76,7 @@ public sealed class TrayController : IDisposable {
 		var label  = Glance.Label(pieces, _services.InboxBadge, DateTime.Now);
 		// With nothing to show, the tip is just the app name, e.g. "Weldefen"; otherwise "Weldefen
 		// · " and the label.
-		_icon.SetTip(label is null ? RunValue : $"{RunValue} · {label}");
+		_icon.SetTip(label is null ? "Weldefen" : $"Weldefen · {label}");
 	}
 
 	// ── The flyout ───────────────────────────────────────────────────────────
