@@ -4,7 +4,7 @@ namespace Weldefen
     public partial class App : global::Microsoft.UI.Xaml.Application
     {
         public static MainWindow Window { get; private set; }
-        public static Weldefen.Shell.TrayController Tray { get; private set; }
+        public static Shell.TrayController Tray { get; private set; }
 
         /// <summary>Initializes the singleton instance of the Application class.</summary>
         public App()
