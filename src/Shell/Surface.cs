@@ -1,15 +1,11 @@
 namespace Weldefen.Shell;
 
 /// <summary>
-/// The shell's named navigation targets. Every top-level destination is a
-/// <see cref="Surface"/>.
+/// The shell's named navigation targets. Every top-level destination needs an entry here, because
+/// the shell navigates only to named surfaces.
 /// </summary>
 public enum Surface
 {
-    /// <summary>
-    /// Every top-level destination needs an entry here, because the shell navigates only to named
-    /// surfaces.
-    /// </summary>
     Discover,
     Following,
     Inbox,
@@ -26,13 +22,10 @@ public enum Surface
 }
 
 /// <summary>
-/// The in-page tabs of the Company page.
+/// The in-page tabs of the Company page: the set of tabs that can be passed to SelectTab.
 /// </summary>
 public enum CompanyTab
 {
-    /// <summary>
-    /// The set of tabs that can be passed to SelectTab.
-    /// </summary>
     Overview,
     Announcements,
     MarketData,
