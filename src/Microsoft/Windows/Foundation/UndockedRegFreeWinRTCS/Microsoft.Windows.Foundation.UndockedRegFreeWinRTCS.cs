@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 #pragma warning disable 1591
 
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
@@ -17,5 +15,3 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
         internal static extern int WindowsAppRuntime_EnsureIsLoaded();
     }
 }
-
-#pragma warning disable 1591
