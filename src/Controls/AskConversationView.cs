@@ -15,8 +15,8 @@ namespace Weldefen.Controls;
 /// <summary>
 /// The Ask Weldefen conversation as a reusable <see cref="UserControl"/>.
 ///
-/// It is hosted three ways: full-window (no scope), pane-embedded in the main
-/// window (no scope), and inside <c>AskWindow</c>. Scope is NOT its own state -
+/// It is hosted two ways: full-window on the Ask page, whose scope chip picks the
+/// company, and in a company page's Ask dialog, scoped to that company. Scope is NOT its own state -
 /// a changed company is a reset of the thread, taken through <see cref="SetScope"/>.
 /// </summary>
 public sealed class AskConversationView : UserControl
@@ -60,7 +60,7 @@ public sealed class AskConversationView : UserControl
 	/// <summary>Raised when the turn count or scope changes.</summary>
 	public event Action? StateChanged;
 
-	/// <summary>The full window's empty-state picker. Null hides it (pane / Ask window).</summary>
+	/// <summary>The full window's empty-state picker. Null hides it (a company page's Ask dialog).</summary>
 	public Action<FlowCompanyRow>? ChooseCompany { get; set; }
 
 	/// <summary>Opens the full-window company browser - a company is not required
