@@ -11,8 +11,8 @@ using Weldefen.Shell;
 using Weldefen;
 
 /// <summary>
-/// The small pieces shared by the dated-item rows and screens in Timetable, Calendar and Lists, and by the
-/// add-a-dated-item form: the item's name, the tick that marks it done (the list row's), and the
+/// The small pieces shared by the dated-item rows on the Calendar page, in the Following page's "Coming up"
+/// and in the tray: the item's name, the tick that marks it done (the list row's), and the
 /// "source document" button that opens the release an item was read from.
 /// </summary>
 public static class DatedItemControls
