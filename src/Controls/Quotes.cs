@@ -3,7 +3,7 @@ using Weldefen.Core.Api;
 
 namespace Weldefen.Controls;
 
-/// <summary>Popularity-ranked quoted-company lists for a feed chip or a search panel.</summary>
+/// <summary>Latest prices for a set of companies, fetched in batches, and price-table rows paired with them.</summary>
 public static class Quotes
 {
     // `Load` chunks requests into batches of this many IDs.
