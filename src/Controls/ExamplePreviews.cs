@@ -119,22 +119,22 @@ public static class ExamplePreviews
 
     /// <summary>The faked content, at reduced opacity and excluded from hit-testing, so it reads as
     /// decoration and can't be mistaken for - or visited as - a real item.</summary>
-    private static FrameworkElement Dim(FrameworkElement e, string spoken)
+    private static FrameworkElement Dim(FrameworkElement element, string spoken)
     {
         // 0.8 fades the decoration into the page without risking the contrast the app works to keep
         // (theme text colours at this opacity still clear WCAG AA over every theme's background).
-        e.Opacity = 0.8;
+        element.Opacity = 0.8;
         // With hit-testing off, clicks and hover fall through, so the fake rows and badges can't
         // be pressed or focused by pointer.
-        e.IsHitTestVisible = false;
+        element.IsHitTestVisible = false;
         // A screen reader skips the blurb and gets a line naming what's on screen: without this a
         // blind user reads the faked rows as if they were real (an alert card announced as the
         // reminder without its kind, say). The disclosure text alongside still explains it.
-        AutomationProperties.SetName(e, spoken);
+        AutomationProperties.SetName(element, spoken);
         // The Content view keeps the element in the reader's content tree under the name set just
         // above it.
-        AutomationProperties.SetAccessibilityView(e, AccessibilityView.Content);
-        return e;
+        AutomationProperties.SetAccessibilityView(element, AccessibilityView.Content);
+        return element;
     }
 
     /// <summary>The faked companies' "EX" mark, drawn in code so nothing's shipped as an asset.</summary>
