@@ -155,10 +155,10 @@ public sealed class LodgementChart : UserControl
         foreach (var dot in _dots)
         {
             var p = Position(dot.Date, dot.Close);
-            const double d = 12;
+            const double diameter = 12;
             var shape = new Ellipse
             {
-                Width = d, Height = d, StrokeThickness = 1.5,
+                Width = diameter, Height = diameter, StrokeThickness = 1.5,
                 Fill = dot.Sensitive ? Ui.Brush("PriceSensitiveBrush")
                                      : Ui.Brush("SolidBackgroundFillColorBaseBrush"),
                 Stroke = dot.Sensitive ? Ui.Brush("PriceSensitiveBrush") : Ui.TextPrimary,
