@@ -19,7 +19,7 @@ public static class WatchNoteCard {
     public const int MaxLength = 140;
 
     public static UIElement Build(AppServices services, string companyId, string companyName) {
-        var host = new ContentControl { HorizontalContentAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch };
+        var host = new ContentControl { HorizontalContentAlignment = HorizontalAlignment.Stretch };
         // A missing preference or note reads as "", which is the empty-note state.
         string LoadWatchNote() => services.Session.AlertPreference(companyId)?.WatchNote ?? "";
 
@@ -30,17 +30,17 @@ public static class WatchNoteCard {
             var words = note.Length == 0
                 ? Ui.Body("Add a private note (only you see this)", Ui.TextSecondary)
                 : Ui.Body(note, null);
-            words.TextTrimming = Microsoft.UI.Xaml.TextTrimming.CharacterEllipsis;
+            words.TextTrimming = TextTrimming.CharacterEllipsis;
             var row = Ui.Row("Auto,*,Auto", 8,
                 Ui.Icon(note.Length == 0 ? "\uE710" : "\uE72E", 12, Ui.TextSecondary),
                 words,
                 note.Length == 0 ? null : Ui.Text("Edit", 13, null, Ui.AccentInk));
             foreach (var child in row.Children.OfType<FrameworkElement>())
-                child.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
+                child.VerticalAlignment = VerticalAlignment.Center;
             var button = Ui.RowButton(row,
                 () => OpenEditor(),
                 note.Length == 0 ? $"Add a private note on {companyName}, only you see it" : $"Your private note: {note}. Edit");
-            button.Padding = new Microsoft.UI.Xaml.Thickness(4, 4, 4, 4);
+            button.Padding = new Thickness(4, 4, 4, 4);
             host.Content = button;
         }
 
@@ -52,7 +52,7 @@ public static class WatchNoteCard {
             UpdateCounter();
             box.TextChanged += (_, _) => UpdateCounter();
             var failure = Ui.Caption("", Ui.Brush("SystemFillColorCriticalBrush"), true);
-            failure.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
+            failure.Visibility = Visibility.Collapsed;
             // The save action is attached through Click below, because it needs save itself.
             var save = Ui.Button("Save", () => { }, true);
             async Task SaveNoteAsync() {
@@ -67,7 +67,7 @@ public static class WatchNoteCard {
                     RenderContent();
                 } catch (Exception ex) {
                     failure.Text = "Couldn't save your note. " + ErrorText.UserMessage(ex);
-                    failure.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
+                    failure.Visibility = Visibility.Visible;
                     save.IsEnabled = true;
                 }
             }
@@ -83,7 +83,7 @@ public static class WatchNoteCard {
                 e.Handled = true; RenderContent();
             };
             // Focus waits for Loaded, when the box is in the tree.
-            box.Loaded += (_, _) => box.Focus(Microsoft.UI.Xaml.FocusState.Programmatic);
+            box.Loaded += (_, _) => box.Focus(FocusState.Programmatic);
             host.Content = Ui.Card(Ui.V(8,
                 box,
                 Ui.Row("*,Auto,Auto", 8, count, Ui.Button("Cancel", () => RenderContent(), false), save),
