@@ -184,7 +184,7 @@ public static class Ui
             column++;
         }
 
-        // Frameworks stretch their content over the whole row by default.
+        // A FrameworkElement stretches over the whole row's height by default.
         foreach (var element in grid.Children.OfType<FrameworkElement>())
         {
             // Only the default Stretch is changed to Center. An alignment the caller chose
