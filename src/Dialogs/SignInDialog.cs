@@ -81,7 +81,7 @@ public static class SignInDialog
             dialog.PrimaryButtonText = show ? "Sign in" : "Email me a code";
             dialog.SecondaryButtonText = show ? "Resend code" : "Browse without an account";
             Busy(false);
-            (show ? (Control)code : email).Focus(FocusState.Programmatic);
+            (show ? code : email).Focus(FocusState.Programmatic);
         }
 
         async Task SendCode(bool resending)
