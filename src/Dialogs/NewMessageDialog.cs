@@ -566,7 +566,7 @@ public static class NewMessageDialog
             && home.Scheme == Uri.UriSchemeHttps)
         {
             var open = Ui.Button($"Open {registry.InvestorCentre.Label}", () =>
-                global::Windows.System.Launcher.LaunchUriAsync(home), true);
+                Windows.System.Launcher.LaunchUriAsync(home), true);
             AutomationProperties.SetName(open, $"Open {registry.InvestorCentre.Label}, in your browser");
             // The document the registry was named in, so the reader can check it.
             var lodged = QuestionAnswers.Parse(registry.Source.LodgedAt);
