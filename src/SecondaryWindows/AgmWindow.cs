@@ -67,11 +67,11 @@ public sealed class AgmWindow : WeldefenSecondaryWindow
     /// The player sits under the note and the join button in the same grid cell, so all three
     /// overlap on the black stage.
     /// </summary>
-    private readonly MediaPlayerElement _player = new() { AreTransportControlsEnabled = true, Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform };
+    private readonly MediaPlayerElement _player = new() { AreTransportControlsEnabled = true, Stretch = Stretch.Uniform };
     private readonly TextBlock _streamNote = Ui.Body("", new SolidColorBrush(Colors.White), true);
     private readonly StackPanel _votes = new() { Spacing = 10 };
     private readonly StackPanel _questions = new() { Spacing = 8 };
-    private readonly TextBox _question = new() { PlaceholderText = "Ask the board a question…", AcceptsReturn = true, TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap, MinHeight = 60 };
+    private readonly TextBox _question = new() { PlaceholderText = "Ask the board a question…", AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, MinHeight = 60 };
     private readonly Button _openStream;
     private AgmSessionData.AgmSessionItem? _session;
     private FlowCompanyHero? _company;
