@@ -220,7 +220,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
         // A movers error banner is shown only when the pool is empty and the picks query failed;
         // RenderMoves keeps that banner instead of its empty state.
         if (pool.Count == 0 && picks.Result.Error != null)
-            _moves.Content = Ui.Banner("Couldn't load movers.", ErrorText.UserMessage(picks.Result.Error!),
+            _moves.Content = Ui.Banner("Couldn't load movers.", ErrorText.UserMessage(picks.Result.Error),
                 InfoBarSeverity.Error, () => _ = Refresh());
         var own = (followed.Result.Response?.Data.FavouritedCompanies ?? []).Take(YourCompaniesShown).ToList();
         var poolIds = pool.Select(c => c.Id).ToHashSet();

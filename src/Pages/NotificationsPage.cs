@@ -181,7 +181,7 @@ public sealed class NotificationsPage : MemberPage
         // Lead with the company, not the message: it is what the reader scans for.
         var row = Ui.Row("Auto,*,Auto", 12,
             Ui.Logo(company?.LogoUri, issuer, 36),
-            Ui.V(2, Ui.H(8, Ui.Strong(issuer), pill!), Ui.Body(n?.Body, Ui.TextSecondary)),
+            Ui.V(2, Ui.H(8, Ui.Strong(issuer), pill), Ui.Body(n?.Body, Ui.TextSecondary)),
             Ui.V(8, Ui.Caption(sent is { } at ? (at.ToLocalTime().Date == DateTime.Today ? Formatters.Recency(at) : Formatters.Clock(at)) : ""), dot));
         // The row cells are pinned to the top so the logo and the time stay level with the first
         // line of a multi-line body.

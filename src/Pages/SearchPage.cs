@@ -77,9 +77,9 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         if (filings.Count > 0)
         {
             _body.Children.Add(Section($"Announcements ({filings.Count})", List(filings.Select(f => Ui.RowButton(Ui.V(2,
-                Ui.Row("*,Auto", 8, Ui.SerifTitle(f.Title), f.IsPriceSensitive ? Ui.PriceSensitive() : null!),
+                Ui.Row("*,Auto", 8, Ui.SerifTitle(f.Title), f.IsPriceSensitive ? Ui.PriceSensitive() : null),
                 Ui.Caption($"{f.CompanyName} · {(Formatters.Date(f.PublishedAt) is { } d ? Formatters.ShortDate(d) : "")}" + (FilingCategory.Label(f.Category) is { } c ? $" · {c}" : "")),
-                f.Snippet is { Length: > 0 } s ? Ui.Body(s, Ui.TextSecondary) : null!), () => ReaderWindow.Open(f.CompanyId, f.Id), f.Title)))));
+                f.Snippet is { Length: > 0 } s ? Ui.Body(s, Ui.TextSecondary) : null), () => ReaderWindow.Open(f.CompanyId, f.Id), f.Title)))));
         }
 
         var peopleHits = people.Result.Data?.SearchPeople ?? [];
