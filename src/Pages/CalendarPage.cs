@@ -156,7 +156,7 @@ public sealed class CalendarPage : MemberPage
         {
             // Fail loud: an empty calendar with a retry button, not a silent blank page.
             body.Children.Clear();
-            body.Children.Add(Ui.Empty("\uE783", "Couldn't load the calendar", Core.ErrorText.UserMessage(error),
+            body.Children.Add(Ui.Empty("\uE783", "Couldn't load the calendar", ErrorText.UserMessage(error),
                 "Try again", Nav.Refresh));
         });
 
@@ -183,7 +183,7 @@ public sealed class CalendarPage : MemberPage
         }
         catch (Exception error)
         {
-            Window.ShowConfirmation("Couldn't get your calendar link. " + Core.ErrorText.UserMessage(error));
+            Window.ShowConfirmation("Couldn't get your calendar link. " + ErrorText.UserMessage(error));
             return;
         }
         // The feed is offered as webcals so calendar apps treat it as a subscription over TLS; the
@@ -242,7 +242,7 @@ public sealed class CalendarPage : MemberPage
         }
         catch (Exception error)
         {
-            Window.ShowConfirmation("Couldn't reset your calendar link. " + Core.ErrorText.UserMessage(error));
+            Window.ShowConfirmation("Couldn't reset your calendar link. " + ErrorText.UserMessage(error));
         }
     }
 
@@ -277,7 +277,7 @@ public sealed class CalendarPage : MemberPage
         }
         catch (Exception error)
         {
-            Window.ShowConfirmation("Couldn't add to your calendar. " + Core.ErrorText.UserMessage(error));
+            Window.ShowConfirmation("Couldn't add to your calendar. " + ErrorText.UserMessage(error));
             return false;
         }
     }

@@ -175,7 +175,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         var header = V(14, titleRow, card);
         // The offline banner goes first so it sits above the company heading.
         if (_model.FromCache)
-            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Weldefen.Core.Formatters.Clock(at) + "." : "the last prices Weldefen saved."), Microsoft.UI.Xaml.Controls.InfoBarSeverity.Warning));
+            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Weldefen.Core.Formatters.Clock(at) + "." : "the last prices Weldefen saved."), InfoBarSeverity.Warning));
         _hero.Content = header;
     }
 

@@ -182,7 +182,7 @@ public sealed class HoldingsPage : MemberPage
             // The first entry is the first company in grouping order, so the preview is never
             // empty once any row exists.
             SelectCompany(entries[0].CompanyId);
-        }, error => { body.Children.Clear(); body.Children.Add(Controls.Ui.Empty("\uE783", "Couldn't load your holdings", Core.ErrorText.UserMessage(error), "Try again", Nav.Refresh)); });
+        }, error => { body.Children.Clear(); body.Children.Add(Controls.Ui.Empty("\uE783", "Couldn't load your holdings", ErrorText.UserMessage(error), "Try again", Nav.Refresh)); });
     }
 
     private async Task Present(string? companyId = null)

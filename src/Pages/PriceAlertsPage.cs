@@ -102,7 +102,7 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
     {
         try
         {
-            await GraphQL.Mutate<Core.Api.SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
+            await GraphQL.Mutate<SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
             // Undo is passed as a plain Action, so the quiet restore's task is discarded rather
             // than awaited; the restore tells its own failure.
             await After("Alert removed.", () => _ = SetAlertQuiet(companyId, undoAbove, undoBelow));
@@ -119,7 +119,7 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
     {
         try
         {
-            await GraphQL.Mutate<Core.Api.SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
+            await GraphQL.Mutate<SetCompanyAlertPreferenceData>(new { input = new { companyId, priceAbove = above, priceBelow = below } });
             try { await Session.RefreshUser(); } catch { }
             Nav.Refresh();
         }
@@ -132,7 +132,7 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
         {
             // The anonymous object sets only the field it names, so removing one portfolio alert
             // leaves the other alone.
-            await GraphQL.Mutate<Core.Api.SetPortfolioAlertConfigData>(new { input });
+            await GraphQL.Mutate<SetPortfolioAlertConfigData>(new { input });
             // The undo runs as an async Action, where an escaping exception would crash the app,
             // so a failed restore is caught and told; a failed user refresh after it is not, as in
             // After.
@@ -140,7 +140,7 @@ public sealed class PriceAlertsPage(AppServices services, NavigationModel nav, M
             {
                 try
                 {
-                    await GraphQL.Mutate<Core.Api.SetPortfolioAlertConfigData>(new { input = undo });
+                    await GraphQL.Mutate<SetPortfolioAlertConfigData>(new { input = undo });
                     try { await Session.RefreshUser(); } catch { }
                     Nav.Refresh();
                 }

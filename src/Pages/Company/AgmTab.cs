@@ -72,7 +72,7 @@ public static class AgmTab
                 // Retry calls Load again on the same host, replacing the banner with fresh
                 // content.
                 host.Content = Ui.Banner("Couldn't load the AGM.", ErrorText.UserMessage(ex),
-                    Microsoft.UI.Xaml.Controls.InfoBarSeverity.Error, () => _ = Load());
+                    InfoBarSeverity.Error, () => _ = Load());
             }
         }
     }

@@ -98,7 +98,7 @@ public static class PeopleTab
         // Title is preferred over Role; empty parts are dropped so no stray separators appear.
         var text = Ui.V(1, Ui.Strong(p?.Name), Ui.Caption(string.Join(" · ", new[] { p?.Title ?? p?.Role }.Concat(extra).Where(s => !string.IsNullOrEmpty(s)))));
         var card = Ui.Card(Ui.Row("Auto,*", 12, picture, text), 12);
-        if (!string.IsNullOrEmpty(p?.Bio)) Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(card, p!.Bio);
+        if (!string.IsNullOrEmpty(p?.Bio)) ToolTipService.SetToolTip(card, p!.Bio);
         return card;
     }
 
