@@ -150,14 +150,14 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         else right = V(2, Right(Figure("-", 36, TextSecondary)), Right(Caption("Price unavailable", null, true)));
 
         UpdateFollow();
-        var message = new Button { Content = Weldefen.Controls.Ui.H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
+        var message = new Button { Content = Ui.H(8, Icon("\uE8BD", 14), Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
         message.Click += (_, _) => MessageIR();
         ToolTipService.SetToolTip(message, "Message the IR team (Ctrl+Shift+M)");
         AutomationProperties.SetAutomationId(message, "CompanyAskIR");
         AutomationProperties.SetName(message, "Message " + _model.Name);
         var overflow = IconButton("\uE712", "More company commands", "CompanyMore", () => { });
         overflow.Flyout = Overflow();
-        var actions = Weldefen.Controls.Ui.H(4, _follow, _alert, message, _share, overflow);
+        var actions = Ui.H(4, _follow, _alert, message, _share, overflow);
         if (Session.IsMember)
         {
             var voiceButton = IconButton("\uE720", "Ask about " + _model.Name + " by voice", "CompanyVoice", () => VoiceWindow.Open(_model.Id, _model.Name));
@@ -188,7 +188,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
     private void UpdateFollow()
     {
         bool following = Session.IsFollowing(_model.Id);
-        _follow.Content = Weldefen.Controls.Ui.H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Weldefen.Controls.Ui.Text(following ? "Following" : "Follow"));
+        _follow.Content = Ui.H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Ui.Text(following ? "Following" : "Follow"));
         _follow.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
         _follow.BorderThickness = new Thickness(0);
         _follow.IsEnabled = !Services.IsFollowPending(_model.Id);
@@ -377,7 +377,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             var card = Card(Row("Auto,*", 12, Logo(_model.Hero?.LogoUri, _model.Name, 36), V(2, SerifTitle(_model.Name, 16), Caption(metadata, null, true))), 12);
             flyout.Content = V(10, card,
                 Caption("Opens in the Weldefen app on iPhone, and on the web everywhere else.", null, true),
-                Weldefen.Controls.Ui.H(8, Weldefen.Controls.Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Weldefen.Controls.Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
+                Ui.H(8, Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
             ((FrameworkElement)flyout.Content).Width = 320;
         };
         return flyout;
