@@ -15,13 +15,13 @@ public sealed class SectorsPage(AppServices services, NavigationModel nav, MainW
     /// </summary>
     protected override bool SortsByChange => true;
 
-    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    protected override async Task<List<Item>> LoadItems()
     {
         // Started before the sectors query so both requests run together; awaited later inside the
         // try so a failed performance feed only drops the change figures.
         var perf = GraphQL.Query<SectorPerformanceData>(null, Life);
         var sectors = (await GraphQL.Query<CompanySectorsData>(new { region = "ASX" }, Life)).CompanySectors;
-        System.Collections.Generic.List<MarketIndexQuote> changes;
+        List<MarketIndexQuote> changes;
         // A failed performance query leaves every sector's change null rather than failing the
         // whole list; sector names are matched case-insensitively.
         try { changes = (await perf).SectorPerformance; }
@@ -35,7 +35,7 @@ public sealed class SectorsPage(AppServices services, NavigationModel nav, MainW
         }).ToList();
     }
 
-    protected override System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+    protected override Task<List<FlowCompanyRow>> LoadCompanies(Item item)
         => Companies(GraphQL, item.Id);
 }
 
@@ -45,7 +45,7 @@ public sealed class ExchangesPage(AppServices services, NavigationModel nav, Mai
         "Exchanges", "Venues Weldefen covers",
         "exchanges", "an exchange", "\uE825", exchange?.Code)
 {
-    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    protected override async Task<List<Item>> LoadItems()
     {
         // Exchanges have no change figure, so every item's change is null and this page keeps the
         // base ordering.
@@ -54,7 +54,7 @@ public sealed class ExchangesPage(AppServices services, NavigationModel nav, Mai
             new Route.Exchange(e.Code, e.Name))).ToList();
     }
 
-    protected override System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+    protected override Task<List<FlowCompanyRow>> LoadCompanies(Item item)
         => Companies(GraphQL, exchange: item.Id);
 }
 
@@ -75,7 +75,7 @@ public sealed class IndicesPage(AppServices services, NavigationModel nav, MainW
         ("Communication Services", "XTJ"), ("Utilities", "XUJ"), ("Real Estate", "XPJ")
     ];
 
-    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<Item>> LoadItems()
+    protected override async Task<List<Item>> LoadItems()
     {
         // Counts are optional: started alongside the levels query and awaited in a try, so a
         // failure leaves every index listed with no count.
@@ -107,7 +107,7 @@ public sealed class IndicesPage(AppServices services, NavigationModel nav, MainW
             .ToList();
     }
 
-    protected override async System.Threading.Tasks.Task<System.Collections.Generic.List<FlowCompanyRow>> LoadCompanies(Item item)
+    protected override async Task<List<FlowCompanyRow>> LoadCompanies(Item item)
     {
         return (await GraphQL.Query<IndexConstituentsData>(new { index = item.Id }, Life)).IndexConstituents;
     }
