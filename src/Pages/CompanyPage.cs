@@ -229,15 +229,15 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
     {
         // A fresh context is built on each switch, so tabs share the page's model and lifetime
         // rather than keeping their own.
-        var tab = new CompanyTabContext(Services, Nav, Window, _model, Life, OpenFiling, AskAboutFiling);
+        var context = new CompanyTabContext(Services, Nav, Window, _model, Life, OpenFiling, AskAboutFiling);
         _body.Content = _tab switch
         {
-            CompanyTab.Announcements => AnnouncementsTab.Build(tab),
-            CompanyTab.MarketData => MarketDataTab.Build(tab),
-            CompanyTab.People => PeopleTab.Build(tab),
-            CompanyTab.Forum => ForumTab.Build(tab),
-            CompanyTab.Agm => AgmTab.Build(tab),
-            _ => OverviewTab.Build(tab),
+            CompanyTab.Announcements => AnnouncementsTab.Build(context),
+            CompanyTab.MarketData => MarketDataTab.Build(context),
+            CompanyTab.People => PeopleTab.Build(context),
+            CompanyTab.Forum => ForumTab.Build(context),
+            CompanyTab.Agm => AgmTab.Build(context),
+            _ => OverviewTab.Build(context),
         };
     }
 
