@@ -391,13 +391,13 @@ public sealed class SettingsPage(AppServices services, NavigationModel nav, Main
 				return;
 			}
 			foreach (var company in companies) {
-				var override_ = Session.AlertPreference(company.Id);
+				var preference = Session.AlertPreference(company.Id);
 				// A known announcements value gets its own wording; any other override still shows
 				// as overridden, and no override means defaults.
-				string note = override_?.Announcements switch {
+				string note = preference?.Announcements switch {
 					"OFF" => "Overridden · announcements off",
 					"PRICE_SENSITIVE" => "Overridden · price-sensitive only",
-					_ when override_ is not null => "Overridden",
+					_ when preference is not null => "Overridden",
 					_ => "Uses your defaults"
 				};
 				var edit = Ui.Button("Edit…", () => EditCompany(company));
