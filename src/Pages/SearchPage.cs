@@ -47,12 +47,12 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         // appear alongside it.
         _body.Children.Remove(loading);
 
-        if (interpretation.Result.Data?.InterpretSearch is { } i && i.Restatement is { Length: > 0 } restatement)
+        if (interpretation.Result.Data?.InterpretSearch is { } interpreted && interpreted.Restatement is { Length: > 0 } restatement)
         {
             _body.Children.Add(Ui.Card(Ui.V(4,
                 Ui.Caption("Interpreted your search"),
                 Ui.Body(restatement),
-                i.LowConfidence ? Ui.Caption("Weldefen isn't sure it understood. Try naming a company or a sector.", Ui.Brush("WarnBrush")) : null), 12));
+                interpreted.LowConfidence ? Ui.Caption("Weldefen isn't sure it understood. Try naming a company or a sector.", Ui.Brush("WarnBrush")) : null), 12));
         }
 
         // Counted after the interpretation card, so the empty and error states below still show

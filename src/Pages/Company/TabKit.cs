@@ -40,10 +40,10 @@ internal static class TabKit
             Ui.V(2,
                 Ui.Row("*,Auto", 8, Ui.SerifTitle(f?.Title, 15), f?.IsPriceSensitive == true ? Ui.PriceSensitive() : null),
                 Ui.Caption(string.Join(" · ", new[] { FilingCategory.LabelFor(f), f?.FileSize }.Where(s => !string.IsNullOrEmpty(s))))));
-        var box = f?.IsPriceSensitive == true ? "Price sensitive, " : "";
+        var prefix = f?.IsPriceSensitive == true ? "Price sensitive, " : "";
         // Accessible name, e.g. "Price sensitive, Annual report, lodged " followed by the
         // formatted date, or "date unknown" when the date does not parse.
-        return Ui.RowButton(row, () => open(f!.Id), box + f?.Title + ", lodged " + (when is { } d ? Formatters.Lodged(d) : "date unknown"));
+        return Ui.RowButton(row, () => open(f!.Id), prefix + f?.Title + ", lodged " + (when is { } d ? Formatters.Lodged(d) : "date unknown"));
     }
 
     /// <summary>Rows in a card, divider-less.</summary>
