@@ -733,7 +733,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
             {
                 "up" => Ui.Icon("\uE74A", 13, Ui.Up),
                 "down" => Ui.Icon("\uE74B", 13, Ui.Down),
-                "new" => ListingMark(),
+                "new" => NewTopicMark(),
                 _ => Ui.Icon("\uE72A", 13, Ui.TextSecondary)
             };
             rows.Children.Add(MentionRow(mark, topic.Topic,
@@ -789,7 +789,7 @@ public sealed class DiscoverPage : WeldefenPage, IRefreshablePage
     }
 
     /// <summary>The ✦ mark for a topic that is new in the trending list.</summary>
-    private static TextBlock ListingMark() => Ui.Text("✦", 13, brush: Ui.AccentInk);
+    private static TextBlock NewTopicMark() => Ui.Text("✦", 13, brush: Ui.AccentInk);
 
     private static Border Tile(FrameworkElement icon)
     {
