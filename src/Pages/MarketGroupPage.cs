@@ -154,8 +154,7 @@ public abstract class MarketGroupPage : WeldefenPage, IRefreshablePage
         // The filter box and refresher element are reused across rebuilds, so they must leave the
         // old header first; a XAML element can't have two parents.
         Detach(_filter, Refresher.Element);
-        var updated = Refresher.UpdatedText;
-        var meta = string.Join(" · ", new[] { _subtitle, updated }.Where(s => !string.IsNullOrEmpty(s)));
+        var meta = string.Join(" · ", new[] { _subtitle, Refresher.UpdatedText }.Where(s => !string.IsNullOrEmpty(s)));
         var header = Header(_title, meta, _filter, Refresher.Element);
         header.Margin = new(32, 20, 32, 16);
         _header.Children.Clear();

@@ -30,8 +30,7 @@ public static class AgmTab
                 // renders.
                 try
                 {
-                    var sessionResult = await c.Services.GraphQL.Query<AgmSessionData>(new { id = c.Model.Id }, c.Life);
-                    session = sessionResult?.AgmSession;
+                    session = (await c.Services.GraphQL.Query<AgmSessionData>(new { id = c.Model.Id }, c.Life))?.AgmSession;
                 }
                 catch (Exception) { /* session lookup is best-effort alongside the widget */ }
 
