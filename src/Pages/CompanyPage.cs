@@ -126,7 +126,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         if (_model.Price is { } p)
         {
             double delta = p.DeltaPercent;
-            string delay = Weldefen.Core.Formatters.DelayLabel(p.DelaySeconds, p.AsOf);
+            string delay = Formatters.DelayLabel(p.DelaySeconds, p.AsOf);
             // The sign is written by hand so a zero move shows no sign and a fall uses a true
             // minus sign. For example, -1.234 shows as "−1.23% today".
             var move = Figure((delta > 0 ? "+" : delta < 0 ? "−" : "") + $"{Math.Abs(delta):0.00}% today · {delay}",
@@ -137,7 +137,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             string facts = string.Join(" · ", new[]
             {
                 stats?.MarketCap is { } m ? "Mkt cap " + m : null,
-                stats?.Volume is { } v ? "Vol " + Weldefen.Core.Formatters.Compact(v) : null,
+                stats?.Volume is { } v ? "Vol " + Formatters.Compact(v) : null,
             }.Where(s => s is not null));
             right = V(3,
                 Right(Figure(p.Value, 36, null, Microsoft.UI.Text.FontWeights.SemiBold)),
@@ -145,7 +145,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
                 facts.Length == 0 ? null : Right(Figure(facts, 12, TextSecondary)));
             // Gives screen readers one sentence for the whole price block instead of separate
             // fragments.
-            AutomationProperties.SetName(right, $"Price {p.Value}, {Weldefen.Core.Formatters.SpokenChange(delta)} today, {delay}{(facts.Length == 0 ? "" : ", " + facts)}");
+            AutomationProperties.SetName(right, $"Price {p.Value}, {Formatters.SpokenChange(delta)} today, {delay}{(facts.Length == 0 ? "" : ", " + facts)}");
         }
         else right = V(2, Right(Figure("-", 36, TextSecondary)), Right(Caption("Price unavailable", null, true)));
 
@@ -168,14 +168,14 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         actions.VerticalAlignment = VerticalAlignment.Center;
         // An empty ticker is passed when there is none, and a null result becomes an empty
         // caption; the card's caption drops empty parts so it never starts with a separator.
-        string ticker = Weldefen.Core.Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
+        string ticker = Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
         var titleRow = Row("*,Auto", 16, V(0, Subtitle(_model.Name), Caption(ticker, null, true)), actions);
         var identity = Row("Auto,*", 14, Logo(_model.Hero?.LogoUri, _model.Name, 48), V(0, SerifTitle(_model.Name, 28), Caption(string.Join(" · ", new[] { ticker, _model.Hero?.Industry }.Where(x => !string.IsNullOrEmpty(x))), null, true)));
         var card = Row("*,Auto", 16, identity, right);
         var header = V(14, titleRow, card);
         // The offline banner goes first so it sits above the company heading.
         if (_model.FromCache)
-            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Weldefen.Core.Formatters.Clock(at) + "." : "the last prices Weldefen saved."), InfoBarSeverity.Warning));
+            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Formatters.Clock(at) + "." : "the last prices Weldefen saved."), InfoBarSeverity.Warning));
         _hero.Content = header;
     }
 
@@ -373,7 +373,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             var url = ShareLinks.Company(_model.Id);
             // With no ticker only the link host is shown. When a ticker exists but Listing gives
             // null, an empty string is kept, which leaves a leading separator.
-            string metadata = string.Join(" · ", new[] { _model.Ticker is { } ticker ? Weldefen.Core.Formatters.Listing(_model.Exchange, ticker) ?? "" : null, url.Host }.Where(x => x is not null));
+            string metadata = string.Join(" · ", new[] { _model.Ticker is { } ticker ? Formatters.Listing(_model.Exchange, ticker) ?? "" : null, url.Host }.Where(x => x is not null));
             var card = Card(Row("Auto,*", 12, Logo(_model.Hero?.LogoUri, _model.Name, 36), V(2, SerifTitle(_model.Name, 16), Caption(metadata, null, true))), 12);
             flyout.Content = V(10, card,
                 Caption("Opens in the Weldefen app on iPhone, and on the web everywhere else.", null, true),
