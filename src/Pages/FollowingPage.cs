@@ -91,7 +91,7 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
 
         // Only on first load: a refresh keeps the page put and slots new rows in.
         if (!_inPlace)
-            Content = WeldefenPage.Scroll(Ui.Skeleton(double.NaN, 300));
+            Content = Scroll(Ui.Skeleton(double.NaN, 300));
 
         await Guard(async () =>
         {
@@ -115,8 +115,8 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
 
             if (companies.Count == 0)
             {
-                Content = WeldefenPage.Scroll(Ui.V(0,
-                    WeldefenPage.Header("Following"),
+                Content = Scroll(Ui.V(0,
+                    Header("Following"),
                     Ui.Empty("\uE734",
                         "Follow the companies you invest in",
                         "Their announcements, price moves and replies from their IR teams will gather here. Follow from any company page.",
@@ -129,7 +129,7 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
             _companies = await Quotes.Rows(GraphQL, companies);
             // The same controls are reused across loads, so they are taken out of the previous
             // layout first; an element can only have one parent.
-            WeldefenPage.Detach(_order, _filter, _comingUp, _list, _preview, _search, Refresher.Element);
+            Detach(_order, _filter, _comingUp, _list, _preview, _search, Refresher.Element);
             // Marked loaded before the layout is built, so a later refresh runs in place instead
             // of showing the skeleton again.
             Refresher.MarkLoaded();
@@ -148,14 +148,14 @@ public sealed class FollowingPage : MemberPage, IRefreshablePage
             RenderComingUp();
 
             Content = HeaderAndBody(
-                WeldefenPage.Header("Following", countText, _search, Refresher.Element),
+                Header("Following", countText, _search, Refresher.Element),
                 Split(column, _preview, 380));
             // Runs after Content is set so the list fills the controls already in the page.
             RenderList();
             Services.Analytics.ContentShown("following");
         }, error =>
         {
-            Content = WeldefenPage.Scroll(Ui.Empty("\uE783", "Couldn't load the companies you follow",
+            Content = Scroll(Ui.Empty("\uE783", "Couldn't load the companies you follow",
                 ErrorText.UserMessage(error), "Try again", Nav.Refresh));
         });
     }
