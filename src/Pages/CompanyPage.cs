@@ -126,7 +126,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         if (_model.Price is { } p)
         {
             double delta = p.DeltaPercent;
-            string delay = Weldefen.Core.Formatters.DelayLabel(p.DelaySeconds, p.AsOf);
+            string delay = Formatters.DelayLabel(p.DelaySeconds, p.AsOf);
             // The sign is written by hand so a zero move shows no sign and a fall uses a true
             // minus sign. For example, -1.234 shows as "−1.23% today".
             var move = Figure((delta > 0 ? "+" : delta < 0 ? "−" : "") + $"{Math.Abs(delta):0.00}% today · {delay}",
@@ -137,7 +137,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             string facts = string.Join(" · ", new[]
             {
                 stats?.MarketCap is { } m ? "Mkt cap " + m : null,
-                stats?.Volume is { } v ? "Vol " + Weldefen.Core.Formatters.Compact(v) : null,
+                stats?.Volume is { } v ? "Vol " + Formatters.Compact(v) : null,
             }.Where(s => s is not null));
             right = V(3,
                 Right(Figure(p.Value, 36, null, Microsoft.UI.Text.FontWeights.SemiBold)),
@@ -145,19 +145,19 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
                 facts.Length == 0 ? null : Right(Figure(facts, 12, TextSecondary)));
             // Gives screen readers one sentence for the whole price block instead of separate
             // fragments.
-            AutomationProperties.SetName(right, $"Price {p.Value}, {Weldefen.Core.Formatters.SpokenChange(delta)} today, {delay}{(facts.Length == 0 ? "" : ", " + facts)}");
+            AutomationProperties.SetName(right, $"Price {p.Value}, {Formatters.SpokenChange(delta)} today, {delay}{(facts.Length == 0 ? "" : ", " + facts)}");
         }
         else right = V(2, Right(Figure("-", 36, TextSecondary)), Right(Caption("Price unavailable", null, true)));
 
         UpdateFollow();
-        var message = new Button { Content = Weldefen.Controls.Ui.H(8, Icon("\uE8BD", 14), Weldefen.Controls.Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
+        var message = new Button { Content = Ui.H(8, Icon("\uE8BD", 14), Ui.Text("Message " + _model.Name)), Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent), BorderThickness = new Thickness(0) };
         message.Click += (_, _) => MessageIR();
         ToolTipService.SetToolTip(message, "Message the IR team (Ctrl+Shift+M)");
         AutomationProperties.SetAutomationId(message, "CompanyAskIR");
         AutomationProperties.SetName(message, "Message " + _model.Name);
         var overflow = IconButton("\uE712", "More company commands", "CompanyMore", () => { });
         overflow.Flyout = Overflow();
-        var actions = Weldefen.Controls.Ui.H(4, _follow, _alert, message, _share, overflow);
+        var actions = Ui.H(4, _follow, _alert, message, _share, overflow);
         if (Session.IsMember)
         {
             var voiceButton = IconButton("\uE720", "Ask about " + _model.Name + " by voice", "CompanyVoice", () => VoiceWindow.Open(_model.Id, _model.Name));
@@ -168,14 +168,14 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
         actions.VerticalAlignment = VerticalAlignment.Center;
         // An empty ticker is passed when there is none, and a null result becomes an empty
         // caption; the card's caption drops empty parts so it never starts with a separator.
-        string ticker = Weldefen.Core.Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
+        string ticker = Formatters.Listing(_model.Exchange, _model.Ticker ?? "") ?? "";
         var titleRow = Row("*,Auto", 16, V(0, Subtitle(_model.Name), Caption(ticker, null, true)), actions);
         var identity = Row("Auto,*", 14, Logo(_model.Hero?.LogoUri, _model.Name, 48), V(0, SerifTitle(_model.Name, 28), Caption(string.Join(" · ", new[] { ticker, _model.Hero?.Industry }.Where(x => !string.IsNullOrEmpty(x))), null, true)));
         var card = Row("*,Auto", 16, identity, right);
         var header = V(14, titleRow, card);
         // The offline banner goes first so it sits above the company heading.
         if (_model.FromCache)
-            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Weldefen.Core.Formatters.Clock(at) + "." : "the last prices Weldefen saved."), Microsoft.UI.Xaml.Controls.InfoBarSeverity.Warning));
+            header.Children.Insert(0, Banner("You're offline.", "Showing " + (_model.CachedAt is { } at ? "prices from " + Formatters.Clock(at) + "." : "the last prices Weldefen saved."), InfoBarSeverity.Warning));
         _hero.Content = header;
     }
 
@@ -188,7 +188,7 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
     private void UpdateFollow()
     {
         bool following = Session.IsFollowing(_model.Id);
-        _follow.Content = Weldefen.Controls.Ui.H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Weldefen.Controls.Ui.Text(following ? "Following" : "Follow"));
+        _follow.Content = Ui.H(8, Icon(following ? "\uE735" : "\uE734", 14, following ? AccentInk : null), Ui.Text(following ? "Following" : "Follow"));
         _follow.Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);
         _follow.BorderThickness = new Thickness(0);
         _follow.IsEnabled = !Services.IsFollowPending(_model.Id);
@@ -229,15 +229,15 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
     {
         // A fresh context is built on each switch, so tabs share the page's model and lifetime
         // rather than keeping their own.
-        var tab = new CompanyTabContext(Services, Nav, Window, _model, Life, OpenFiling, AskAboutFiling);
+        var context = new CompanyTabContext(Services, Nav, Window, _model, Life, OpenFiling, AskAboutFiling);
         _body.Content = _tab switch
         {
-            CompanyTab.Announcements => AnnouncementsTab.Build(tab),
-            CompanyTab.MarketData => MarketDataTab.Build(tab),
-            CompanyTab.People => PeopleTab.Build(tab),
-            CompanyTab.Forum => ForumTab.Build(tab),
-            CompanyTab.Agm => AgmTab.Build(tab),
-            _ => OverviewTab.Build(tab),
+            CompanyTab.Announcements => AnnouncementsTab.Build(context),
+            CompanyTab.MarketData => MarketDataTab.Build(context),
+            CompanyTab.People => PeopleTab.Build(context),
+            CompanyTab.Forum => ForumTab.Build(context),
+            CompanyTab.Agm => AgmTab.Build(context),
+            _ => OverviewTab.Build(context),
         };
     }
 
@@ -373,11 +373,11 @@ public sealed class CompanyPage : WeldefenPage, ICompanyCommands
             var url = ShareLinks.Company(_model.Id);
             // With no ticker only the link host is shown. When a ticker exists but Listing gives
             // null, an empty string is kept, which leaves a leading separator.
-            string metadata = string.Join(" · ", new[] { _model.Ticker is { } ticker ? Weldefen.Core.Formatters.Listing(_model.Exchange, ticker) ?? "" : null, url.Host }.Where(x => x is not null));
+            string metadata = string.Join(" · ", new[] { _model.Ticker is { } ticker ? Formatters.Listing(_model.Exchange, ticker) ?? "" : null, url.Host }.Where(x => x is not null));
             var card = Card(Row("Auto,*", 12, Logo(_model.Hero?.LogoUri, _model.Name, 36), V(2, SerifTitle(_model.Name, 16), Caption(metadata, null, true))), 12);
             flyout.Content = V(10, card,
                 Caption("Opens in the Weldefen app on iPhone, and on the web everywhere else.", null, true),
-                Weldefen.Controls.Ui.H(8, Weldefen.Controls.Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Weldefen.Controls.Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
+                Ui.H(8, Ui.Button("Copy link", () => { CopyLink(); flyout.Hide(); }, true), Ui.Button("Share…", () => { flyout.Hide(); ShowShareSheet(); }, false, "\uE72D")));
             ((FrameworkElement)flyout.Content).Width = 320;
         };
         return flyout;

@@ -47,12 +47,12 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         // appear alongside it.
         _body.Children.Remove(loading);
 
-        if (interpretation.Result.Data?.InterpretSearch is { } i && i.Restatement is { Length: > 0 } restatement)
+        if (interpretation.Result.Data?.InterpretSearch is { } interpreted && interpreted.Restatement is { Length: > 0 } restatement)
         {
             _body.Children.Add(Ui.Card(Ui.V(4,
                 Ui.Caption("Interpreted your search"),
                 Ui.Body(restatement),
-                i.LowConfidence ? Ui.Caption("Weldefen isn't sure it understood. Try naming a company or a sector.", Ui.Brush("WarnBrush")) : null), 12));
+                interpreted.LowConfidence ? Ui.Caption("Weldefen isn't sure it understood. Try naming a company or a sector.", Ui.Brush("WarnBrush")) : null), 12));
         }
 
         // Counted after the interpretation card, so the empty and error states below still show
@@ -77,9 +77,9 @@ public sealed class SearchPage(AppServices services, NavigationModel nav, MainWi
         if (filings.Count > 0)
         {
             _body.Children.Add(Section($"Announcements ({filings.Count})", List(filings.Select(f => Ui.RowButton(Ui.V(2,
-                Ui.Row("*,Auto", 8, Ui.SerifTitle(f.Title), f.IsPriceSensitive ? Ui.PriceSensitive() : null!),
+                Ui.Row("*,Auto", 8, Ui.SerifTitle(f.Title), f.IsPriceSensitive ? Ui.PriceSensitive() : null),
                 Ui.Caption($"{f.CompanyName} · {(Formatters.Date(f.PublishedAt) is { } d ? Formatters.ShortDate(d) : "")}" + (FilingCategory.Label(f.Category) is { } c ? $" · {c}" : "")),
-                f.Snippet is { Length: > 0 } s ? Ui.Body(s, Ui.TextSecondary) : null!), () => ReaderWindow.Open(f.CompanyId, f.Id), f.Title)))));
+                f.Snippet is { Length: > 0 } s ? Ui.Body(s, Ui.TextSecondary) : null), () => ReaderWindow.Open(f.CompanyId, f.Id), f.Title)))));
         }
 
         var peopleHits = people.Result.Data?.SearchPeople ?? [];

@@ -30,8 +30,7 @@ public static class AgmTab
                 // renders.
                 try
                 {
-                    var sessionResult = await c.Services.GraphQL.Query<AgmSessionData>(new { id = c.Model.Id }, c.Life);
-                    session = sessionResult?.AgmSession;
+                    session = (await c.Services.GraphQL.Query<AgmSessionData>(new { id = c.Model.Id }, c.Life))?.AgmSession;
                 }
                 catch (Exception) { /* session lookup is best-effort alongside the widget */ }
 
@@ -72,7 +71,7 @@ public static class AgmTab
                 // Retry calls Load again on the same host, replacing the banner with fresh
                 // content.
                 host.Content = Ui.Banner("Couldn't load the AGM.", ErrorText.UserMessage(ex),
-                    Microsoft.UI.Xaml.Controls.InfoBarSeverity.Error, () => _ = Load());
+                    InfoBarSeverity.Error, () => _ = Load());
             }
         }
     }
